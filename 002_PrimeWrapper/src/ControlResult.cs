@@ -1,0 +1,11 @@
+namespace PrimeWrapper{
+
+ 
+public enum ControlResult
+{
+    Success,
+    Error,
+    InvalidParameter,
+    NotImplemented
+}
+}

@@ -1,0 +1,14 @@
+using PumpControl.Data;
+using System.Windows;
+using System.Windows.Controls;
+
+namespace PumpControl_UI.UserControls
+{
+    /// <summary>
+    /// Interaction logic for UCEngineData.xaml
+    /// </summary>
+    public partial class UCEngineData
+    {
+
+    }
+}

@@ -1,0 +1,60 @@
+using PumpControl;
+using PumpControl_UI.UserControls;
+using PumpControl_UI.Views;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Input;
+using System.Windows.Media.Effects;
+
+namespace PumpControl_UI.UserControls
+{
+    /// <summary>
+    /// Interaction logic for UCMainWindowsContent.xaml
+    /// </summary>
+    public partial class UCMainWindowsContent
+    {
+        public MultiPumpControl multiPumpControl;
+
+        public void ReloadView()
+        {
+            SetupPumpControlFieldView();
+
+            PumpControlField ctrlField;
+
+            switch (multiPumpControl.NumberOfDevicesOpened)
+            {
+                case 1:
+                    ctrlField = ucDevicesControlFields.pumpControlField1;
+                    ucSetpointFields.Visibility = Visibility.Hidden;
+                    ucSetpointFields.Width = 0;
+                    gridDevicesControlFields.Width = 440;
+                    gridDevicesControlFields.HorizontalAlignment = HorizontalAlignment.Left;
+                    ucDevicesControlFields.SPBAControlLoop.Margin = new Thickness(-10, -10, 15, 10);
+                    ucDevicesControlFields.SPBAControlLoop.Width = 430;
+                    break;
+                case 2:
+                    ctrlField = ucDevicesControlFields.pumpControlField2;
+                    ucDevicesControlFields.SPBAControlLoop.Margin = new Thickness(-7, -10, 15, 10);
+                    break;
+                case 3:
+                    ctrlField = ucDevicesControlFields.pumpControlField3;
+                    ucDevicesControlFields.SPBAControlLoop.Margin = new Thickness(-35, -10, 15, 10);
+                    break;
+                default: // 4
+                    ctrlField = ucDevicesControlFields.pumpControlField4;
+                    ucDevicesControlFields.SPBAControlLoop.Margin = new Thickness(-15, -10, 15, 10);
+
+                    break;
+            }
+
+            ctrlField.DeviceControlFieldClose.MouseLeftButtonUp += (object sender, MouseButtonEventArgs e) =>
+            {
+                Helper.SaveSettings(multiPumpControl);
+                Application.Current.Shutdown();
+            };
+
+            // Save settings              
+            Helper.SaveSettings(multiPumpControl);
+        }
+    }
+}

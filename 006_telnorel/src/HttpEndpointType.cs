@@ -1,0 +1,7 @@
+public enum HttpEndpointType
+{
+    Registration,
+    Readings,
+    Errors,
+    DM1
+}

@@ -1,0 +1,87 @@
+using System.Diagnostics;
+using System.Text.Json.Serialization;
+using Microsoft.Data.SqlClient;
+using PumpControl.Api;
+
+namespace PumpControl;
+
+public class AppSettings
+{
+    [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+    private string _language = "en";
+
+    [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+    private string _licenseId = "";
+
+    [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+    private bool _licenseIdFromPrimeCare = false;
+
+    [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+    private string _connectionString = "abc1";
+
+    [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+    private string _cloudApiBaseAddress = "";
+
+    [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+    private string _password = "";
+
+    [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+    private int _apiServicePort = 38300;
+
+    public string Language
+    {
+        get => _language;
+        set => _language = value;
+    }
+
+    public string LicenseID
+    {
+        get => _licenseId;
+        set => _licenseId = value;
+    }
+
+    public bool LicenseIdFromPrimeCare
+    {
+        get => _licenseIdFromPrimeCare;
+        set => _licenseIdFromPrimeCare = value;
+    }
+
+    [Obsolete]
+    [JsonIgnore]
+    public string DBConnectionString => ConnectionString;
+
+    public string ConnectionString
+    {
+        get => _connectionString;
+        set => _connectionString = value;
+    }
+
+    [JsonIgnore]
+    public string ConnectionStringNoInitialCatalog
+    {
+        get
+        {
+            var builder = new SqlConnectionStringBuilder(ConnectionString);
+            builder.InitialCatalog = "";
+            return builder.ConnectionString;
+        }
+    }
+
+    public string CloudApiBaseAddress
+    {
+        get => _cloudApiBaseAddress;
+        set => _cloudApiBaseAddress = value;
+    }
+
+    public string Password
+    {
+        get => _password;
+        set => _password = value;
+    }
+
+    public int ApiServicePort
+    {
+        get => _apiServicePort;
+        set => _apiServicePort = value;
+    }
+}

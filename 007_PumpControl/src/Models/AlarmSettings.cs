@@ -1,0 +1,182 @@
+using System;
+using System.ComponentModel;
+using System.Diagnostics;
+using System.Text.Json.Serialization;
+
+namespace PumpControl.Models
+{
+    public class AlarmSettings : INotifyPropertyChanged
+    {
+        [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+        private PropertyChangedEventHandler? propertyChanged;
+        public event PropertyChangedEventHandler? PropertyChanged { add => propertyChanged += value; remove => propertyChanged -= value; }
+
+        public AlarmSettings(string name, bool isSettable = true)
+        {
+            Name = name;
+            IsSettable = isSettable;
+        }
+
+        public bool IsSettable { get; set; }
+        public string Name { get; set; } = string.Empty;
+
+        [JsonIgnore]
+        public string MinAlarmErrorCode 
+        { 
+            get 
+            {
+                return Name switch
+                {
+                    nameof(DeviceData.FlowRate1) => na.tf.CO(),
+                    nameof(DeviceData.FlowRate2) => na.tf.Co(),
+                    nameof(NG.Data.FlowRate1X) => na.tf.CP(),
+                    nameof(NG.Data.FlowRate2X) => na.tf.Cp(),
+                    nameof(DeviceData.FlowRate3) => na.tf.CQ(),
+                    nameof(DeviceData.FlowRate4) => na.tf.Cq(),
+                    nameof(NG.Data.FlowRate4X) => na.tf.CR(),
+                    nameof(DeviceData.Pressure) => na.tf.f(),
+                    _ => throw new NotImplementedException()
+                }; 
+            }
+        }
+
+        [JsonIgnore]
+        public string MaxAlarmErrorCode
+        { 
+            get 
+            {
+                return Name switch
+                {
+                    nameof(DeviceData.FlowRate1) => na.tf.Cr(),
+                    nameof(DeviceData.FlowRate2) => na.tf.CS(),
+                    nameof(NG.Data.FlowRate1X) => na.tf.Cs(),
+                    nameof(NG.Data.FlowRate2X) => na.tf.CT(),
+                    nameof(DeviceData.FlowRate3) => na.tf.Ct(),
+                    nameof(DeviceData.FlowRate4) => na.tf.CU(),
+                    nameof(NG.Data.FlowRate4X) => na.tf.Cu(),
+                    nameof(DeviceData.Pressure) => na.tf.f(),
+                    _ => throw new NotImplementedException()
+                }; 
+            }
+        }
+
+        [JsonIgnore]
+        public string TimeoutAlarmErrorCode
+        {
+            get
+            {
+                return Name switch
+                {
+                    nameof(DeviceData.FlowRate1) => na.tf.f(),
+                    nameof(DeviceData.FlowRate2) => na.tf.f(),
+                    nameof(NG.Data.FlowRate1X) => na.tf.f(),
+                    nameof(NG.Data.FlowRate2X) => na.tf.f(),
+                    nameof(DeviceData.FlowRate3) => na.tf.f(),
+                    nameof(DeviceData.FlowRate4) => na.tf.f(),
+                    nameof(NG.Data.FlowRate4X) => na.tf.f(),
+                    nameof(DeviceData.Pressure) => na.tf.CV(),
+                    _ => throw new NotImplementedException()
+                };
+            }
+        }
+
+
+        [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+        private bool minAlarmActiveWhenEngineRunning = false;
+        public bool MinAlarmActiveWhenEngineRunning
+        {
+            get => minAlarmActiveWhenEngineRunning;
+            set => minAlarmActiveWhenEngineRunning = value;
+        }
+
+        [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+        private bool maxAlarmActiveWhenEngineRunning = false;
+        public bool MaxAlarmActiveWhenEngineRunning
+        {
+            get => maxAlarmActiveWhenEngineRunning;
+            set => maxAlarmActiveWhenEngineRunning = value;
+        }
+
+
+        [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+        private bool minAlarmEnabled = false;
+        public bool MinAlarmEnabled
+        {
+            get
+            {
+                return minAlarmEnabled;
+            }
+            set
+            {
+                if (minAlarmEnabled == value)
+                    return;
+                minAlarmEnabled = value;
+                SendPropertyChanged(nameof(MinAlarmEnabled));
+            }
+        }
+
+        [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+        private float minAlarmSetpoint;
+        public float MinAlarmSetpoint
+        {
+            get
+            {
+                return minAlarmSetpoint;
+            }
+            set
+            {
+                if (value == minAlarmSetpoint)
+                    return;
+                minAlarmSetpoint = value;
+                SendPropertyChanged(nameof(MinAlarmSetpoint));
+            }
+        }
+
+        [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+        private bool maxAlarmEnabled = false;
+        public bool MaxAlarmEnabled
+        {
+            get
+            {
+                return maxAlarmEnabled;
+            }
+            set
+            {
+                if (maxAlarmEnabled == value)
+                    return;
+                maxAlarmEnabled = value;
+                SendPropertyChanged(nameof(MaxAlarmEnabled));
+            }
+        }
+
+        [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+        private float maxAlarmSetpoint = 100;
+        public float MaxAlarmSetpoint
+        {
+            get
+            {
+                return maxAlarmSetpoint;
+            }
+            set
+            {
+                if (value == maxAlarmSetpoint)
+                    return;
+                maxAlarmSetpoint = value;
+                SendPropertyChanged(nameof(MaxAlarmSetpoint));
+            }
+        }
+
+        public float Hysteresis => 0.01f;
+        public int OnDelaySec => 5;
+
+        [JsonIgnore]
+        public TimeSpan OnDelaySpan => new(0, 0, OnDelaySec);
+
+        private void SendPropertyChanged(string name)
+        {
+            if (propertyChanged is null)
+                return;
+            propertyChanged(this, new PropertyChangedEventArgs(name));
+        }
+    }
+}

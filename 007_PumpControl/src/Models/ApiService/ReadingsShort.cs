@@ -1,0 +1,7 @@
+namespace PumpControl.Models.ApiService
+{
+    public class ReadingsShort : ReadingsBase
+    {
+        public List<SampleShort> Samples { get; set; } = new List<SampleShort>();
+    }
+}
