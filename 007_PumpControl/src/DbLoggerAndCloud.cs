@@ -552,10 +552,10 @@ namespace PumpControl
 		}
 
 		/// <summary>
-		/// The outer loop keeps trying to start an export until the service reports StartSucceed or
+		/// The outer loop keeps trying to start an export until the service reports Completed or
 		/// the token is cancelled. The inner loop polls the state once a second. While the state
-		/// stays NotStarted, the export counts as running: Exporting without warnings, Warning with
-		/// them. StartSucceed ends both loops. Any other state sets Error and ends the inner loop,
+		/// stays Exporting, the export counts as running: Exporting without warnings, Warning with
+		/// them. Completed ends both loops. Any other state sets Error and ends the inner loop,
 		/// so the outer loop starts a new export after one second.
 		/// </summary>
 		private async Task ExportDataToCloud(string jobName, CancellationToken cancellationToken)
@@ -567,10 +567,10 @@ namespace PumpControl
 			Data.CloudOJP = "";
 			Data.CloudOJPLink = "";
 
-			// Seeded with NotStarted so the outer loop runs at least once unless the token is
+			// Seeded with Exporting so the outer loop runs at least once unless the token is
 			// already cancelled.
-			ShortResponse response = new() { ExportState = CloudServiceClient.Enums.ExportStates.NotStarted };
-			while (response.ExportState != CloudServiceClient.Enums.ExportStates.StartSucceed && !cancellationToken.IsCancellationRequested)
+			ShortResponse response = new() { ExportState = CloudServiceClient.Enums.ExportStates.Exporting };
+			while (response.ExportState != CloudServiceClient.Enums.ExportStates.Completed && !cancellationToken.IsCancellationRequested)
 			{
 				if (CloudExport.Data.InternetConnection)
 				{
@@ -580,7 +580,7 @@ namespace PumpControl
 					// Example: polls with {A}, {A,B}, {B}, {A} log A, then B, nothing, then A
 					// again.
 					List<string> previousWarnings = new();
-					while (response.ExportState == CloudServiceClient.Enums.ExportStates.NotStarted
+					while (response.ExportState == CloudServiceClient.Enums.ExportStates.Exporting
 					&& !cancellationToken.IsCancellationRequested)
 					{
 						await Helper.Delay(TimeSpan.FromSeconds(1), cancellationToken);
@@ -591,7 +591,7 @@ namespace PumpControl
 						response = await CloudExport.GetExportState(jobName, DB.Job!.StartDateTime, DB.Job.LastRecordTime, DB.Job.PreviousRecordTime,
 							DB.DateTimeNow(), 30);
 
-						if (response.ExportState == CloudServiceClient.Enums.ExportStates.NotStarted)
+						if (response.ExportState == CloudServiceClient.Enums.ExportStates.Exporting)
 						{
 							Data.CloudOJP = response.OneJobPassword;
 							Data.CloudOJPLink = response.OneJobPasswordLink;
@@ -623,7 +623,7 @@ namespace PumpControl
 							}
 							previousWarnings = response.Warnings;
 						}
-						else if (response.ExportState == CloudServiceClient.Enums.ExportStates.StartSucceed)
+						else if (response.ExportState == CloudServiceClient.Enums.ExportStates.Completed)
 						{
 							Data.CloudExportState = DbLoggerAndCloudData.CloudStates.Idle;
 						}
@@ -892,20 +892,20 @@ namespace PumpControl
 		{
 			Debug.WriteLine(Readings.CommonMessageTable[053] + jobName);
 			logger.Info(Readings.CommonMessageTable[053] + jobName);
-			ShortResponse response = new() { ExportState = CloudServiceClient.Enums.ExportStates.NotStarted };
-			while (response.ExportState != CloudServiceClient.Enums.ExportStates.StartSucceed && !cancellationToken.IsCancellationRequested)
+			ShortResponse response = new() { ExportState = CloudServiceClient.Enums.ExportStates.Exporting };
+			while (response.ExportState != CloudServiceClient.Enums.ExportStates.Completed && !cancellationToken.IsCancellationRequested)
 			{
 				if (CloudExport2.Data.InternetConnection)
 				{
 					response = await CloudExport2.StartExportAsync(jobName);
 					List<string> previousWarnings = new();
-					while (response.ExportState == CloudServiceClient.Enums.ExportStates.NotStarted
+					while (response.ExportState == CloudServiceClient.Enums.ExportStates.Exporting
 						&& !cancellationToken.IsCancellationRequested)
 					{
 						await Helper.Delay(TimeSpan.FromSeconds(1), cancellationToken);
 						response = await CloudExport2.GetExportState(jobName, DB2.Job!.StartDateTime, DB2.Job.LastRecordTime, DB2.Job.PreviousRecordTime,
 								DB2.DateTimeNow(), 30);
-						if (response.ExportState == CloudServiceClient.Enums.ExportStates.NotStarted)
+						if (response.ExportState == CloudServiceClient.Enums.ExportStates.Exporting)
 						{
 							if (CloudExport.Data.InternetConnection)
 							{
@@ -934,7 +934,7 @@ namespace PumpControl
 							}
 							previousWarnings = response.Warnings;
 						}
-						else if (response.ExportState == CloudServiceClient.Enums.ExportStates.StartSucceed)
+						else if (response.ExportState == CloudServiceClient.Enums.ExportStates.Completed)
 						{
 							Data.CloudExportState2 = DbLoggerAndCloudData.CloudStates.Idle;
 						}

@@ -1,0 +1,7 @@
+namespace CloudServiceClient.Serializable
+{
+    public class ExportError
+    {
+        public string ErrorMessage { get; set; }
+    }
+}
