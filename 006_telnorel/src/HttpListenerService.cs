@@ -11,6 +11,7 @@ public class HttpListenerService
     public event EventHandler<HttpDataReceivedEventArgs>? DataReceived;
     private IHost _host = null!;
     private static readonly Logger logger = LogManager.GetCurrentClassLogger();
+    public int Port { get; set; } = 8080;
     public async Task<bool> StartAsync()
     {
         try
@@ -21,7 +22,7 @@ public class HttpListenerService
             // Enable HTTP APIs
             builder.WebHost.ConfigureKestrel(options =>
             {
-                options.ListenAnyIP(8080);
+                options.ListenAnyIP(Port);
             });
 
             var app = builder.Build();
@@ -35,6 +36,7 @@ public class HttpListenerService
             _host = app;
 
             await app.StartAsync();
+            Port = new Uri(app.Urls.First()).Port;
 
             return true;
         }

@@ -19,11 +19,11 @@ public class MelvariaHttpClient
 
     private static readonly Logger logger = LogManager.GetCurrentClassLogger();
     public int MessageId { get; private set; } = 0;
-    public MelvariaHttpClient(string host)
+    public MelvariaHttpClient(string host, int port = 3000)
     {
         _client = new HttpClient
         {
-            BaseAddress = new Uri($"http://{host}:3000/"),
+            BaseAddress = new Uri($"http://{host}:{port}/"),
             Timeout = TimeSpan.FromSeconds(3)
         };
     }
@@ -78,7 +78,7 @@ public class MelvariaHttpClient
         if (command.ExpectingResponse)
         {
             //wait until we have answer
-            var mId = MessageId;
+            var mId = command.MessageId;
             await Task.Delay(10);
 
             for (int i=0;i< 10;i++)

@@ -39,7 +39,7 @@ namespace telnorel
             PumpId = pumpId;
             Ip = ip;
             Settings = new PumpSettings(this);
-            HttpClient = new MelvariaHttpClient(ip);
+            HttpClient = new MelvariaHttpClient(ip, telnoRel.PumpPort);
             this.telnoRel = telnoRel;
             telnoRel.PumpUpdated += TelnoRel_PumpUpdated;
             if (string.IsNullOrEmpty(settingsFolder) || !Directory.Exists(settingsFolder))

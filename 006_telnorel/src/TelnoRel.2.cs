@@ -20,7 +20,17 @@ namespace telnorel
         public TelnoRel(string settingsFolder)
         {
             this.settingsFolder = settingsFolder;
+            var path = System.IO.Path.Combine(settingsFolder ?? "", "MelvariaSettings.json");
+            try
+            {
+                var settings = System.IO.File.Exists(path) ? System.Text.Json.JsonSerializer.Deserialize<MelvariaSettings>(System.IO.File.ReadAllText(path)) : null;
+                if (settings != null) (ListenPort, PumpPort) = (settings.ListenPort, settings.PumpPort);
+            }
+            catch (Exception) { }
         }
+        /// <summary>Port the listener takes (the one it got once started) and port of the pumps' HTTP API; from MelvariaSettings.json.</summary>
+        public int ListenPort { get; set; } = 8080;
+        public int PumpPort { get; set; } = 3000;
         public bool IsStarted { get; set; } = false;
         public async Task<bool> StartAsync()
         {
@@ -30,8 +40,11 @@ namespace telnorel
             }
             IsStarted = true;
             _httpListenerService.DataReceived += OnDataReceived;
-
-            return await _httpListenerService.StartAsync();
+            _httpListenerService.Port = ListenPort;
+            var started = await _httpListenerService.StartAsync();
+            ListenPort = _httpListenerService.Port;
+            if (started) lock (global::TelnoRel.MelvariaApi.Listeners) global::TelnoRel.MelvariaApi.Listeners.Add(this);
+            return started;
         }
 
         public async Task StopAsync()
@@ -39,6 +52,7 @@ namespace telnorel
             if (!IsStarted) return;
             _httpListenerService.DataReceived -= OnDataReceived;
             await _httpListenerService.StopAsync();
+            lock (global::TelnoRel.MelvariaApi.Listeners) global::TelnoRel.MelvariaApi.Listeners.Remove(this);
             _pumpNames.Clear();
             Pumps.Clear();
             IsStarted = false;
