@@ -368,7 +368,7 @@ namespace PrimeWrapper
                 // Create local controller instance
                 var newPump = new SinglePumpController(
                     name, ipCom, protocol, portBaud, minBytes, rxType,
-                    queryString, trailerNumber, termString, mode, begString);
+                    queryString, trailerNumber, termString, mode, begString, mqttIP: _ip, mqttPort: _port);
 
                 lock (_pumpersLock) {
                     pumpers.Add(newPump);
@@ -503,7 +503,7 @@ namespace PrimeWrapper
                 if (pump == null)
                     return ControlResult.InvalidParameter;
 
-                pump.SendDeviceCommand(command, channel, "", value, parameters);
+                pump.SendDeviceCommand(command, channel, "", value, parameters, "");
                 return ControlResult.Success;
             }
             catch (Exception ex)

@@ -20,7 +20,6 @@ using System.Threading.Tasks;
 using System.Timers;
 using LogicProgram;
 using MQTTnet;
-using MQTTnet.Client;
 using MQTTnet.Protocol;
 using NLog;
 using PrimeComm;
@@ -480,8 +479,12 @@ public class SinglePumpController : IDisposable
     /// refresh needs a separate StartConfigurationPolling call.
     /// </summary>
     public SinglePumpController(string name, string ipCom, string protocol, int portBaud, 
-            int minBytes, string rxType, string queryString, string trailerNumber, string termString, string mode, string begString, int logicXMLRefreshInterval = 15000)
+            int minBytes, string rxType, string queryString, string trailerNumber, string termString, string mode, string begString, int logicXMLRefreshInterval = 15000,
+            string mqttIP = "127.0.0.1", int mqttPort = 1884)
     {
+        // The broker the unit server runs, as given to the ProtocolController.
+        this.mqttIP = mqttIP;
+        this.mqttPort = mqttPort;
         _name = name ?? throw new ArgumentNullException(nameof(name));
         _ipCom = ipCom ?? throw new ArgumentNullException(nameof(ipCom));
         _protocol = protocol ?? throw new ArgumentNullException(nameof(protocol));
@@ -570,7 +573,7 @@ public class SinglePumpController : IDisposable
         // attached twice across reconnects.
         if (_client == null)
         {
-            var factory = new MqttFactory();
+            var factory = new MqttClientFactory();
             _client = factory.CreateMqttClient();
             _options = new MqttClientOptionsBuilder()
                 .WithTcpServer(mqttIP, mqttPort, AddressFamily.Unspecified)

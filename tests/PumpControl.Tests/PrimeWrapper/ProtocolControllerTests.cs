@@ -1,0 +1,125 @@
+using System.Net;
+using System.Net.Sockets;
+using PrimeWrapper;
+using Xunit;
+
+namespace PumpControl.Tests.Prime
+{
+    /// <summary>
+    /// Runs the wrapper against the unit-server stand-in on a free loopback port, as 007 joins it:
+    /// the server and client are started, then units are added off the calling thread.
+    /// </summary>
+    public class ProtocolControllerTests : IAsyncLifetime
+    {
+        private ProtocolController controller;
+
+        public async Task InitializeAsync()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            controller = new ProtocolController("127.0.0.1", port, $"{{\"Address\":\"127.0.0.1\",\"Port\":{port}}}");
+            Assert.True(await controller.StartServerAsync());
+            Assert.True(await controller.StartClientAsync());
+        }
+
+        public async Task DisposeAsync()
+        {
+            await controller.StopServerAsync();
+            controller.Dispose();
+        }
+
+        private Task<string> AddPump(string name) => Task.Run(() => controller.AddDeviceToServerAsync(name, "127.0.0.1"));
+
+        private static async Task<EquipmentData> WaitForData(SinglePumpController pump, Func<EquipmentData, bool> until)
+        {
+            for (int i = 0; i < 50; i++)
+            {
+                var data = pump.GetLatestData();
+                if (data != null && until(data)) return data;
+                await Task.Delay(100);
+            }
+            throw new TimeoutException("no matching live data");
+        }
+
+        [Fact]
+        public void ServerAndClientStart()
+        {
+            Assert.True(controller.IsServerStarted);
+            Assert.True(controller.IsClientConnected);
+        }
+
+        [Fact]
+        public async Task UnitsAreAddedLookedUpAndRemoved()
+        {
+            string added = null;
+            controller.PumpIsAdded += (_, name) => added = name;
+
+            Assert.Equal("Pump1", await AddPump("Pump1"));
+            Assert.Equal("Pump1", added);
+            var pump = controller.GetSinglePumpControllerByName("Pump1");
+            Assert.True(pump.IsConnected);
+            Assert.Same(pump, controller.GetSinglePumpController("127.0.0.1:8"));
+            Assert.True(controller.IsDeviceConnected("Pump1"));
+            Assert.Equal("Pump1", await AddPump("Pump1"));
+            Assert.Equal(1, controller.ConnectedPumpCount);
+
+            Assert.True(await controller.RemoveDeviceFromServerAsync("Pump1"));
+            Assert.Null(controller.GetSinglePumpControllerByName("Pump1"));
+            Assert.False(await controller.RemoveDeviceFromServerAsync("Pump1"));
+        }
+
+        [Fact]
+        public async Task AddingWithoutClientFails()
+        {
+            await controller.StopClientAsync();
+            Assert.Equal("failed", await AddPump("Pump1"));
+            Assert.Equal(0, controller.ConnectedPumpCount);
+        }
+
+        [Fact]
+        public async Task LiveDataReachesEquipmentData()
+        {
+            var anyData = new TaskCompletionSource<EquipmentData>();
+            controller.AnyPumpDataReceived += (_, d) => anyData.TrySetResult(d);
+            await AddPump("Pump2");
+            var pump = controller.GetSinglePumpControllerByName("Pump2");
+
+            var data = await WaitForData(pump, d => d.HasSensor("Diagnostics rssEngine"));
+            Assert.Equal("Pump2", data.Device);
+            Assert.Equal(0f, data.GetSensorValue<float>("Diagnostics rssEngine"));
+            Assert.Equal("rpm", data.GetSensorUnit("Diagnostics rssEngine"));
+            Assert.Equal("Pump2", (await anyData.Task.WaitAsync(TimeSpan.FromSeconds(5))).Device);
+        }
+
+        [Fact]
+        public async Task OperatorCommandsReachTheUnit()
+        {
+            await AddPump("Pump3");
+            var pump = controller.GetSinglePumpControllerByName("Pump3");
+
+            await Task.Run(() =>
+            {
+                Assert.True(pump.ToggleIgnition(true));
+                Assert.True(pump.SetStart(true));
+                Assert.True(pump.SetERPMBySpecificRPM(1400));
+                Assert.True(pump.ShiftToSpecificGear(3));
+                Assert.True(pump.SetOvertripSetpoint(5000, false));
+                Assert.True(pump.SetDiameter(4.5));
+                Assert.True(pump.SetFan(50));
+                Assert.Equal(ControlResult.Success, controller.SendCommandToDevice("Pump3", "E_RPM", 0, 100));
+                Assert.Equal(ControlResult.InvalidParameter, controller.SendCommandToDevice("Pump9", "E_RPM", 0, 100));
+            });
+
+            var data = await WaitForData(pump, d => d.GetSensorValue<float>("Diagnostics rssEngine") == 1500f);
+            Assert.Equal(1500f, data.GetSensorValue<float>("Diagnostics rssEngine"));
+            Assert.Equal(3, data.GetSensorValue<int>("Diagnostics gear"));
+            Assert.Equal(5000f, data.GetSensorValue<float>("Diagnostics chargePumpPressure"));
+            Assert.True(data.GetSensorValue<bool>("Diagnostics overTripAlrm"));
+            Assert.Equal(4.5f, data.GetSensorValue<float>("Set_Diam"));
+            Assert.Equal(50f, data.GetSensorValue<float>("Fan"));
+            Assert.Throws<ArgumentOutOfRangeException>(() => pump.ShiftToSpecificGear(10));
+        }
+    }
+}
