@@ -11,7 +11,7 @@ namespace CloudServiceClient
 
 		protected ApiClient(string baseAddress)
 		{
-			client = new HttpClient { BaseAddress = new Uri(baseAddress) };
+			client = new HttpClient { BaseAddress = string.IsNullOrEmpty(baseAddress) ? null : new Uri(baseAddress) };
 		}
 
 		protected async Task<T> Get<T>(string path)

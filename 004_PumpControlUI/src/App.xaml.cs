@@ -11,16 +11,20 @@ namespace PumpControl_UI
     {
         protected override void OnStartup(StartupEventArgs e)
         {
+            // A second instance ends here, before its main window is made
+            if (System.Diagnostics.Process.GetProcessesByName(System.Diagnostics.Process.GetCurrentProcess().ProcessName).Length > 1)
+            {
+                MessageBox.Show(Helper.TryFindTranslation("CannotStartMoreMPCInstances"), Helper.TryFindTranslation("Error"));
+                StartupUri = null;
+                Shutdown();
+                return;
+            }
+
             // Settings laden
             var result=ApplicationSettings.Read();
             // Language einstellen
             if (result != null)
                 Localization.SetLanguage(result.Language);
-
-            // Mono Modus beim 1. Start
-            if (!File.Exists(ApplicationSettings.DataFolder + "SPC2000_GUI_CL_settings.json"))
-                Settings.MonoMode = true;
-
 
             base.OnStartup(e);
         }

@@ -5,7 +5,6 @@ using System.Windows;
 using PumpControl;
 using PumpControl.Models;
 using PumpControl_UI.Views;
-using Settings = PumpControl.Settings;
 
 namespace PumpControl_UI
 {
@@ -13,151 +12,55 @@ namespace PumpControl_UI
     {
 
         /// <summary>
-        /// Saves the window sizes and position from main window and it's childs to a json file with the help of PumpControl.Settings.SaveSettings
+        /// Saves the window sizes and positions of the main window and its childs into the pump settings and writes them to the settings file
         /// </summary>
         /// <param name="mpc">Multi pump control</param>
         public static void SaveSettings(MultiPumpControl mpc)
         {
-            //=========================
-            // Allgemein
-            //=========================
-            Settings.MonoMode = mpc.MonoMode;
-
-            //=========================
-            // Status Page
-            //=========================
-            Settings.StatusPage_ShowChart1 = mpc.StatusPage.ShowChart1;
-            Settings.StatusPage_ShowChart2 = mpc.StatusPage.ShowChart2;
-
-            //================
-            // Chart 1
-            //================
-            Settings.Chart1_Channel1_Red = mpc.StatusPage.pumpControlChart1.Channel1_Red;
-            Settings.Chart1_Channel1_Green = mpc.StatusPage.pumpControlChart1.Channel1_Green;
-            Settings.Chart1_Channel1_Blue = mpc.StatusPage.pumpControlChart1.Channel1_Blue;
-
-            Settings.Chart1_Channel2_Red = mpc.StatusPage.pumpControlChart1.Channel2_Red;
-            Settings.Chart1_Channel2_Green = mpc.StatusPage.pumpControlChart1.Channel2_Green;
-            Settings.Chart1_Channel2_Blue = mpc.StatusPage.pumpControlChart1.Channel2_Blue;
-
-            Settings.Chart1_AutoScale = mpc.StatusPage.pumpControlChart1.AutoScale;
-
-            //================
-            // Chart 2
-            //================
-            Settings.Chart2_Channel1_Red = mpc.StatusPage.pumpControlChart2.Channel1_Red;
-            Settings.Chart2_Channel1_Green = mpc.StatusPage.pumpControlChart2.Channel1_Green;
-            Settings.Chart2_Channel1_Blue = mpc.StatusPage.pumpControlChart2.Channel1_Blue;
-
-            Settings.Chart2_Channel2_Red = mpc.StatusPage.pumpControlChart2.Channel2_Red;
-            Settings.Chart2_Channel2_Green = mpc.StatusPage.pumpControlChart2.Channel2_Green;
-            Settings.Chart2_Channel2_Blue = mpc.StatusPage.pumpControlChart2.Channel2_Blue;
-
-            Settings.Chart2_AutoScale = mpc.StatusPage.pumpControlChart2.AutoScale;
-
+            if (mpc == null) return;
 
             //=====================================
-            // Main Window
+            // Main Window and Sub Windows
             //=====================================
-            Settings.MainWindow = GetWindowSizeAndPosition(Application.Current.MainWindow);
-
-            //=====================================
-            // Sub Windows
-            //=====================================
+            CopyWindowSizeAndPosition(Application.Current.MainWindow, mpc.Settings.GetWindowSettings(0));
             GetWindowsByType(out List<MainWindow2> subMainWindows);
             foreach (MainWindow2 subMainWindow in subMainWindows)
-            {
-                switch(subMainWindow.WindowIndex)
-                {
-                    case 1:
-                        Settings.MainWindow_Sub1 = GetWindowSizeAndPosition(subMainWindow);
-                        break;
-                    case 2:
-                        Settings.MainWindow_Sub2 = GetWindowSizeAndPosition(subMainWindow);
-                        break;
-                    case 3:
-                        Settings.MainWindow_Sub3 = GetWindowSizeAndPosition(subMainWindow);
-                        break;
-                }
-            }
+                CopyWindowSizeAndPosition(subMainWindow, mpc.Settings.GetWindowSettings(subMainWindow.WindowIndex));
 
             //====================================
-            // Diagnostic Window
+            // Diagnostic Windows
             //====================================
+            mpc.Settings.DiagnosticWindows.Clear();
             GetWindowsByType(out List<DiagnosticWindow> diagnosticWindows);
             foreach (DiagnosticWindow diagnosticWindow in diagnosticWindows)
-            {
-                switch (GetWindowIndex(diagnosticWindow))
-                {
-                    case 1:
-                        Settings.DiagnosticWindow_Sub1 = GetWindowSizeAndPosition(diagnosticWindow);
-                        break;
-                    case 2:
-                        Settings.DiagnosticWindow_Sub2 = GetWindowSizeAndPosition(diagnosticWindow);
-                        break;
-                    case 3:
-                        Settings.DiagnosticWindow_Sub3 = GetWindowSizeAndPosition(diagnosticWindow);
-                        break;
-                    default:
-                        Settings.DiagnosticWindow = GetWindowSizeAndPosition(diagnosticWindow);
-                        break;
-                }
-            } 
-                        
+                mpc.Settings.DiagnosticWindows.Add(GetWindowSizeAndPosition(diagnosticWindow));
+
             //========================================
             // PumpControl Windows
-            //========================================      
-            List<SinglePumpControlWindow> singlePumpControlWindows = GetSinglePumpControlWindows();
-
-            var pumpControlWindow = GetWindowByName("PumpControlWindow") as CPumpControlWindow;
-            if (pumpControlWindow != null)
+            //========================================
+            mpc.Settings.SinglePumpWindows.Clear();
+            foreach (SinglePumpControlWindow singlePumpControlWindow in GetSinglePumpControlWindows())
             {
-                Settings.PumpControlWindow = GetWindowSizeAndPosition(pumpControlWindow);
-            }
-            else if(mpc.MonoMode)
-            {
-                // Remember size and position in next start
-                // If mono mode is enabled
-                if (mpc.NumberOfDevicesOpened == 1 && singlePumpControlWindows.Count == 1)
-                {
-                    // If currently only one device (extended device) is opened and a PumpControl window exists
-                    Settings.SinglePumpControlWindow = GetWindowSizeAndPosition(singlePumpControlWindows[0]);
-                }
-                else if (Settings.SinglePumpControlWindow != null && singlePumpControlWindows.Count == 0)
-                {
-                    // If PumpControl window doesn't exist anymore and data is not deleted we don't want to delete the data.
-                    // We don't want to delete the window sizes and position, because the user could open a single device window by accident
-                    // and we want to remember the window position.
-                }
-                else
-                {
-                    Settings.SinglePumpControlWindow = null;
-                }                          
-            }
-
-            foreach (SinglePumpControlWindow singlePumpControlWindow in singlePumpControlWindows)
-            {
-                switch(singlePumpControlWindow.DeviceIndex)
-                {
-                    case 0:
-                        Settings.SinglePumpControlWindow = GetWindowSizeAndPosition(singlePumpControlWindow);
-                        break;
-                    case 1:
-                        Settings.SinglePumpControlWindow_Sub1 = GetWindowSizeAndPosition(singlePumpControlWindow);
-                        break;
-                    case 2:
-                        Settings.SinglePumpControlWindow_Sub2 = GetWindowSizeAndPosition(singlePumpControlWindow);
-                        break;
-                    case 3:
-                        Settings.SinglePumpControlWindow_Sub3 = GetWindowSizeAndPosition(singlePumpControlWindow);
-                        break;
-                }
+                WindowSettings windowSettings = GetWindowSizeAndPosition(singlePumpControlWindow);
+                windowSettings.DeviceIndex = singlePumpControlWindow.DeviceIndex;
+                mpc.Settings.SinglePumpWindows.Add(windowSettings);
             }
 
             //=========================
             // Save Settings to file
             //=========================
-            Settings.SaveSettings();
+            mpc.SaveSettings();
+        }
+
+        static void CopyWindowSizeAndPosition(Window window, WindowSettings windowSettings)
+        {
+            if (window == null) return;
+            WindowSettings current = GetWindowSizeAndPosition(window);
+            windowSettings.WindowWidth = current.WindowWidth;
+            windowSettings.WindowHeight = current.WindowHeight;
+            windowSettings.WindowLeft = current.WindowLeft;
+            windowSettings.WindowTop = current.WindowTop;
+            windowSettings.WindowMaximized = current.WindowMaximized;
         }
 
         /// <summary>
@@ -167,10 +70,11 @@ namespace PumpControl_UI
         {
             return new WindowSettings
             {
-                Width = window.Width,
-                Height = window.Height,
-                Left = window.Left,
-                Top = window.Top
+                WindowWidth = window.Width,
+                WindowHeight = window.Height,
+                WindowLeft = window.Left,
+                WindowTop = window.Top,
+                WindowMaximized = window.WindowState == WindowState.Maximized
             };
         }
 
@@ -179,42 +83,54 @@ namespace PumpControl_UI
         /// </summary>
         /// <param name="window">Window, that will be set size and position.</param>
         /// <param name="windowSettings">Object that includes size and position of window.</param>
-        public static void SetWindowSizeAndPosition(Window window, WindowSettings windowSettings)
+        /// <param name="fullScreen">Window fills the screen without frame.</param>
+        public static void SetWindowSizeAndPosition(Window window, WindowSettings windowSettings, bool fullScreen)
         {
             // Cancel method execution if window settings was not found in the file
             if (windowSettings == null)
                 return;
 
-            window.Width = windowSettings.Width;
-            window.Height = windowSettings.Height;
+            window.WindowStyle = fullScreen ? WindowStyle.None : WindowStyle.SingleBorderWindow;
+            window.WindowState = fullScreen || windowSettings.WindowMaximized ? WindowState.Maximized : WindowState.Normal;
+
+            // A window never saved has no size yet
+            if (windowSettings.WindowWidth <= 0 || windowSettings.WindowHeight <= 0)
+                return;
+
+            window.Width = windowSettings.WindowWidth;
+            window.Height = windowSettings.WindowHeight;
 
             // Test if window is not outside the screen. If window is outside the screen, window get's opened inside the screen.
             // This can happen if window was opened on second screen but the second screen is now not available anymore or is at differnt position.
-            if (windowSettings.Left < 0)
-                windowSettings.Left = 0;
+            if (windowSettings.WindowLeft < 0)
+                windowSettings.WindowLeft = 0;
 
-            double left=Settings.GetVirtualScreenWidth();
+            double left=SystemParameters.VirtualScreenWidth;
 
-            if (windowSettings.Left + window.Width > left && window.Width < left)
-                windowSettings.Left = left - window.Width;
+            if (windowSettings.WindowLeft + window.Width > left && window.Width < left)
+                windowSettings.WindowLeft = left - window.Width;
 
-            double top=Settings.GetVirtualScreenHeight();
+            double top=SystemParameters.VirtualScreenHeight;
 
-            if (windowSettings.Top < 0)
-                windowSettings.Top = 0;
+            if (windowSettings.WindowTop < 0)
+                windowSettings.WindowTop = 0;
 
-            if (windowSettings.Top + window.Height > top && window.Height < top)
-                windowSettings.Top = top - window.Height;
+            if (windowSettings.WindowTop + window.Height > top && window.Height < top)
+                windowSettings.WindowTop = top - window.Height;
 
 
 
-            window.Left = windowSettings.Left;
-            window.Top = windowSettings.Top;
+            window.Left = windowSettings.WindowLeft;
+            window.Top = windowSettings.WindowTop;
         }
 
 
         public static int GetWindowIndex(object sender)
         {
+            // A control counts for the window that holds it
+            if (sender is DependencyObject dependencyObject && sender is not Window)
+                sender = Window.GetWindow(dependencyObject);
+
             // Get main window index of specific device or general index below zero.
             if (sender is DiagnosticWindow)
                 return -1;
@@ -285,11 +201,11 @@ namespace PumpControl_UI
         /// </summary>
         public static bool CheckIfDeviceOpenedInExtendedView(Device device, out Window window)
         {
-            foreach(Device extDevice in Settings.MultiPumpControl.GetExtendedDevices())
+            foreach(SinglePumpControlWindow extWindow in GetSinglePumpControlWindows())
             {
-                if (device.Address == extDevice.Address)
+                if (device == extWindow.Device)
                 {
-                    window = GetWindowByName(extDevice.WindowName);
+                    window = extWindow;
                     return true;
                 }
             }
@@ -308,13 +224,39 @@ namespace PumpControl_UI
             if (string.IsNullOrEmpty(resourceName)) return "";
 
             //Sets up string for name that will search in resources along with needed substrings.
-            string res = "PumpControl_UI" + resourceName.Replace('-', '_');
+            string res = resourceName;
             string inStr = Application.Current.TryFindResource(res) as string;
 
             if (inStr != null)
                 return inStr;
             else
                 return resourceName;
+        }
+
+        /// <summary>
+        /// Asks for the UI password (application settings) and tells if the right one was entered.
+        /// </summary>
+        public static bool CheckUIPassword(Window owner)
+        {
+            EnterPassword enterPassword = new EnterPassword();
+            enterPassword.Owner = owner;
+            return enterPassword.ShowWindow() == ApplicationSettings.Read().Password;
+        }
+
+        /// <summary>
+        /// Enum members as Key (value) and Description (translated) items for a combo box.
+        /// </summary>
+        public static IEnumerable<DataConverters.EnumConverters.EnumItem<T>> GetDescriptionList<T>() where T : Enum
+        {
+            return DataConverters.EnumConverters.GetEnumValuesWithDescription<T>();
+        }
+
+        /// <summary>
+        /// Height of a pump field or group control bar: automatic, from its content.
+        /// </summary>
+        public static double GetItemHeight(MultiPumpControl mpc, bool externalWindow)
+        {
+            return double.NaN;
         }
     }
 }

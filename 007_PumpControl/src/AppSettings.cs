@@ -1,7 +1,6 @@
 using System.Diagnostics;
 using System.Text.Json.Serialization;
 using Microsoft.Data.SqlClient;
-using PumpControl.Api;
 
 namespace PumpControl;
 
@@ -17,7 +16,7 @@ public class AppSettings
     private bool _licenseIdFromPrimeCare = false;
 
     [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-    private string _connectionString = "abc1";
+    private string _connectionString = "Host=127.0.0.1;Port=5432;Database=pumpcontrol;Username=pumpcontrol;Password=pumpcontrol";
 
     [DebuggerBrowsable(DebuggerBrowsableState.Never)]
     private string _cloudApiBaseAddress = "";
@@ -27,6 +26,12 @@ public class AppSettings
 
     [DebuggerBrowsable(DebuggerBrowsableState.Never)]
     private int _apiServicePort = 38300;
+
+    [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+    private string _limeServerAddress = "127.0.0.1";
+
+    [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+    private int _limeServerPort = 1884;
 
     public string Language
     {
@@ -83,5 +88,20 @@ public class AppSettings
     {
         get => _apiServicePort;
         set => _apiServicePort = value;
+    }
+
+    /// <summary>
+    /// Address and port of the Lime unit server (the MQTT broker the program starts on this machine).
+    /// </summary>
+    public string LimeServerAddress
+    {
+        get => _limeServerAddress;
+        set => _limeServerAddress = value;
+    }
+
+    public int LimeServerPort
+    {
+        get => _limeServerPort;
+        set => _limeServerPort = value;
     }
 }

@@ -52,6 +52,7 @@ public class ApplicationSettings
         try
         {
             var fileName = Path.Combine(DataFolder, "appsettings.json");
+            Directory.CreateDirectory(DataFolder);
             var jsonString = JsonSerializer.Serialize(settings);
             File.WriteAllText(fileName, jsonString);
 

@@ -96,6 +96,7 @@ namespace PumpControl
                         return;
                     }
                 }
+                else CreateStreamWriter();
 
                 // Start timer
                 _timer = new System.Timers.Timer

@@ -5,7 +5,7 @@ using System.Diagnostics;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
-using static Helper;
+using static PumpControl.Helper;
 using static PumpControl.Models.DataStreamSettings;
 using static PumpControl.Models.DiagMessageModel;
 

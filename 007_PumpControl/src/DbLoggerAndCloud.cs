@@ -241,6 +241,7 @@ namespace PumpControl
 		/// </summary>
 		private void CloudExport_InternetConnectionStateChange_Event()
 		{
+			CloudExport2.Data.InternetConnection = CloudExport.Data.InternetConnection;
 			if (CloudExport.Data.InternetConnection)
 			{
 				logger.Info(Readings.CommonMessageTable[012]);
@@ -575,6 +576,11 @@ namespace PumpControl
 				if (CloudExport.Data.InternetConnection)
 				{
 					response = await CloudExport.StartExportAsync(jobName);
+					if (response.ExportState == CloudServiceClient.Enums.ExportStates.Error)
+					{
+						Data.CloudExportState = DbLoggerAndCloudData.CloudStates.Error;
+						multiPumpControl.LogMsg(Readings.CommonMessageTable[040], DiagMessageModel.MessageSources.CloudExport, DiagMessageModel.MessageType.Error, true);
+					}
 					// Reset on each start attempt and then replaced by the last poll's warnings,
 					// so a warning is logged only when it was absent from the poll just before.
 					// Example: polls with {A}, {A,B}, {B}, {A} log A, then B, nothing, then A
@@ -898,6 +904,11 @@ namespace PumpControl
 				if (CloudExport2.Data.InternetConnection)
 				{
 					response = await CloudExport2.StartExportAsync(jobName);
+					if (response.ExportState == CloudServiceClient.Enums.ExportStates.Error)
+					{
+						Data.CloudExportState2 = DbLoggerAndCloudData.CloudStates.Error;
+						multiPumpControl.LogMsg(Readings.CommonMessageTable[060], DiagMessageModel.MessageSources.CloudExport2, DiagMessageModel.MessageType.Error, true);
+					}
 					List<string> previousWarnings = new();
 					while (response.ExportState == CloudServiceClient.Enums.ExportStates.Exporting
 						&& !cancellationToken.IsCancellationRequested)
@@ -907,7 +918,7 @@ namespace PumpControl
 								DB2.DateTimeNow(), 30);
 						if (response.ExportState == CloudServiceClient.Enums.ExportStates.Exporting)
 						{
-							if (CloudExport.Data.InternetConnection)
+							if (CloudExport2.Data.InternetConnection)
 							{
 								if (response.Warnings.Count == 0)
 								{

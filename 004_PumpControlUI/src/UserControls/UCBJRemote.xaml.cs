@@ -7,8 +7,23 @@ namespace PumpControl_UI.UserControls
     /// <summary>
     /// Interaction logic for UCBJRemote.xaml
     /// </summary>
-    public partial class UCBJRemote
+    public partial class UCBJRemote : UserControl
     {
+        public UCBJRemote()
+        {
+            InitializeComponent();
+        }
+
+        private void UserControl_KeyDown(object sender, System.Windows.Input.KeyEventArgs e)
+        {
+            KeyPressed?.Invoke(this, (byte)System.Windows.Input.KeyInterop.VirtualKeyFromKey(e.Key));
+        }
+
+        private void BtnClose_Click(object sender, RoutedEventArgs e)
+        {
+            CloseButtonClick?.Invoke(this);
+        }
+
         public delegate void KeyPressedEvent(object sender, byte key);
         public event KeyPressedEvent KeyPressed;
 

@@ -8,8 +8,16 @@ namespace PumpControl_UI.Views
     /// <summary>
     /// Interaction logic for SinglePumpControlWindow.xaml
     /// </summary>
-    public partial class SinglePumpControlWindow
+    public partial class SinglePumpControlWindow : Window
     {
+        public SinglePumpControlWindow(MultiPumpControl mpc, int deviceIndex)
+        {
+            InitializeComponent();
+            Device = mpc.Devices[deviceIndex];
+            pumpATEX.Tag = deviceIndex;
+            pumpATEX.Children.Add(new UCPumpControlField2(mpc, deviceIndex, 1, true));
+        }
+
         public Device Device { get; set; }
 
         public int DeviceIndex
@@ -17,9 +25,9 @@ namespace PumpControl_UI.Views
             get { return (int)pumpATEX.Tag; }
         }
 
-        public void LoadWindowSizeAndPosition(WindowSettings windowSettings)
+        public void LoadWindowSizeAndPosition(PumpControl.Models.WindowSettings windowSettings)
         {
-            Helper.SetWindowSizeAndPosition(this, windowSettings);
+            Helper.SetWindowSizeAndPosition(this, windowSettings, false);
         }
     }
 }

@@ -3,7 +3,7 @@
  * with descriptions translated through Helper.TryFindTranslation.
  */
 using PumpControl.Autorate;
-using PumpControl.Models.MultiMissileValveControlSettings;
+using static PumpControl.Models.MultiMissileValveControlSettings;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;

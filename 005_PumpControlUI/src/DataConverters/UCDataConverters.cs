@@ -8,7 +8,7 @@
  * reads its input.
  */
 using PumpControl.Models;
-using PumpControl.Models.MultiMissileValveControlSettings;
+using static PumpControl.Models.MultiMissileValveControlSettings;
 using PumpControl_UI.UserControls;
 using System;
 using System.Collections.Generic;
@@ -149,10 +149,10 @@ namespace PumpControl_UI.DataConverters
             {
                 return state switch
                 {
-                    DBStates.NotDefined => UserControls.UCSymbol.Colors.NotInstalled,
-                    DBStates.Repairing => UserControls.UCSymbol.Colors.Gray,
-                    DBStates.Uploading => UserControls.UCSymbol.Colors.Green,
-                    DBStates.Pending => UserControls.UCSymbol.Colors.Yellow,
+                    DBStates.NotInstalled => UserControls.UCSymbol.Colors.NotInstalled,
+                    DBStates.Idle => UserControls.UCSymbol.Colors.Gray,
+                    DBStates.WritingToDB => UserControls.UCSymbol.Colors.Green,
+                    DBStates.Warning => UserControls.UCSymbol.Colors.Yellow,
                     DBStates.Error => UserControls.UCSymbol.Colors.Red,
                     _ => 6
                 };
@@ -161,10 +161,10 @@ namespace PumpControl_UI.DataConverters
             {
                 return cs switch
                 {
-                    CloudStates.NotDefined => UserControls.UCSymbol.Colors.NotInstalled,
-                    CloudStates.Repairing => UserControls.UCSymbol.Colors.Gray,
-                    CloudStates.Uploading => UserControls.UCSymbol.Colors.Green,
-                    CloudStates.Pending => UserControls.UCSymbol.Colors.Yellow,
+                    CloudStates.ServiceNotInstalled => UserControls.UCSymbol.Colors.NotInstalled,
+                    CloudStates.Idle => UserControls.UCSymbol.Colors.Gray,
+                    CloudStates.Exporting => UserControls.UCSymbol.Colors.Green,
+                    CloudStates.Warning => UserControls.UCSymbol.Colors.Yellow,
                     CloudStates.Error => UserControls.UCSymbol.Colors.Red,
                     _ => 6
                 };

@@ -14,10 +14,9 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Threading;
 using PumpControl;
-using PumpControl.Commands.DeviceCommands;
-using PumpControl.Communication;
+using PumpControl.Commands;
+using static PumpControl.Commands.DeviceCommands;
 using PumpControl.Models;
-using PumpControl.Models.DeviceParameters;
 using PumpControl_UI.Views;
 
 namespace PumpControl_UI.UserControls
@@ -212,12 +211,12 @@ namespace PumpControl_UI.UserControls
         /// </summary>
         private void BtnPower_Pressed(object sender, EventArgs e)
         {
-            device?.DeviceCommands.SendCommand(new CommandModel(DeviceCommands.Commands.PowerOn, CommandModes.On));
+            device?.DeviceCommands.SendCommand(new CommandModel(DeviceCommands.Commands.TakeControl, CommandModes.Set));
         }
 
         private void BtnPower_Released(object sender, EventArgs e)
         {
-            device?.DeviceCommands.SendCommand(new CommandModel(DeviceCommands.Commands.PowerOn, CommandModes.Off));
+            device?.DeviceCommands.SendCommand(new CommandModel(DeviceCommands.Commands.TakeControl, CommandModes.Clear));
 
         }
 
@@ -231,7 +230,7 @@ namespace PumpControl_UI.UserControls
             Device device = ((Button)sender).DataContext as Device;
 
             if (device.DeviceData.EStop || MessageBox.Show($"{Environment.NewLine}{Helper.TryFindTranslation("DoYouWantToProcessCommand")}: '{Helper.TryFindTranslation("E_KILL")}'?", Helper.TryFindTranslation("Warning"), MessageBoxButton.YesNo, MessageBoxImage.Warning) == MessageBoxResult.Yes)
-                device?.DeviceCommands.SendCommand(new CommandModel(DeviceCommands.Commands.Stop_0pressure, CommandModes.Reset));
+                device?.DeviceCommands.SendCommand(new CommandModel(DeviceCommands.Commands.EStop, CommandModes.SetAndRelease, 1000));
         }
 
         /// <summary>
@@ -239,12 +238,12 @@ namespace PumpControl_UI.UserControls
         /// </summary>
         private void BtnITREnable_Pressed(object sender, EventArgs e)
         {
-            device?.DeviceCommands.SendCommand(new CommandModel(DeviceCommands.Commands.ITREnable, CommandModes.On));
+            device?.DeviceCommands.SendCommand(new CommandModel(DeviceCommands.Commands.ITRToggle, CommandModes.Set));
         }
 
         private void BtnITREnable_Released(object sender, EventArgs e)
         {
-            device?.DeviceCommands.SendCommand(new CommandModel(DeviceCommands.Commands.ITREnable, CommandModes.Off));
+            device?.DeviceCommands.SendCommand(new CommandModel(DeviceCommands.Commands.ITRToggle, CommandModes.Clear));
 
         }
 
@@ -254,43 +253,43 @@ namespace PumpControl_UI.UserControls
         /// </summary>
         private void BtnGear1_Click(object sender, RoutedEventArgs e)
         {
-            device?.DeviceCommands.SendCommand(new CommandModel(DeviceCommands.Commands.Direct_Gear, (short)1));
+            device?.DeviceCommands.SendCommand(new CommandModel(DeviceCommands.Commands.SetGear, (short)1));
         }
         private void BtnGear2_Click(object sender, RoutedEventArgs e)
         {
-            device?.DeviceCommands.SendCommand(new CommandModel(DeviceCommands.Commands.Direct_Gear, (short)2));
+            device?.DeviceCommands.SendCommand(new CommandModel(DeviceCommands.Commands.SetGear, (short)2));
         }
         private void BtnGear3_Click(object sender, RoutedEventArgs e)
         {
-            device?.DeviceCommands.SendCommand(new CommandModel(DeviceCommands.Commands.Direct_Gear, (short)3));
+            device?.DeviceCommands.SendCommand(new CommandModel(DeviceCommands.Commands.SetGear, (short)3));
         }
         private void BtnGear4_Click(object sender, RoutedEventArgs e)
         {
-            device?.DeviceCommands.SendCommand(new CommandModel(DeviceCommands.Commands.Direct_Gear, (short)4));
+            device?.DeviceCommands.SendCommand(new CommandModel(DeviceCommands.Commands.SetGear, (short)4));
         }
         private void BtnGear5_Click(object sender, RoutedEventArgs e)
         {
-            device?.DeviceCommands.SendCommand(new CommandModel(DeviceCommands.Commands.Direct_Gear, (short)5));
+            device?.DeviceCommands.SendCommand(new CommandModel(DeviceCommands.Commands.SetGear, (short)5));
         }
         private void BtnGear6_Click(object sender, RoutedEventArgs e)
         {
-            device?.DeviceCommands.SendCommand(new CommandModel(DeviceCommands.Commands.Direct_Gear, (short)6));
+            device?.DeviceCommands.SendCommand(new CommandModel(DeviceCommands.Commands.SetGear, (short)6));
         }
         private void BtnGear7_Click(object sender, RoutedEventArgs e)
         {
-            device?.DeviceCommands.SendCommand(new CommandModel(DeviceCommands.Commands.Direct_Gear, (short)7));
+            device?.DeviceCommands.SendCommand(new CommandModel(DeviceCommands.Commands.SetGear, (short)7));
         }
         private void BtnGear8_Click(object sender, RoutedEventArgs e)
         {
-            device?.DeviceCommands.SendCommand(new CommandModel(DeviceCommands.Commands.Direct_Gear, (short)8));
+            device?.DeviceCommands.SendCommand(new CommandModel(DeviceCommands.Commands.SetGear, (short)8));
         }
         private void BtnGear9_Click(object sender, RoutedEventArgs e)
         {
-            device?.DeviceCommands.SendCommand(new CommandModel(DeviceCommands.Commands.Direct_Gear, (short)9));
+            device?.DeviceCommands.SendCommand(new CommandModel(DeviceCommands.Commands.SetGear, (short)9));
         }
         private void BtnGear10_Click(object sender, RoutedEventArgs e)
         {
-            device?.DeviceCommands.SendCommand(new CommandModel(DeviceCommands.Commands.Direct_Gear, (short)10));
+            device?.DeviceCommands.SendCommand(new CommandModel(DeviceCommands.Commands.SetGear, (short)10));
         }
 
         /// <summary>
@@ -311,14 +310,14 @@ namespace PumpControl_UI.UserControls
         /// </summary>
         private void BtnGearBrake_Click(object sender, RoutedEventArgs e)
         {
-            device?.DeviceCommands.SendCommand(new CommandModel(DeviceCommands.Commands.Direct_Gear, (short)-2));
+            device?.DeviceCommands.SendCommand(new CommandModel(DeviceCommands.Commands.SetGear, (short)-2));
         }
 
         private void BtnGearNeutral_Click(object sender, RoutedEventArgs e)
         {
             short sh = 0;   // neutral
 
-            device?.DeviceCommands.SendCommand(new CommandModel(DeviceCommands.Commands.Direct_Gear, sh));
+            device?.DeviceCommands.SendCommand(new CommandModel(DeviceCommands.Commands.SetGear, sh));
         }
 
 
@@ -329,12 +328,12 @@ namespace PumpControl_UI.UserControls
         /// </summary>
         private void BtnInstantNeutral_Pressed(object sender, EventArgs e)
         {
-            device?.DeviceCommands.SendCommand(new CommandModel(DeviceCommands.Commands.InstNeutral, CommandModes.Engage));
+            device?.DeviceCommands.SendCommand(new CommandModel(DeviceCommands.Commands.InstandNeutral, CommandModes.Set));
         }
 
         private void BtnInstantNeutral_Released(object sender, EventArgs e)
         {
-            device?.DeviceCommands.SendCommand(new CommandModel(DeviceCommands.Commands.InstNeutral, CommandModes.Release));
+            device?.DeviceCommands.SendCommand(new CommandModel(DeviceCommands.Commands.InstandNeutral, CommandModes.Clear));
         }
 
 
@@ -351,7 +350,7 @@ namespace PumpControl_UI.UserControls
         /// </summary>
         private void BtnLockupInhibit_Click(object sender, RoutedEventArgs e)
         {
-            device?.DeviceCommands.SendCommand(new CommandModel(DeviceCommands.Commands.LockupInhibit, CommandModes.Reset));
+            device?.DeviceCommands.SendCommand(new CommandModel(DeviceCommands.Commands.LockupInhibit, CommandModes.SetAndRelease, 1000));
         }
 
         /// <summary>
@@ -361,7 +360,7 @@ namespace PumpControl_UI.UserControls
         private void BtnCalibration_Click(object sender, RoutedEventArgs e)
         {
             if (MessageBox.Show($"{Environment.NewLine}{Helper.TryFindTranslation("DoYouWantToProcessCommand")}: '{Helper.TryFindTranslation("CalibratePressureSensorRange")}'?", Helper.TryFindTranslation("Warning"), MessageBoxButton.YesNo, MessageBoxImage.Warning) == MessageBoxResult.Yes)
-                device?.DeviceCommands.SendCommand(new CommandModel(DeviceCommands.Commands.Calibration, CommandModes.HoldKeyDown, 1000));
+                device?.DeviceCommands.SendCommand(new CommandModel(DeviceCommands.Commands.CalHighPressure, CommandModes.SetAndRelease, 1000));
         }
 
         /// <summary>
@@ -382,7 +381,7 @@ namespace PumpControl_UI.UserControls
                     output = device.MultiPumpSettings.OverpressureSetpointLimit;
             }
 
-            device?.DeviceCommands.SendCommand(new CommandModel(DeviceCommands.Commands.OverpressureSetpoint, output));
+            device?.DeviceCommands.SendCommand(new CommandModel(DeviceCommands.Commands.OverpressureSetPoint, output));
         }
 
         /// <summary>
@@ -392,7 +391,7 @@ namespace PumpControl_UI.UserControls
         private void BtnResetTotal_Click(object sender, RoutedEventArgs e)
         {
             if (MessageBox.Show($"{Environment.NewLine}{Helper.TryFindTranslation("DoYouWantToProcessCommand")}: '{Helper.TryFindTranslation("ResetTotal")}'?", Helper.TryFindTranslation("Warning"), MessageBoxButton.YesNo, MessageBoxImage.Warning) == MessageBoxResult.Yes)
-                device?.DeviceCommands.SendCommand(new CommandModel(DeviceCommands.Commands.FlowpressResetCmd, CommandModes.HoldKeyDown, 1000));
+                device?.DeviceCommands.SendCommand(new CommandModel(DeviceCommands.Commands.ResetTotalizer, CommandModes.SetAndRelease, 1000));
         }
 
         #endregion Box1 Commands
@@ -405,22 +404,22 @@ namespace PumpControl_UI.UserControls
         /// </summary>
         private void BtnDown_Pressed(object sender, EventArgs e)
         {
-            device?.DeviceCommands.SendCommand(new CommandModel(DeviceCommands.Commands.Down, 1.0f));
+            device?.DeviceCommands.SendCommand(new CommandModel(DeviceCommands.Commands.ButtonDown, 1.0f));
         }
 
         private void BtnDown2_Pressed(object sender, EventArgs e)
         {
-            device?.DeviceCommands.SendCommand(new CommandModel(DeviceCommands.Commands.Down, 5.0f));
+            device?.DeviceCommands.SendCommand(new CommandModel(DeviceCommands.Commands.ButtonDown, 5.0f));
         }
 
         private void BtnUp_Pressed(object sender, EventArgs e)
         {
-            device?.DeviceCommands.SendCommand(new CommandModel(DeviceCommands.Commands.Up, 1.0f));
+            device?.DeviceCommands.SendCommand(new CommandModel(DeviceCommands.Commands.ButtonUp, 1.0f));
         }
 
         private void BtnUp2_Pressed(object sender, EventArgs e)
         {
-            device?.DeviceCommands.SendCommand(new CommandModel(DeviceCommands.Commands.Up, 5.0f));
+            device?.DeviceCommands.SendCommand(new CommandModel(DeviceCommands.Commands.ButtonUp, 5.0f));
         }
 
         /// <summary>
@@ -428,22 +427,22 @@ namespace PumpControl_UI.UserControls
         /// </summary>
         private void BtnStart_Pressed(object sender, EventArgs e)
         {
-            device?.DeviceCommands.SendCommand(new CommandModel(DeviceCommands.Commands.Full, CommandModes.Engage));
+            device?.DeviceCommands.SendCommand(new CommandModel(DeviceCommands.Commands.StartEngine, CommandModes.Set));
         }
 
         private void BtnStart_Released(object sender, EventArgs e)
         {
-            device?.DeviceCommands.SendCommand(new CommandModel(DeviceCommands.Commands.Full, CommandModes.Release));
+            device?.DeviceCommands.SendCommand(new CommandModel(DeviceCommands.Commands.StartEngine, CommandModes.Clear));
         }
 
         private void BtnStop_Pressed(object sender, EventArgs e)
         {
-            device?.DeviceCommands.SendCommand(new CommandModel(DeviceCommands.Commands.Stop, CommandModes.Engage));
+            device?.DeviceCommands.SendCommand(new CommandModel(DeviceCommands.Commands.StopEngine, CommandModes.Set));
         }
 
         private void BtnStop_Released(object sender, EventArgs e)
         {
-            device?.DeviceCommands.SendCommand(new CommandModel(DeviceCommands.Commands.Stop, CommandModes.Release));
+            device?.DeviceCommands.SendCommand(new CommandModel(DeviceCommands.Commands.StopEngine, CommandModes.Clear));
         }
 
 
@@ -567,23 +566,23 @@ namespace PumpControl_UI.UserControls
         /// </summary>
         private void BtnCPumpSpeed3_Click(object sender, RoutedEventArgs e)
         {
-            device?.DeviceCommands.SendCommand(new CommandModel(DeviceCommands.Commands.Rpm, 100f));
+            device?.DeviceCommands.SendCommand(new CommandModel(DeviceCommands.Commands.CPumpSpeed, 100f));
         }
 
         private void BtnCPumpSpeed2_Click(object sender, RoutedEventArgs e)
         {
-            device?.DeviceCommands.SendCommand(new CommandModel(DeviceCommands.Commands.Rpm, 75f));
+            device?.DeviceCommands.SendCommand(new CommandModel(DeviceCommands.Commands.CPumpSpeed, 75f));
         }
 
         private void BtnCPumpSpeed1_Click(object sender, RoutedEventArgs e)
         {
-            device?.DeviceCommands.SendCommand(new CommandModel(DeviceCommands.Commands.Rpm, 50f));
+            device?.DeviceCommands.SendCommand(new CommandModel(DeviceCommands.Commands.CPumpSpeed, 50f));
         }
 
         private void BtnCPumpSpeed0_Click(object sender, RoutedEventArgs e)
         {
             float ff = 0f;
-            device?.DeviceCommands.SendCommand(new CommandModel(DeviceCommands.Commands.Rpm, ff));
+            device?.DeviceCommands.SendCommand(new CommandModel(DeviceCommands.Commands.CPumpSpeed, ff));
         }
 
         /// <summary>
@@ -591,22 +590,22 @@ namespace PumpControl_UI.UserControls
         /// </summary>
         private void BtnCPumpUp2_Pressed(object sender, EventArgs e)
         {
-            device?.DeviceCommands.SendCommand(new CommandModel(DeviceCommands.Commands.Rpm_Up, 5.0f));
+            device?.DeviceCommands.SendCommand(new CommandModel(DeviceCommands.Commands.CPumpSpeedUp, 5.0f));
         }
 
         private void BtnCPumpUp_Pressed(object sender, EventArgs e)
         {
-            device?.DeviceCommands.SendCommand(new CommandModel(DeviceCommands.Commands.Rpm_Up, 1.0f));
+            device?.DeviceCommands.SendCommand(new CommandModel(DeviceCommands.Commands.CPumpSpeedUp, 1.0f));
         }
 
         private void BtnCPumpDown_Pressed(object sender, EventArgs e)
         {
-            device?.DeviceCommands.SendCommand(new CommandModel(DeviceCommands.Commands.Rpm_Down, 1.0f));
+            device?.DeviceCommands.SendCommand(new CommandModel(DeviceCommands.Commands.CPumpSpeedDown, 1.0f));
         }
 
         private void BtnCPumpDown2_Pressed(object sender, EventArgs e)
         {
-            device?.DeviceCommands.SendCommand(new CommandModel(DeviceCommands.Commands.Rpm_Down, 5.0f));
+            device?.DeviceCommands.SendCommand(new CommandModel(DeviceCommands.Commands.CPumpSpeedDown, 5.0f));
         }
 
         /// <summary>
@@ -615,12 +614,12 @@ namespace PumpControl_UI.UserControls
         /// </summary>
         private void UCBJRemote_KeyPressed(object sender, byte key)
         {
-            device?.DeviceCommands.SendCommand(new CommandModel(DeviceCommands.Commands.CPJoystick, key));
+            device?.DeviceCommands.SendCommand(new CommandModel(DeviceCommands.Commands.BJSendKey, key));
         }
 
         private void UCBJRemote_CloseButtonClick(object sender)
         {
-            device?.DeviceCommands.SendCommand(new CommandModel(DeviceCommands.Commands.CPJoystickClose, null));
+            device?.DeviceCommands.SendCommand(new CommandModel(DeviceCommands.Commands.BJHideRemote, null));
         }
 
         /// <summary>
@@ -629,28 +628,28 @@ namespace PumpControl_UI.UserControls
         /// </summary>
         private void BtnSAndSSettingsClose_Click(object sender, RoutedEventArgs e)
         {
-            device?.DeviceCommands.SendCommand(new CommandModel(DeviceCommands.Commands.SAndSSettingsWindowClosed, null));
+            device?.DeviceCommands.SendCommand(new CommandModel(DeviceCommands.Commands.SAndSHideSettings, null));
 
         }
 
         private void SAndSSaveTransOilOvertemperatureTrip_Click(object sender, RoutedEventArgs e)
         {
-            device?.DeviceCommands.SendCommand(new CommandModel(DeviceCommands.Commands.SAndSSaveTransOilOtTrip, null));
+            device?.DeviceCommands.SendCommand(new CommandModel(DeviceCommands.Commands.SAndSSaveTransOilOvertemperatureTrip, null));
         }
 
         private void SAndSSaveTransOilUnderpressureTrip_Click(object sender, RoutedEventArgs e)
         {
-            device?.DeviceCommands.SendCommand(new CommandModel(DeviceCommands.Commands.SAndSSaveTransOilUpTrip, null));
+            device?.DeviceCommands.SendCommand(new CommandModel(DeviceCommands.Commands.SAndSSaveTransOilUnderspressureTrip, null));
         }
 
         private void SAndSSaveLubeOilUnderpressureTrip_Click(object sender, RoutedEventArgs e)
         {
-            device?.DeviceCommands.SendCommand(new CommandModel(DeviceCommands.Commands.SAndSSaveLubeOilUpTrip, null));
+            device?.DeviceCommands.SendCommand(new CommandModel(DeviceCommands.Commands.SAndSSaveLubeOilUnderpressureTrip, null));
         }
 
         private void SAndSSaveSuctionUnderpressureTrip_Click(object sender, RoutedEventArgs e)
         {
-            device?.DeviceCommands.SendCommand(new CommandModel(DeviceCommands.Commands.SAndSSaveSuctionUpTrip, null));
+            device?.DeviceCommands.SendCommand(new CommandModel(DeviceCommands.Commands.SAndSSaveSuctionUnderpressureTrip, null));
         }
         #endregion
     }

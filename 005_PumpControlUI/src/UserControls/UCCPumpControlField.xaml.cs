@@ -1,5 +1,5 @@
 using PumpControl;
-using PumpControl.Commands.DeviceCommands;
+using static PumpControl.Commands.DeviceCommands;
 using System;
 using System.Windows.Controls;
 
@@ -25,25 +25,25 @@ namespace PumpControl_UI.UserControls
         {
             float val = 0;
             device?.DeviceCommands.SendCommand(
-                new CommandModel(Commands.SetSpeed, val));
+                new CommandModel(Commands.CPumpSpeed, val));
         }
 
         private void BtnSpeed1_Click(object sender, System.Windows.RoutedEventArgs e)
         {
             device?.DeviceCommands.SendCommand(
-                new CommandModel(Commands.SetSpeed, 50f));
+                new CommandModel(Commands.CPumpSpeed, 50f));
         }
 
         private void BtnSpeed2_Click(object sender, System.Windows.RoutedEventArgs e)
         {
             device?.DeviceCommands.SendCommand(
-                new CommandModel(Commands.SetSpeed, 75f));
+                new CommandModel(Commands.CPumpSpeed, 75f));
         }
 
         private void BtnSpeed3_Click(object sender, System.Windows.RoutedEventArgs e)
         {
             device?.DeviceCommands.SendCommand(
-                new CommandModel(Commands.SetSpeed, 100f));
+                new CommandModel(Commands.CPumpSpeed, 100f));
         }
 
         #endregion
@@ -54,12 +54,12 @@ namespace PumpControl_UI.UserControls
 
         private void BtnUp2_Pressed(object sender, EventArgs e)
         {
-            device?.DeviceCommands.SendCommand(new CommandModel(Commands.FlowUp, 5f));
+            device?.DeviceCommands.SendCommand(new CommandModel(Commands.CPumpSpeedUp, 5f));
         }
 
         private void BtnUp_Pressed(object sender, EventArgs e)
         {
-            device?.DeviceCommands.SendCommand(new CommandModel(Commands.FlowUp, 1f));
+            device?.DeviceCommands.SendCommand(new CommandModel(Commands.CPumpSpeedUp, 1f));
         }
 
         #endregion
@@ -68,12 +68,12 @@ namespace PumpControl_UI.UserControls
 
         private void BtnDown_Pressed(object sender, EventArgs e)
         {
-            device?.DeviceCommands.SendCommand(new CommandModel(Commands.FlowDown, 1f));
+            device?.DeviceCommands.SendCommand(new CommandModel(Commands.CPumpSpeedDown, 1f));
         }
 
         private void BtnDown2_Pressed(object sender, EventArgs e)
         {
-            device?.DeviceCommands.SendCommand(new CommandModel(Commands.FlowDown, 5f));
+            device?.DeviceCommands.SendCommand(new CommandModel(Commands.CPumpSpeedDown, 5f));
         }
 
         #endregion

@@ -4,7 +4,6 @@
  */
 using System.Windows;
 using System.Windows.Controls;
-using static MaterialDesignThemes.Wpf.Theme.ThemeManagerHelper;
 
 namespace PumpControl_UI.UserControls
 {

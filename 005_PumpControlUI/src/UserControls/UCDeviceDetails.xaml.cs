@@ -1,6 +1,5 @@
 using PumpControl;
-using PumpControl.Commands.DeviceCommands;
-using PumpControl.Models.DeviceOutput;
+using static PumpControl.Commands.DeviceCommands;
 using System;
 using System.Windows;
 using System.Windows.Controls;
@@ -90,22 +89,22 @@ namespace PumpControl_UI.UserControls
 
         private void BtnDGBOnOff_Pressed(object sender, EventArgs e)
         {
-            this.SelectedDevice?.DeviceCommands.SendCommand(new CommandModel(Commands.DialogModeOnOff, CommandModes.On));
+            this.SelectedDevice?.DeviceCommands.SendCommand(new CommandModel(Commands.DialogModeOnOff, CommandModes.Set));
         }
 
         private void BtnDGBOnOff_Released(object sender, EventArgs e)
         {
-            this.SelectedDevice?.DeviceCommands.SendCommand(new CommandModel(Commands.DialogModeOnOff, CommandModes.Off));
+            this.SelectedDevice?.DeviceCommands.SendCommand(new CommandModel(Commands.DialogModeOnOff, CommandModes.Clear));
         }
 
         private void BtnResetDM1_Pressed(object sender, EventArgs e)
         {
-            this.SelectedDevice?.DeviceCommands.SendCommand(new CommandModel(Commands.ResetDM1, CommandModes.On));
+            this.SelectedDevice?.DeviceCommands.SendCommand(new CommandModel(Commands.TriggerDm11, CommandModes.Set));
         }
 
         private void BtnResetDM1_Released(object sender, EventArgs e)
         {
-            this.SelectedDevice?.DeviceCommands.SendCommand(new CommandModel(Commands.ResetDM1, CommandModes.Off));
+            this.SelectedDevice?.DeviceCommands.SendCommand(new CommandModel(Commands.TriggerDm11, CommandModes.Clear));
         }
         #endregion "Event Handlers"
     }

@@ -1,5 +1,4 @@
 using PumpControl;
-using PumpControl_UI.UserControls.ContentsTabControl.UCEngineDataItems;
 using System;
 using System.Windows.Controls;
 

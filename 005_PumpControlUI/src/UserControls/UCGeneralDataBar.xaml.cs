@@ -3,9 +3,7 @@ using System.Windows;
 using System.Windows.Controls;
 using PumpControl;
 
-using PumpControl.Commands.DeviceCommands;
-using Arction.Wpf.Charting.Axes;
-using PumpControl_UI.Dialogs;
+using static PumpControl.Commands.DeviceCommands;
 using PumpControl_UI.Views;
 using System.Threading.Tasks;
 
@@ -40,7 +38,7 @@ namespace PumpControl_UI.UserControls
         {
             if (MessageBox.Show($@"{ Environment.NewLine}{Helper.TryFindTranslation("DoYouWantToProcessCommand")}: '{Helper.TryFindTranslation("OpenAllValves")}'?", Helper.TryFindTranslation("Warning"), MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes)
             {
-                Task.Factory.StartNew(() => multiPumpControl?.MultiMissileValveControl.DeviceCommands.SendCommand(new CommandModel(PumpControl.Commands.DeviceCommands.Commands.DualValveOpenAll, null!)));
+                Task.Factory.StartNew(() => multiPumpControl?.MultiMissileValveControl.DeviceCommands.SendCommand(new CommandModel(PumpControl.Commands.DeviceCommands.Commands.OpenAllValves, null!)));
 
             }
 
@@ -51,7 +49,7 @@ namespace PumpControl_UI.UserControls
         {
             if (MessageBox.Show($@"{Environment.NewLine}{Helper.TryFindTranslation("DoYouWantToProcessCommand")}: '{Helper.TryFindTranslation("CloseAllValves")}'?", Helper.TryFindTranslation("Warning"), MessageBoxButton.YesNo, MessageBoxImage.Question) == MessageBoxResult.Yes)
             {
-                Task.Factory.StartNew(() => multiPumpControl?.MultiMissileValveControl.DeviceCommands.SendCommand(new CommandModel(PumpControl.Commands.DeviceCommands.Commands.DualValveCloseAll, null!)));
+                Task.Factory.StartNew(() => multiPumpControl?.MultiMissileValveControl.DeviceCommands.SendCommand(new CommandModel(PumpControl.Commands.DeviceCommands.Commands.CloseAllValves, null!)));
             }
         }
 

@@ -2,7 +2,7 @@ using System.Windows;
 using System.Windows.Controls;
 
 using PumpControl;
-using PumpControl.Commands.DeviceCommands;
+using static PumpControl.Commands.DeviceCommands;
 
 namespace PumpControl_UI.UserControls
 {

@@ -3,11 +3,7 @@ using System.Linq;
 using System.Threading;
 using System.Windows;
 using System.Windows.Controls;
-using Arction.Wpf.Charting.SeriesXY;
 using PumpControl;
-using PumpControl.Customer;
-using PumpControl.PressureCorrection;
-using PumpControl_UI.Communications.UpdateModules.GUI;
 using PumpControl_UI.Views;
 
 
@@ -191,8 +187,11 @@ namespace PumpControl_UI.UserControls
                 
             }
 
-
-         
+            SpGroupControlBars.Children.Clear();
+            if (MultiPumpControl.Settings.MultiControlBar1Visible)
+                SpGroupControlBars.Children.Add(new UCMultiPumpControlBar2 { ControlBarID = 1 });
+            if (MultiPumpControl.Settings.MultiControlBar2Visible)
+                SpGroupControlBars.Children.Add(new UCMultiPumpControlBar2 { ControlBarID = 2 });
         }
 
         private void Device_DeviceSettingsLoaded(object sender)

@@ -8,11 +8,12 @@
  * keep one summary valve symbol for the selected group up to date.
  */
 using PumpControl.Autorate;
-using PumpControl.Commands.DeviceCommands;
+using static PumpControl.Commands.DeviceCommands;
 using PumpControl.Models;
 using PumpControl_UI.Views;
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.ComponentModel;
 using System.Diagnostics;
 using System.Windows;
@@ -56,7 +57,7 @@ namespace PumpControl_UI.UserControls
         /// The mode this bar last switched to. It decides whether the speed buttons change RPM or
         /// rate, and which devices SendToAllSelected targets.
         /// </summary>
-        PumpControl.Models.DeviceData.WorkModes workMode = PumpControl.Models.DeviceData.WorkModes.MAN;
+        PumpControl.Models.DeviceData.WorkModes workMode = PumpControl.Models.DeviceData.WorkModes.Manual;
 
         System.Threading.SynchronizationContext syncContext = System.Threading.SynchronizationContext.Current;
 
@@ -65,7 +66,7 @@ namespace PumpControl_UI.UserControls
             InitializeComponent();
             CBGroup.ItemsSource = GROUPS;
             CBWorkMode.ItemsSource = Helper.GetDescriptionList<PumpControl.Models.DeviceData.WorkModes>();
-            CBWorkMode.SelectedValue = PumpControl.Models.DeviceData.WorkModes.MAN;
+            CBWorkMode.SelectedValue = PumpControl.Models.DeviceData.WorkModes.Manual;
             // The mode change is handled on DropDownClosed, so it runs once when the operator
             // closes the list rather than on every selection change.
             CBWorkMode.DropDownClosed += CBWorkMode_DropDownClosed;
@@ -77,7 +78,7 @@ namespace PumpControl_UI.UserControls
         /// Kept so the rate seeding in CBWorkMode_DropDownClosed runs only on a change into
         /// AUTORATE, not on re-selecting it.
         /// </summary>
-        private PumpControl.Models.DeviceData.WorkModes previousWorkMode = PumpControl.Models.DeviceData.WorkModes.MAN;
+        private PumpControl.Models.DeviceData.WorkModes previousWorkMode = PumpControl.Models.DeviceData.WorkModes.Manual;
 
         #region PumpCommand
 
@@ -100,7 +101,7 @@ namespace PumpControl_UI.UserControls
             }
             
             // Hold with false releases the hold that SetRate and the mode change apply.
-            SendToAllSelected(new CommandModel(Commands.Hold, false));
+            SendToAllSelected(new CommandModel(Commands.HoldAutorate, false));
         }
 
         private void BtnHold_Click(object sender, RoutedEventArgs e)
@@ -110,19 +111,19 @@ namespace PumpControl_UI.UserControls
 
         public void HoldAllPumps()
         {
-            SendToAllSelected(new CommandModel(Commands.Hold, true));
+            SendToAllSelected(new CommandModel(Commands.HoldAutorate, true));
         }
 
         private void CBWorkMode_DropDownClosed(object sender, System.EventArgs e)
         {
-            if ((PumpControl.Models.DeviceData.WorkModes)CBWorkMode.SelectedValue == PumpControl.Models.DeviceData.WorkModes.AUTORATE)
+            if ((PumpControl.Models.DeviceData.WorkModes)CBWorkMode.SelectedValue == PumpControl.Models.DeviceData.WorkModes.Autorate)
             {
                 // Without a valid autorate license, or when any controllable pump does not allow
                 // autorate, the combo box is reset to MAN and nothing is sent.
                 if (!MPC.License.AutorateIsValid)
                 {
                     MPC?.ShowPopupMessage($"Autorate mode is not available");
-                    CBWorkMode.SelectedValue = PumpControl.Models.DeviceData.WorkModes.MAN; // Switch back to MAN
+                    CBWorkMode.SelectedValue = PumpControl.Models.DeviceData.WorkModes.Manual; // Switch back to MAN
                     return;
                 } else
                 {
@@ -133,7 +134,7 @@ namespace PumpControl_UI.UserControls
                         {
                             MPC?.ShowPopupMessage($"Pump {device.DeviceData.UnitNameOrDefault} is not compatible with autorate feature");
                         }
-                        CBWorkMode.SelectedValue = PumpControl.Models.DeviceData.WorkModes.MAN; // Switch back to MAN
+                        CBWorkMode.SelectedValue = PumpControl.Models.DeviceData.WorkModes.Manual; // Switch back to MAN
                         return;
                     }
                 }                
@@ -143,13 +144,13 @@ namespace PumpControl_UI.UserControls
             // SendToAllSelected using the newly chosen mode.
             workMode = (PumpControl.Models.DeviceData.WorkModes)CBWorkMode.SelectedValue;
 
-            SendToAllSelected(new CommandModel(Commands.Hold, true));
+            SendToAllSelected(new CommandModel(Commands.HoldAutorate, true));
 
             // SendToAllSelected sends WorkMode to all active pumps, not only those already in a
             // given mode.
             SendToAllSelected(new CommandModel(Commands.WorkMode, workMode));
 
-            if (workMode == PumpControl.Models.DeviceData.WorkModes.AUTORATE)
+            if (workMode == PumpControl.Models.DeviceData.WorkModes.Autorate)
             {
                 if (workMode != previousWorkMode)
                 {
@@ -160,7 +161,7 @@ namespace PumpControl_UI.UserControls
                     if (rate > 0)
                     {
                         this.MPC.SetCombinedRateSetpointData(this.SelectedGroup, rate);
-                        SetRate(rate, ComparisonMode.SLOWER);
+                        SetRate(rate, ComparisonMode.LowerOrEqual);
                     }
                 }
             }
@@ -249,7 +250,7 @@ namespace PumpControl_UI.UserControls
         {
             // Opens a non-modal window over the devices currently in the selected group, owned by
             // this bar's window.
-            CPumpControlWindow wnd = new CPumpControlWindow(MPC.ActiveDevicesInGroup(SelectedGroup));
+            CPumpControlWindow wnd = new CPumpControlWindow(MPC.ActiveDevicesInGroup(SelectedGroup).ToArray());
             wnd.Owner = Window.GetWindow(this);
             wnd.Show();
             return;
@@ -261,12 +262,12 @@ namespace PumpControl_UI.UserControls
         /// </summary>
         private void BtnStop_Pressed(object sender, EventArgs e)
         {
-            SendToAllSelected(new CommandModel(Commands.StopPump, CommandModes.ON));
+            SendToAllSelected(new CommandModel(Commands.StopEngine, CommandModes.Set));
         }
 
         private void BtnStop_Released(object sender, EventArgs e)
         {
-            SendToAllSelected(new CommandModel(Commands.StopPump, CommandModes.OFF));
+            SendToAllSelected(new CommandModel(Commands.StopEngine, CommandModes.Clear));
         }
 
         private void BtnEKill_Click(object sender, RoutedEventArgs e)
@@ -275,36 +276,36 @@ namespace PumpControl_UI.UserControls
             // guarded the same way.
             if (System.Windows.MessageBox.Show(Helper.TryFindTranslation("AreYouSure?"), Helper.TryFindTranslation("E_KILL"), MessageBoxButton.YesNo, MessageBoxImage.Warning) == MessageBoxResult.Yes)
             {
-                SendToAllSelected(new CommandModel(Commands.EMERGENCY_KILL, CommandModes.ON));
+                SendToAllSelected(new CommandModel(Commands.EStop, CommandModes.Set));
             }
         }
 
         private void BtnInstantNeutral_Pressed(object sender, EventArgs e)
         {
-            SendToAllSelected(new CommandModel(Commands.INSTANT_NEUTRAL, CommandModes.ON));
+            SendToAllSelected(new CommandModel(Commands.InstandNeutral, CommandModes.Set));
         }
 
         private void BtnInstantNeutral_Released(object sender, EventArgs e)
         {
-            SendToAllSelected(new CommandModel(Commands.INSTANT_NEUTRAL, CommandModes.OFF));
+            SendToAllSelected(new CommandModel(Commands.InstandNeutral, CommandModes.Clear));
         }
 
         private void BtnResetTotal_Click(object sender, RoutedEventArgs e)
         {
             if (System.Windows.MessageBox.Show(Helper.TryFindTranslation("AreYouSure?"), Helper.TryFindTranslation("ResetTotal"), MessageBoxButton.YesNo, MessageBoxImage.Warning) == MessageBoxResult.Yes)
             {
-                SendToAllSelected(new CommandModel(Commands.PumpFlowReset, CommandModes.RESET_FLOW_TOTAL, 1000));
+                SendToAllSelected(new CommandModel(Commands.ResetTotalizer, CommandModes.SetAndRelease, 1000));
             }
         }
 
         private void BtnCalibration_Pressed(object sender, EventArgs e)
         {
-            SendToAllSelected(new CommandModel(Commands.OverideBraking, CommandModes.ON));
+            SendToAllSelected(new CommandModel(Commands.OverideBraking, CommandModes.Set));
         }
 
         private void BtnCalibration_Released(object sender, EventArgs e)
         {
-            SendToAllSelected(new CommandModel(Commands.OverideBraking, CommandModes.OFF));
+            SendToAllSelected(new CommandModel(Commands.OverideBraking, CommandModes.Clear));
         }
 
         private void BtnOverpressureSetpoint_Click(object sender, RoutedEventArgs e)
@@ -317,19 +318,19 @@ namespace PumpControl_UI.UserControls
                 // The entered value is clamped to OverpressureSetpointLimit even if the dialog
                 // returns more.
                 if (newValue > MPC.Settings.OverpressureSetpointLimit) newValue = MPC.Settings.OverpressureSetpointLimit;
-                SendToAllSelected(new CommandModel(Commands.OVERPRESSURE_SETPOINT, newValue));
+                SendToAllSelected(new CommandModel(Commands.OverpressureSetPoint, newValue));
             }
 
         }
 
         private void BtnGearDown_Click(object sender, RoutedEventArgs e)
         {
-            SendToAllSelected(new CommandModel(Commands.GearMinus, null));
+            SendToAllSelected(new CommandModel(Commands.GearDown, null));
         }
 
         private void BtnGearUp_Click(object sender, RoutedEventArgs e)
         {
-            SendToAllSelected(new CommandModel(Commands.GearPlus, null));
+            SendToAllSelected(new CommandModel(Commands.GearUp, null));
         }
 
         /// <summary>
@@ -338,50 +339,50 @@ namespace PumpControl_UI.UserControls
         /// </summary>
         private void BtnDown_Pressed(object sender, EventArgs e)
         {
-            if (workMode == PumpControl.Models.DeviceData.WorkModes.AUTORATE)
+            if (workMode == PumpControl.Models.DeviceData.WorkModes.Autorate)
             {
                 IncrementOrDecrementRate(-10);
             }
             else
             {
-                SendToAllSelected(new CommandModel(Commands.RpmMinus, (1 * 1f)));
+                SendToAllSelected(new CommandModel(Commands.ButtonDown, (1 * 1f)));
             }
 
         }
 
         private void BtnDown2_Pressed(object sender, EventArgs e)
         {
-            if (workMode == PumpControl.Models.DeviceData.WorkModes.AUTORATE)
+            if (workMode == PumpControl.Models.DeviceData.WorkModes.Autorate)
             {
                 IncrementOrDecrementRate(-50);
             }
             else
             {
-                SendToAllSelected(new CommandModel(Commands.RpmMinus, (1 * 5f)));
+                SendToAllSelected(new CommandModel(Commands.ButtonDown, (1 * 5f)));
             }
         }
 
         private void BtnUp_Pressed(object sender, EventArgs e)
         {
-            if (workMode == PumpControl.Models.DeviceData.WorkModes.AUTORATE)
+            if (workMode == PumpControl.Models.DeviceData.WorkModes.Autorate)
             {
                 IncrementOrDecrementRate(10);
             }
             else
             {
-                SendToAllSelected(new CommandModel(Commands.RpmPlus, (1 * 1f)));
+                SendToAllSelected(new CommandModel(Commands.ButtonUp, (1 * 1f)));
             }
         }
 
         private void BtnUp2_Pressed(object sender, EventArgs e)
         {
-            if (workMode == PumpControl.Models.DeviceData.WorkModes.AUTORATE)
+            if (workMode == PumpControl.Models.DeviceData.WorkModes.Autorate)
             {
                 IncrementOrDecrementRate(50);
             }
             else
             {
-                SendToAllSelected(new CommandModel(Commands.RpmPlus, (1 * 5f)));
+                SendToAllSelected(new CommandModel(Commands.ButtonUp, (1 * 5f)));
             }
         }
 
@@ -401,7 +402,7 @@ namespace PumpControl_UI.UserControls
             if (result)
             {
                 double newValue_m3min = PumpControl.Helper.RateToRate_m3min(newValue, MPC.MultiPumpData.CombinedPumpRate.Unit);
-                SetRate(newValue_m3min, ComparisonMode.SLOWER);
+                SetRate(newValue_m3min, ComparisonMode.LowerOrEqual);
             }
 
         }
@@ -417,8 +418,8 @@ namespace PumpControl_UI.UserControls
             double current_m3min = this.MPC.GetCombinedRateSetpoint_m3min(SelectedGroup);
             double incr = factor * PumpControl.Helper.GetRateBaseStep(unit);
             double newValue_m3min = current_m3min + incr;
-            if (factor > 0) SetRate(newValue_m3min, ComparisonMode.FASTER);
-            else SetRate(newValue_m3min, ComparisonMode.SLOWER);
+            if (factor > 0) SetRate(newValue_m3min, ComparisonMode.GreaterOrEqual);
+            else SetRate(newValue_m3min, ComparisonMode.LowerOrEqual);
         }
         /// <summary>
         /// Holds the selected pumps before AutorateControl recalculates setpoints for the group;
@@ -426,7 +427,7 @@ namespace PumpControl_UI.UserControls
         /// </summary>
         private void SetRate(double newSetpoint, ComparisonMode comparisonMode)
         {
-            SendToAllSelected(new CommandModel(Commands.Hold, true));
+            SendToAllSelected(new CommandModel(Commands.HoldAutorate, true));
             MPC.AutorateControl.RecalculateRateSetpoints(SelectedGroup, newSetpoint, comparisonMode, true);
         }
 
@@ -439,13 +440,13 @@ namespace PumpControl_UI.UserControls
         {
             // Brake and neutral send the same ApplyPumpBraking command and differ only in the
             // short value.
-            SendToAllSelected(new CommandModel(Commands.ApplyPumpBraking, (short)-2));
+            SendToAllSelected(new CommandModel(Commands.BrakeControl, (short)-2));
         }
 
         private void BtnNeutral_Click(object sender, RoutedEventArgs e)
         {
             short brakingValue = (short)0;
-            SendToAllSelected(new CommandModel(Commands.ApplyPumpBraking, brakingValue));
+            SendToAllSelected(new CommandModel(Commands.NeutralControl, brakingValue));
         }
 
         private void BtnRpmSync_Click(object sender, RoutedEventArgs e)
@@ -472,7 +473,7 @@ namespace PumpControl_UI.UserControls
                     if (device.DeviceData.EngineSpeedControl.Value > 0)
                     {
                         if (device.DeviceData.CanControl == false || device.DeviceData.EngineIsRunning == false) continue;
-                        CommandModel command = new CommandModel(Commands.SetRpm, lowestRpm);
+                        CommandModel command = new CommandModel(Commands.EngineSpeed, lowestRpm);
                         if (device.CanControlFromMPC(this.ControlBarID, Helper.GetWindowIndex(this))) device.DeviceCommands.SendCommand(command);
                     }
                 }
@@ -484,7 +485,7 @@ namespace PumpControl_UI.UserControls
             IEnumerable<PumpControl.Device> actualDevices;
             // In AUTORATE, ordinary commands reach only pumps already in AUTORATE. Otherwise they
             // reach only pumps in MAN, so a pump in any other mode gets neither.
-            if (workMode == PumpControl.Models.DeviceData.WorkModes.AUTORATE && command.Command != Commands.WorkMode)
+            if (workMode == PumpControl.Models.DeviceData.WorkModes.Autorate && command.Command != Commands.WorkMode)
             {
                 actualDevices = this.GetAutorateDevices();
             }
@@ -517,7 +518,7 @@ namespace PumpControl_UI.UserControls
             {
                 if (device.CanControlFromMPC(this.ControlBarID, Helper.GetWindowIndex(this)))
                 {
-                    if (device.DeviceData.WorkMode == PumpControl.Models.DeviceData.WorkModes.AUTORATE) list.Add(device);
+                    if (device.DeviceData.WorkMode == PumpControl.Models.DeviceData.WorkModes.Autorate) list.Add(device);
                 }
             }
             return list;
@@ -530,7 +531,7 @@ namespace PumpControl_UI.UserControls
             {
                 if (device.CanControlFromMPC(this.ControlBarID, Helper.GetWindowIndex(this)))
                 {
-                    if (device.DeviceData.WorkMode == PumpControl.Models.DeviceData.WorkModes.MAN)
+                    if (device.DeviceData.WorkMode == PumpControl.Models.DeviceData.WorkModes.Manual)
                         list.Add(device);
                 }
             }
@@ -569,9 +570,9 @@ namespace PumpControl_UI.UserControls
                 if (device.CanControlFromMPC(this.ControlBarID, Helper.GetWindowIndex(this)))
                 {
                     if (this.Valve.IsOpened)
-                        device?.DeviceCommands.SendCommand(new CommandModel(Commands.VALVE_CLOSE, device?.DeviceSettings.ValveIndex));
+                        device?.DeviceCommands.SendCommand(new CommandModel(Commands.CloseValve, device?.DeviceSettings.ValveIndex));
                     else if (this.Valve.IsClosed)
-                        device?.DeviceCommands.SendCommand(new CommandModel(Commands.VALVE_OPEN, device?.DeviceSettings.ValveIndex));
+                        device?.DeviceCommands.SendCommand(new CommandModel(Commands.OpenValve, device?.DeviceSettings.ValveIndex));
                 }
             }
         }

@@ -1,5 +1,5 @@
 using PumpControl;
-using PumpControl.Commands.DeviceCommands;
+using static PumpControl.Commands.DeviceCommands;
 using PumpControl.Models;
 using PumpControl_UI.Views;
 using System;
@@ -243,7 +243,7 @@ public partial class UCPumpControlField2 : UserControl
 
     private void BtnPower_Pressed(object sender, EventArgs e)
     {
-        SendCommand(new(Commands.PumpPower, CommandModes.ActiveAndWaitingState));
+        SendCommand(new(Commands.TakeControl, CommandModes.Set));
 
         int prevSelectedIndex = CbDevice.SelectedIndex;
         CbDevice.SelectedIndex = -1;
@@ -255,108 +255,108 @@ public partial class UCPumpControlField2 : UserControl
 
     private void BtnPower_Released(object sender, EventArgs e)
     {
-        SendCommand(new(Commands.PumpPower, CommandModes.InactiveState));
+        SendCommand(new(Commands.TakeControl, CommandModes.Clear));
     }
 
     private void BtnEKill_Click(object sender, RoutedEventArgs e)
     {
         Device device = (sender as Button).DataContext as Device;
         if (device.DeviceData.EStop || MessageBox.Show($"{Environment.NewLine}{Helper.TryFindTranslation("DoYouWantToProcessCommand")}: '{Helper.TryFindTranslation("E_KILL")}'?", Helper.TryFindTranslation("Warning"), MessageBoxButton.YesNo, MessageBoxImage.Warning) == MessageBoxResult.Yes)
-        SendCommand(new(Commands.EKill, CommandModes.Impulse));
+        SendCommand(new(Commands.EStop, CommandModes.SetAndRelease, 1000));
     }
 
     private void BtnITREnable_Pressed(object sender, EventArgs e)
     {
-        SendCommand(new(Commands.ItrEnable, CommandModes.ActiveAndWaitingState));
+        SendCommand(new(Commands.ITRToggle, CommandModes.Set));
     }
 
     private void BtnITREnable_Released(object sender, EventArgs e)
     {
-        SendCommand(new(Commands.ItrEnable, CommandModes.InactiveState));
+        SendCommand(new(Commands.ITRToggle, CommandModes.Clear));
     }
 
     private void BtnManualLockup_Pressed(object sender, EventArgs e)
     {
-        SendCommand(new(Commands.ManualLockupControl, CommandModes.ActiveAndWaitingState));
+        SendCommand(new(Commands.ManualLockup, CommandModes.Set));
     }
 
     private void BtnManualLockup_Released(object sender, EventArgs e)
     {
-        SendCommand(new(Commands.ManualLockupControl, CommandModes.InactiveState));
+        SendCommand(new(Commands.ManualLockup, CommandModes.Clear));
     }
 
     private void BtnGear1_Click(object sender, RoutedEventArgs e)
     {
-        SendCommand(new(Commands.GearControl, (short)1));
+        SendCommand(new(Commands.SetGear, (short)1));
     }
 
     private void BtnGear2_Click(object sender, RoutedEventArgs e)
     {
-        SendCommand(new(Commands.GearControl, (short)2));
+        SendCommand(new(Commands.SetGear, (short)2));
     }
 
     private void BtnGear3_Click(object sender, RoutedEventArgs e)
     {
-        SendCommand(new(Commands.GearControl, (short)3));
+        SendCommand(new(Commands.SetGear, (short)3));
     }
 
     private void BtnGear4_Click(object sender, RoutedEventArgs e)
     {
-        SendCommand(new(Commands.GearControl, (short)4));
+        SendCommand(new(Commands.SetGear, (short)4));
 
     }
 
     private void BtnGear5_Click(object sender, RoutedEventArgs e)
     {
-        SendCommand(new(Commands.GearControl, (short)5));
+        SendCommand(new(Commands.SetGear, (short)5));
 
     }
 
     private void BtnGear6_Click(object sender, RoutedEventArgs e)
     {
-        SendCommand(new(Commands.GearControl, (short)6));
+        SendCommand(new(Commands.SetGear, (short)6));
 
     }
 
     private void BtnGear7_Click(object sender, RoutedEventArgs e)
     {
-        SendCommand(new(Commands.GearControl, (short)7));
+        SendCommand(new(Commands.SetGear, (short)7));
 
     }
 
     private void BtnGear8_Click(object sender, RoutedEventArgs e)
     {
-        SendCommand(new(Commands.GearControl, (short)8));
+        SendCommand(new(Commands.SetGear, (short)8));
 
     }
 
     private void BtnGear9_Click(object sender, RoutedEventArgs e)
     {
-        SendCommand(new(Commands.GearControl, (short)9));
+        SendCommand(new(Commands.SetGear, (short)9));
 
     }
 
     private void BtnGear10_Click(object sender, RoutedEventArgs e)
     {
-        SendCommand(new(Commands.GearControl, (short)10));
+        SendCommand(new(Commands.SetGear, (short)10));
 
     }
 
     private void BtnGearDown_Click(object sender, RoutedEventArgs e)
     {
-        SendCommand(new(Commands.GearControlDown));
+        SendCommand(new(Commands.GearDown));
 
     }
 
     private void BtnGearUp_Click(object sender, RoutedEventArgs e)
     {
-        SendCommand(new(Commands.GearControlUp));
+        SendCommand(new(Commands.GearUp));
 
     }
 
     private void BtnGearBrake_Click(object sender, RoutedEventArgs e)
     {
-        SendCommand(new(Commands.GearControl, (short)-2));
+        SendCommand(new(Commands.SetGear, (short)-2));
         device.DeviceData.ZeroSetpoint = false;
     }
 
@@ -364,17 +364,17 @@ public partial class UCPumpControlField2 : UserControl
     {
         short newValue = 0;
 
-        SendCommand(new(Commands.GearControl, newValue));
+        SendCommand(new(Commands.SetGear, newValue));
     }
 
     private void BtnInstantNeutral_Pressed(object sender, EventArgs e)
     {
-        SendCommand(new(Commands.InstantNeutral, CommandModes.ActiveAndWaitingState));
+        SendCommand(new(Commands.InstandNeutral, CommandModes.Set));
     }
 
     private void BtnInstantNeutral_Released(object sender, EventArgs e)
     {
-        SendCommand(new(Commands.InstantNeutral, CommandModes.InactiveState));
+        SendCommand(new(Commands.InstandNeutral, CommandModes.Clear));
     }
 
     private void BtnLockupInhibit_Click(object sender, RoutedEventArgs e)
@@ -384,18 +384,18 @@ public partial class UCPumpControlField2 : UserControl
 
     private void BtnShiftingScheduleDrive_Click(object sender, RoutedEventArgs e)
     {
-        SendCommand(new(Commands.ShiftingSchedule, DeviceData.ShiftingSchedules.OEM));
+        SendCommand(new(Commands.ShiftingSchedule, DeviceData.ShiftingSchedules.Drive));
     }
 
     private void BtnShiftingScheduleSport_Click(object sender, RoutedEventArgs e)
     {
-        SendCommand(new(Commands.ShiftingSchedule, DeviceData.ShiftingSchedules.SPORT));
+        SendCommand(new(Commands.ShiftingSchedule, DeviceData.ShiftingSchedules.Sport));
     }
 
     private void BtnCalibration_Click(object sender, RoutedEventArgs e)
     {
         if (MessageBox.Show($"{Environment.NewLine}{Helper.TryFindTranslation("DoYouWantToProcessCommand")}: '{Helper.TryFindTranslation("CalibratePressureSensorRange")}'?", Helper.TryFindTranslation("Warning"), MessageBoxButton.YesNo, MessageBoxImage.Warning) == MessageBoxResult.Yes)
-            SendCommand(new(Commands.OverpressureCalibration, CommandModes.ActiveInTimeSpan, 1000));
+            SendCommand(new(Commands.CalHighPressure, CommandModes.SetAndRelease, 1000));
     }
 
     private void BtnOverpressure_Click(object sender, RoutedEventArgs e)
@@ -416,7 +416,7 @@ public partial class UCPumpControlField2 : UserControl
     private void BtnResetTotal_Click(object sender, RoutedEventArgs e)
     {
         if (MessageBox.Show($"{Environment.NewLine}{Helper.TryFindTranslation("DoYouWantToProcessCommand")}: '{Helper.TryFindTranslation("ResetTotal")}'?", Helper.TryFindTranslation("Warning"), MessageBoxButton.YesNo, MessageBoxImage.Warning) == MessageBoxResult.Yes)
-            SendCommand(new(Commands.ResetTotal, CommandModes.ActiveInTimeSpan,1000));
+            SendCommand(new(Commands.ResetTotalizer, CommandModes.SetAndRelease,1000));
     }
 
     #endregion
@@ -425,42 +425,42 @@ public partial class UCPumpControlField2 : UserControl
 
     private void BtnDown_Pressed(object sender, EventArgs e)
     {
-        SendCommand(new(Commands.RotationalSpeedDown, 1f));
+        SendCommand(new(Commands.ButtonDown, 1f));
     }
 
     private void BtnDown2_Pressed(object sender, EventArgs e)
     {
-        SendCommand(new(Commands.RotationalSpeedDown, 5f));
+        SendCommand(new(Commands.ButtonDown, 5f));
     }
 
     private void BtnUp_Pressed(object sender, EventArgs e)
     {
-        SendCommand(new(Commands.RotationalSpeedUp, 1f));
+        SendCommand(new(Commands.ButtonUp, 1f));
     }
 
     private void BtnUp2_Pressed(object sender, EventArgs e)
     {
-        SendCommand(new(Commands.RotationalSpeedUp, 5f));
+        SendCommand(new(Commands.ButtonUp, 5f));
     }
 
     private void BtnStart_Pressed(object sender, EventArgs e)
     {
-        SendCommand(new(Commands.Start, CommandModes.ActiveAndWaitingState));
+        SendCommand(new(Commands.StartEngine, CommandModes.Set));
     }
 
     private void BtnStart_Released(object sender, EventArgs e)
     {
-        SendCommand(new(Commands.Start, CommandModes.InactiveState));
+        SendCommand(new(Commands.StartEngine, CommandModes.Clear));
     }
 
     private void BtnStop_Pressed(object sender, EventArgs e)
     {
-        SendCommand(new(Commands.Stop, CommandModes.ActiveAndWaitingState));
+        SendCommand(new(Commands.StopEngine, CommandModes.Set));
     }
 
     private void BtnStop_Released(object sender, EventArgs e)
     {
-        SendCommand(new(Commands.Stop, CommandModes.InactiveState));
+        SendCommand(new(Commands.StopEngine, CommandModes.Clear));
     }
 
     private void BtnDiagnostic_Click(object sender, RoutedEventArgs e)
@@ -475,7 +475,7 @@ public partial class UCPumpControlField2 : UserControl
 
         if (device.DeviceSettings.CommType == DeviceSettings.CommTypes.Kom || device.DeviceSettings.CommType == DeviceSettings.CommTypes.KomSimulator)
         {
-            SendCommand(new(Commands.RequestBjRemote));
+            SendCommand(new(Commands.BJShowRemote));
         }
     }
 
@@ -569,110 +569,110 @@ public partial class UCPumpControlField2 : UserControl
     {
         Device device = (sender as Button).DataContext as Device;
         if (device.DeviceData.LockupInhibit)
-            SendCommand(new(Commands.LockupInhibit, CommandModes.InactiveState));
+            SendCommand(new(Commands.LockupInhibit, CommandModes.Clear));
 
         TCMiddleDisplay.SelectedIndex = 0;
     }
 
     private void BtnCPumpSpeed3_Click(object sender, RoutedEventArgs e)
     {
-        SendCommand(new(Commands.CPumpControl, 100f));
+        SendCommand(new(Commands.CPumpSpeed, 100f));
 
     }
 
     private void BtnCPumpSpeed2_Click(object sender, RoutedEventArgs e)
     {
-        SendCommand(new(Commands.CPumpControl, 75f));
+        SendCommand(new(Commands.CPumpSpeed, 75f));
     }
 
     private void BtnCPumpSpeed1_Click(object sender, RoutedEventArgs e)
     {
-        SendCommand(new(Commands.CPumpControl, 50f));
+        SendCommand(new(Commands.CPumpSpeed, 50f));
     }
 
     private void BtnCPumpSpeed0_Click(object sender, RoutedEventArgs e)
     {
         float newValue = 0f;
 
-        SendCommand(new(Commands.CPumpControl, newValue));
+        SendCommand(new(Commands.CPumpSpeed, newValue));
     }
 
     private void BtnCPumpUp2_Pressed(object sender, EventArgs e)
     {
-        SendCommand(new(Commands.CPumpControlUp, 5f));
+        SendCommand(new(Commands.CPumpSpeedUp, 5f));
     }
     private void BtnCPumpUp_Pressed(object sender, EventArgs e)
     {
-        SendCommand(new(Commands.CPumpControlUp, 1f));
+        SendCommand(new(Commands.CPumpSpeedUp, 1f));
     }
 
     private void BtnCPumpDown_Pressed(object sender, EventArgs e)
     {
-        SendCommand(new(Commands.CPumpControlDown, 1f));
+        SendCommand(new(Commands.CPumpSpeedDown, 1f));
     }
 
     private void BtnCPumpDown2_Pressed(object sender, EventArgs e)
     {
-        SendCommand(new(Commands.CPumpControlDown, 5f));
+        SendCommand(new(Commands.CPumpSpeedDown, 5f));
     }
 
     private void UCBJRemote_KeyPressed(object sender, byte key)
     {
-        SendCommand(new(Commands.BjRemoteCommand, key));
+        SendCommand(new(Commands.BJSendKey, key));
     }
 
     private void UCBJRemote_CloseButtonClick(object sender)
     {
-        SendCommand(new(Commands.CloseBjRemote));
+        SendCommand(new(Commands.BJHideRemote));
     }
 
     private void BtnSAndSSettingsClose_Click(object sender, RoutedEventArgs e)
     {
-        SendCommand(new(Commands.CloseSAndSSettings));
+        SendCommand(new(Commands.SAndSHideSettings));
     }
 
     private void SAndSSaveTransOilOvertemperatureTrip_Click(object sender, RoutedEventArgs e)
     {
-        SendCommand(new(Commands.SaveTransOilOvertemperatureTrip));
+        SendCommand(new(Commands.SAndSSaveTransOilOvertemperatureTrip));
     }
 
     private void SAndSSaveTransOilUnderpressureTrip_Click(object sender, RoutedEventArgs e)
     {
-        SendCommand(new(Commands.SaveTransOilUnderpressureTrip));
+        SendCommand(new(Commands.SAndSSaveTransOilUnderspressureTrip));
     }
 
     private void SAndSSaveLubeOilUnderpressureTrip_Click(object sender, RoutedEventArgs e)
     {
-        SendCommand(new(Commands.SaveLubeOilUnderpressureTrip));
+        SendCommand(new(Commands.SAndSSaveLubeOilUnderpressureTrip));
     }
 
     private void SAndSSaveSuctionUnderpressureTrip_Click(object sender, RoutedEventArgs e)
     {
-        SendCommand(new(Commands.SaveSuctionUnderpressureTrip));
+        SendCommand(new(Commands.SAndSSaveSuctionUnderpressureTrip));
     }
 
     private void BtnValve_Click(object sender, RoutedEventArgs e)
     {
 
         if (mpc.MultiMissileValveControl.Valves[device.DeviceSettings.ValveIndex].SetpointOpen)
-            SendCommand(new(Commands.SetAllValvesToOpen, device?.DeviceSettings.ValveIndex));
+            SendCommand(new(Commands.OpenValve, device?.DeviceSettings.ValveIndex));
         else if (mpc.MultiMissileValveControl.Valves[device.DeviceSettings.ValveIndex].SetpointClose)
-            SendCommand(new(Commands.SetAllValvesToClose, device?.DeviceSettings.ValveIndex));
+            SendCommand(new(Commands.CloseValve, device?.DeviceSettings.ValveIndex));
     }
 
     private void BtnResetManualMaxRate_Click(object sender, RoutedEventArgs e)
     {
-        SendCommand(new(Commands.ResetManualMaxRate));
+        SendCommand(new(Commands.ResetManualGearControlMax));
     }
 
     private void BtnManumaGearControlMaxUp_Click(object sender, RoutedEventArgs e)
     {
-        SendCommand(new(Commands.ManualGearControlMaxUp));
+        SendCommand(new(Commands.IncreaseManualGearControlMax));
     }
 
     private void BtnManumaGearControlMaxDown_Click(object sender, RoutedEventArgs e)
     {
-        SendCommand(new(Commands.ManualGearControlMaxDown));
+        SendCommand(new(Commands.DecreaseManualGearControlMax));
     }
 
     private void BtnZeroSetpoint_Click(object sender, RoutedEventArgs e)
@@ -697,7 +697,7 @@ public partial class UCPumpControlField2 : UserControl
 
             string json = System.Text.Json.JsonSerializer.Serialize(param);
 
-            SendCommand(new(Commands.PressureTest, json));
+            SendCommand(new(Commands.PressureTestStart, json));
         }
         else
         {

@@ -4,12 +4,10 @@
  */
 using PumpControl;
 using PumpControl.Models;
-using PumpControl_UI.Enums;
 using System.Linq.Expressions;
 using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Controls;
-using static PumpControl.Autorate.LOFControl;
 
 namespace PumpControl_UI.UserControls
 {

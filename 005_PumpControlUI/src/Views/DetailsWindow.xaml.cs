@@ -2,11 +2,6 @@
  * Shows one pump device: the device becomes the DataContext after InitializeComponent, so the
  * markup's bindings read from it.
  */
-using Arction.WPF.LightningCharting;
-using Arction.WPF.LightningCharting.Axes;
-using Arction.WPF.LightningCharting.Layouts;
-using Arction.WPF.LightningCharting.Titles;
-using PumpControl_UI.Models;
 using PumpControl_UI.UserControls;
 using System.Windows;
 using System.Windows.Controls;

@@ -1,5 +1,5 @@
 using PumpControl;
-using PumpControl.Commands.DeviceCommands;
+using static PumpControl.Commands.DeviceCommands;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
@@ -31,41 +31,41 @@ namespace PumpControl_UI.Views
 
         private void IgnitionOn_Click(object sender, RoutedEventArgs e)
         {
-            device?.DeviceCommands.SendCommand(new CommandModel(Commands.IgnitionOn, CommandModes.Start));
+            device?.DeviceCommands.SendCommand(new CommandModel(Commands.LimeTestIgnition, CommandModes.Set));
             RbIgnition.IsChecked = true;
             Save();
         }
 
         private void IgnitionOnV2_Click(object sender, RoutedEventArgs e)
         {
-            device?.DeviceCommands.SendCommand(new CommandModel(Commands.IgnitionV2, CommandModes.Start));
+            device?.DeviceCommands.SendCommand(new CommandModel(Commands.LimeTestIgnition2, CommandModes.Set));
             RbIgnitionV2.IsChecked = true;
             Save();
         }
 
         private void IgnitionOff_Click(object sender, RoutedEventArgs e)
         {
-            device?.DeviceCommands.SendCommand(new CommandModel(Commands.IgnitionOn, CommandModes.Stop));
+            device?.DeviceCommands.SendCommand(new CommandModel(Commands.LimeTestIgnition, CommandModes.Clear));
             Save();
         }
 
         private void Start_Click(object sender, RoutedEventArgs e)
         {
-            device?.DeviceCommands.SendCommand(new CommandModel(Commands.Start, CommandModes.Start));
+            device?.DeviceCommands.SendCommand(new CommandModel(Commands.LimeTestStart, CommandModes.Set));
             RbStart.IsChecked = true;
             Save();
         }
 
         private void StartV2_Click(object sender, RoutedEventArgs e)
         {
-            device?.DeviceCommands.SendCommand(new CommandModel(Commands.StartV2, CommandModes.Start));
+            device?.DeviceCommands.SendCommand(new CommandModel(Commands.LimeTestStart2, CommandModes.Set));
             RbStartV2.IsChecked = true;
             Save();
         }
 
         private void Stop_Click(object sender, RoutedEventArgs e)
         {
-            device?.DeviceCommands.SendCommand(new CommandModel(Commands.Start, CommandModes.Stop));
+            device?.DeviceCommands.SendCommand(new CommandModel(Commands.LimeTestStart, CommandModes.Clear));
             Save();
         }
 

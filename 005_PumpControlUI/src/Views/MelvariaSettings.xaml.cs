@@ -1,4 +1,3 @@
-using PumpControl_UI.Forms;
 using System;
 using System.Windows;
 using System.Windows.Controls;
@@ -10,7 +9,6 @@ using telnorel.dto;
 using telnorel.dto.commands;
 using NLog;
 using PumpControl_UI;
-using PumpControl_UI.Extensions;
 using System.Linq;
 using System.Windows.Markup;
 

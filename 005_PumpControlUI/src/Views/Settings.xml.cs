@@ -36,6 +36,15 @@ namespace PumpControl_UI.Views
 
             CbLanguage.ItemsSource = Localization.GetLanguageListFromFiles();
 
+            for (int i = 0; i < mpc.Settings.DeviceSettings.Count; i++)
+            {
+                PumpControl.Models.DeviceSettings deviceSettings = mpc.Settings.DeviceSettings[i];
+                if (deviceSettings.IsBoostPump)
+                    LvBoostPumps.Items.Add(new UCBoostPumpParamsField { DataContext = deviceSettings, ID = (i + 1).ToString() });
+                else
+                    LvDeviceParams.Items.Add(new UCDeviceParamsField { DataContext = deviceSettings, ID = (i + 1).ToString() });
+            }
+
             foreach (Device device in mpc.ActiveDevicesOnlyPumps)
             {
                 UCValveAssigmentField valveAssigmentField = new UCValveAssigmentField(device);
@@ -125,7 +134,7 @@ namespace PumpControl_UI.Views
 
             Task.Run(async () =>
             {
-                await mpc.CheckLicense();
+                mpc.CheckLicense();
                 mpc.ExecuteLicense();
             });
         }
@@ -153,7 +162,7 @@ namespace PumpControl_UI.Views
                     { 
                         if (device.DeviceData.PumpOverpressureSetpoint.Value > mpc.Settings.OverpressureSetpointLimit)
                             device.DeviceCommands.SendCommand(
-                                new PumpControl.Commands.DeviceCommands.CommandModel(PumpControl.Commands.DeviceCommands.Commands.PumpOverpressureSetpoint, mpc.Settings.OverpressureSetpointLimit));
+                                new PumpControl.Commands.DeviceCommands.CommandModel(PumpControl.Commands.DeviceCommands.Commands.OverpressureSetPoint, mpc.Settings.OverpressureSetpointLimit));
                     }
                 }
             }

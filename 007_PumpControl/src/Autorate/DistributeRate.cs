@@ -1,6 +1,5 @@
 using PumpControl.Models;
 using System.Collections.Generic;
-using static PumpControl.Models.Device;
 
 namespace PumpControl.Autorate
 {

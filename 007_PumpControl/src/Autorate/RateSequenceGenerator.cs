@@ -61,7 +61,7 @@ public static class RateSequenceGenerator
                 if (currentSequence.RatePoints.Count == pumps.Count)
                 {
                     int newTotalRateScaled = currentSequence.TotalRateScaled;
-                    bool suitable = mode == ComparisonMode.LowerOrEqual
+                    bool suitable = mode == ComparisonMode.GreaterOrEqual
                         ? newTotalRateScaled >= totalRateSetpointScaled - acceptableDivergenceScaled
                         : newTotalRateScaled <= totalRateSetpointScaled + acceptableDivergenceScaled;
                     if (!suitable) return;

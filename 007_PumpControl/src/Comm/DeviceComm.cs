@@ -1,5 +1,5 @@
 using NLog;
-using PumpControl.Commands.DeviceCommands;
+using static PumpControl.Commands.DeviceCommands;
 using PumpControl.Models;
 using System.Diagnostics;
 
@@ -84,9 +84,9 @@ namespace PumpControl.Comm
             device.DeviceData.EngineLoad.SetRange(DeviceUnits.Unit.percent, 0, 100);
 
             device.DeviceData.EngineOilPressure.DecimalPlaces = 1;
-            device.DeviceData.EngineOilPressure.SetRange(DeviceUnits.Unit.kPa, 0, 10);
+            device.DeviceData.EngineOilPressure.SetRange(DeviceUnits.Unit.kPa, 0, 1000);
             device.DeviceData.EngineOilPressure.SetRange(DeviceUnits.Unit.psi, 0, 150);
-            device.DeviceData.EngineOilPressure.SetRange(DeviceUnits.Unit.bar, 0, 1000);
+            device.DeviceData.EngineOilPressure.SetRange(DeviceUnits.Unit.bar, 0, 10);
             device.DeviceData.EngineOilTemperature.DecimalPlaces = 1;
             device.DeviceData.EngineOilQuality.DecimalPlaces = 0;
             device.DeviceData.EngineCrankasePressure.DecimalPlaces = 0;
@@ -166,9 +166,9 @@ namespace PumpControl.Comm
             device.DeviceData.PumpTotal.DecimalPlaces = device.MultiPumpSettings.MeasurementUnitsSettings.PumpTotalDecimalPlaces;
 
             device.DeviceData.PumpDischargePressure.DecimalPlaces = 0;
-            device.DeviceData.PumpDischargePressure.SetRange(DeviceUnits.Unit.kPa, 0, 1000);
+            device.DeviceData.PumpDischargePressure.SetRange(DeviceUnits.Unit.kPa, 0, 100000);
             device.DeviceData.PumpDischargePressure.SetRange(DeviceUnits.Unit.psi, 0, 15000);
-            device.DeviceData.PumpDischargePressure.SetRange(DeviceUnits.Unit.bar, 0, 100000);
+            device.DeviceData.PumpDischargePressure.SetRange(DeviceUnits.Unit.bar, 0, 1000);
             device.DeviceData.PumpDischargePressure.SetRange(DeviceUnits.Unit.MPa, 0, 100);
             device.DeviceData.PumpDischargePressurePrimary.DecimalPlaces = 0;
             device.DeviceData.PumpDischargePressureBackup.DecimalPlaces = 0;
@@ -264,6 +264,35 @@ namespace PumpControl.Comm
             device.DeviceData.HydraulicDM1MessagesNewOrChanged = false;
             if (device.DeviceData.DM1MessagesCount > 0) logger.Info(device.LogPrefix + "Active messages cleared.");
         }
+
+        /// <summary>
+        /// The operator confirms the unit's messages: the new-message flags of the diagnostic and
+        /// DM1 messages of all its control units are cleared.
+        /// </summary>
+        private protected void ConfirmAndRollbackActiveCodesForAllECUs()
+        {
+            ClearDiagnosticMessages();
+            ClearDM1Messages();
+        }
+
+        /// <summary>
+        /// The user confirmed the diagnostic messages: they stay listed, no longer flagged new.
+        /// </summary>
+        private protected void ConfirmDiagnosticMessages() => ClearDiagnosticMessages();
+
+        private protected void ConfirmDM1Messages() => ClearDM1Messages();
+
+        // Read plan and command writers of the Modbus links (SolnoNorTCP); other links have none.
+        public virtual Task FetchDataAsync(bool rawData, bool stateData, bool speedData, bool transmissionData,
+            bool hydraulicData, bool unitsData, bool diagData, bool diag2Data, bool infoData, bool configData) => Task.CompletedTask;
+
+        protected virtual Task SendCmndAddrAsync(CommandModel cmndMsg) => Task.CompletedTask;
+
+        protected virtual Task SendCmndEngineSpeed(CommandModel cmndMsg) => Task.CompletedTask;
+
+        protected virtual Task SendCmndGearSpeed(CommandModel cmndMsg) => Task.CompletedTask;
+
+        protected virtual Task SendCmndOvptSetpoint(CommandModel cmndMsg) => Task.CompletedTask;
 
         public abstract void InitChannelSettings();
 

@@ -5,7 +5,7 @@
  * and valve state at the moment of the call. The valve command goes through the shared valve
  * controller, using this pump's configured valve index.
  */
-using DeviceCommands;
+using static PumpControl.Commands.DeviceCommands;
 using NLog;
 
 namespace PumpControl.Commands

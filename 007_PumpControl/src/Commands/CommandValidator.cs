@@ -6,7 +6,7 @@
  * the command's Mode is not the default value, so a command left at the default Mode is checked
  * silently. Command types with no case are always allowed.
  */
-using DeviceCommands;
+using static PumpControl.Commands.DeviceCommands;
 using NLog;
 
 namespace PumpControl.Commands

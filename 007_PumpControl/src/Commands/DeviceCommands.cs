@@ -78,7 +78,17 @@ namespace PumpControl.Commands
             LimeTestIgnition2,
             LimeTestStart,
             LimeTestStart2,
-            PressureTestStart
+            PressureTestStart,
+            // Requests of the screens that no link acts on yet
+            RequestPGN,
+            RequestDM1,
+            RmCommand,
+            DiagnosticMessages,
+            DM1Messages,
+            DM2Messages,
+            DiagnosticsCC,
+            DialogModeOnOff,
+            OverideBraking
         }
 
         public enum CommandModes
@@ -86,7 +96,22 @@ namespace PumpControl.Commands
             Clear,
             Set,
             Toggle,
-            SetAndRelease          
+            SetAndRelease,
+            On,
+            Off,
+            ON,
+            OFF,
+            ActiveAndWaitingState,
+            ActiveInTimeSpan,
+            Engage,
+            HoldKeyDown,
+            Impulse,
+            InactiveState,
+            RESET_FLOW_TOTAL,
+            Release,
+            Reset,
+            Start,
+            Stop
         }
 
         public class CommandModel

@@ -27,14 +27,14 @@ namespace PumpControl.Models
             {
                 return Name switch
                 {
-                    nameof(DeviceData.FlowRate1) => na.tf.CO(),
-                    nameof(DeviceData.FlowRate2) => na.tf.Co(),
-                    nameof(NG.Data.FlowRate1X) => na.tf.CP(),
-                    nameof(NG.Data.FlowRate2X) => na.tf.Cp(),
-                    nameof(DeviceData.FlowRate3) => na.tf.CQ(),
-                    nameof(DeviceData.FlowRate4) => na.tf.Cq(),
-                    nameof(NG.Data.FlowRate4X) => na.tf.CR(),
-                    nameof(DeviceData.Pressure) => na.tf.f(),
+                    Tags.EngineOilPressure => na.tf.CO(),
+                    Tags.EngineCoolantTemperature => na.tf.Co(),
+                    Tags.TransmissionOilTemperature => na.tf.CP(),
+                    Tags.PEOilPressure => na.tf.Cp(),
+                    Tags.PEOilTemperature => na.tf.CQ(),
+                    Tags.HydraulicOilTemperature => na.tf.Cq(),
+                    Tags.BatteryVoltage => na.tf.CR(),
+                    Tags.LockupTimeout => na.tf.f(),
                     _ => throw new NotImplementedException()
                 }; 
             }
@@ -47,14 +47,14 @@ namespace PumpControl.Models
             {
                 return Name switch
                 {
-                    nameof(DeviceData.FlowRate1) => na.tf.Cr(),
-                    nameof(DeviceData.FlowRate2) => na.tf.CS(),
-                    nameof(NG.Data.FlowRate1X) => na.tf.Cs(),
-                    nameof(NG.Data.FlowRate2X) => na.tf.CT(),
-                    nameof(DeviceData.FlowRate3) => na.tf.Ct(),
-                    nameof(DeviceData.FlowRate4) => na.tf.CU(),
-                    nameof(NG.Data.FlowRate4X) => na.tf.Cu(),
-                    nameof(DeviceData.Pressure) => na.tf.f(),
+                    Tags.EngineOilPressure => na.tf.Cr(),
+                    Tags.EngineCoolantTemperature => na.tf.CS(),
+                    Tags.TransmissionOilTemperature => na.tf.Cs(),
+                    Tags.PEOilPressure => na.tf.CT(),
+                    Tags.PEOilTemperature => na.tf.Ct(),
+                    Tags.HydraulicOilTemperature => na.tf.CU(),
+                    Tags.BatteryVoltage => na.tf.Cu(),
+                    Tags.LockupTimeout => na.tf.f(),
                     _ => throw new NotImplementedException()
                 }; 
             }
@@ -67,14 +67,14 @@ namespace PumpControl.Models
             {
                 return Name switch
                 {
-                    nameof(DeviceData.FlowRate1) => na.tf.f(),
-                    nameof(DeviceData.FlowRate2) => na.tf.f(),
-                    nameof(NG.Data.FlowRate1X) => na.tf.f(),
-                    nameof(NG.Data.FlowRate2X) => na.tf.f(),
-                    nameof(DeviceData.FlowRate3) => na.tf.f(),
-                    nameof(DeviceData.FlowRate4) => na.tf.f(),
-                    nameof(NG.Data.FlowRate4X) => na.tf.f(),
-                    nameof(DeviceData.Pressure) => na.tf.CV(),
+                    Tags.EngineOilPressure => na.tf.f(),
+                    Tags.EngineCoolantTemperature => na.tf.f(),
+                    Tags.TransmissionOilTemperature => na.tf.f(),
+                    Tags.PEOilPressure => na.tf.f(),
+                    Tags.PEOilTemperature => na.tf.f(),
+                    Tags.HydraulicOilTemperature => na.tf.f(),
+                    Tags.BatteryVoltage => na.tf.f(),
+                    Tags.LockupTimeout => na.tf.CV(),
                     _ => throw new NotImplementedException()
                 };
             }

@@ -18,7 +18,7 @@ namespace PumpControl.Models
         /// Null when the message was built from a name, IP and port rather than from a Device.
         /// </summary>
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
-        private Models.Device device;
+        private PumpControl.Device device;
 
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
         private string sourceName;
@@ -56,7 +56,7 @@ namespace PumpControl.Models
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
         private string description;
 
-        public Models.Device Device
+        public PumpControl.Device Device
         {
             get => device;
             internal set => device = value;
@@ -220,7 +220,8 @@ namespace PumpControl.Models
             Information,
             Warning,
             Error,
-            DM1
+            DM1,
+            Info = Information
         }
 
         public DiagMessageModel()
@@ -231,7 +232,7 @@ namespace PumpControl.Models
         /// Needs a non-null device with DeviceData and DeviceSettings set, since their members are
         /// read here. messageType is converted by ToMessageType, and unknown values become Event.
         /// </summary>
-        public DiagMessageModel(Models.Device device, string id, DateTime timestamp, string text, DiagMessageModel.MessageSources source, int messageType)
+        public DiagMessageModel(PumpControl.Device device, string id, DateTime timestamp, string text, DiagMessageModel.MessageSources source, int messageType)
         {
             Device = device;
             SourceName = device.DeviceData.UnitNameOrDefault;
@@ -243,7 +244,7 @@ namespace PumpControl.Models
             Type = ToMessageType(messageType);
         }
 
-        public DiagMessageModel(Models.Device device, string id, DateTime timestamp, string text, DiagMessageModel.MessageSources source, MessageType type)
+        public DiagMessageModel(PumpControl.Device device, string id, DateTime timestamp, string text, DiagMessageModel.MessageSources source, MessageType type)
         {
             Device = device;
             SourceName = device.DeviceData.UnitNameOrDefault;
@@ -273,7 +274,7 @@ namespace PumpControl.Models
         /// <summary>
         /// DM1 form: no ID is set, so ID stays null, and SPN, FMI and OC identify the fault.
         /// </summary>
-        public DiagMessageModel(Models.Device device, DateTime timestamp, uint spn, byte fmi, byte oc, string text, DiagMessageModel.MessageSources source, MessageType type)
+        public DiagMessageModel(PumpControl.Device device, DateTime timestamp, uint spn, byte fmi, byte oc, string text, DiagMessageModel.MessageSources source, MessageType type)
         {
             Device = device;
             SourceName = device.DeviceData.UnitNameOrDefault;

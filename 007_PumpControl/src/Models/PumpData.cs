@@ -208,6 +208,6 @@ namespace PumpControl.Models
         private static double hp2W = 735.498;
         // Convert unit of pressure from psi to bar
         private static double psi2bar = 0.06894757;
-        private static double kpsi2bar = 0.06894757;
+        private static double kpsi2bar = 68.94757;
     }
 }

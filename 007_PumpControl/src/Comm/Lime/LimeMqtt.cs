@@ -14,32 +14,23 @@ using TelnoRel;
 using Microsoft.Extensions.Primitives;
 using NLog;
 using PrimeWrapper;
-using PumpControl.Commands.DeviceCommands;
+using static PumpControl.Commands.DeviceCommands;
 using PumpControl.Comm.SolnoNor;
-using PumpControl.Comm.PI;
 using PumpControl.Models;
 using System.Data;
 using System.Diagnostics;
 using static System.Collections.Specialized.BitVector32;
 using static System.Formats.Asn1.AsnWriter;
-using static Dbl.GlobalObjects;
-using static PumpControl.Models.DataLogData;
 using static PumpControl.Models.DeviceData;
-using static PumpControl.Models.DeviceError;
 using static PumpControl.Models.DiagMessageModel;
-using static PumpControl.Models.Enums;
-using SM = PumpControl.Comm.SolnoNor.SolnoNorSM;
 using Constants = Localization.Constants;
 using static TelnoRel.MelvariaApi;
-using static PumpControl.GlobalObjects;
-using PumpControl.Repositories;
-using PumpControl.Models.EFModels;
-using Language = Localization.Language;
 using System.Net.NetworkInformation;
 using System.Net.Sockets;
 
 namespace PumpControl.Comm.Lime
 {
+    using Commands = PumpControl.Commands.DeviceCommands.Commands;
     /// <summary>
     /// Device communication object for one pump; everything it learns from the pump is written into
     /// the shared device.DeviceData model, and everything it sends goes through
@@ -833,7 +824,7 @@ namespace PumpControl.Comm.Lime
                             case Commands.ResetTotalizer:
                                 if (commandModel.Mode == CommandModes.Set)
                                 {
-                                    await RetryTask(ResetTotal, PrimeWrapper.SinglePumpController.Channel.PumpTotalVolume, nameof(ResetTotal));
+                                    await RetryTask(ResetTotal, PrimeWrapper.SinglePumpController.Channel.PumpTotal, nameof(ResetTotal));
                                 }
                                 break;
 
@@ -896,7 +887,7 @@ namespace PumpControl.Comm.Lime
                             case Commands.ConfirmDM1Messages:
                                 // Sent directly rather than through RetryTask, using this pump's
                                 // id; a failed send is only logged.
-                                ConfirmDM? confirmDM = new ConfirmDM(250, device.LimeComm.PumpId);
+                                ConfirmDM? confirmDM = new ConfirmDM(250, PumpId);
                                 confirmDM.Load();
                                 if (confirmDM.SendMessage()) log.Info($"{device.LogPrefix}{MelvariaMessages.ClearActiveTroubleCodes}");
                                 else log.Error($"{device.LogPrefix}{MelvariaMessages.FailedToClearActiveTroubleCodes}");
@@ -1049,8 +1040,8 @@ namespace PumpControl.Comm.Lime
         /// </summary>
         private bool SetStarter(bool value) => singlePumpController.SetStart(value);
         private bool SetStart(bool value) => singlePumpController.SetStart(value);
-        private bool Zero(int anything) => singlePumpController.Zero(PrimeWrapper.SinglePumpController.Channel.PumpPressureOut);
-        private bool ResetTotal(PrimeWrapper.SinglePumpController.Channel value) => singlePumpController.ResetTotal(input: 0, channel: value);
+        private bool Zero(int anything) => singlePumpController.Zero(PrimeWrapper.SinglePumpController.Channel.DischPress);
+        private bool ResetTotal(PrimeWrapper.SinglePumpController.Channel value) => singlePumpController.ResetTotal(value: 0, channel: value);
         private bool SetEKill(bool value) => singlePumpController.SetEKill(value);
         private bool SetIdle(bool value) => singlePumpController.SetIdle(value);
         private bool AcknowledgeOvertrip() => singlePumpController.AcknowledgeOvertrip();

@@ -1,6 +1,6 @@
 using FluentModbus;
 
-using PumpControl.Commands.DeviceCommands;
+using static PumpControl.Commands.DeviceCommands;
 using PumpControl.Models;
 
 using System.Diagnostics;
@@ -15,7 +15,7 @@ namespace PumpControl.Comm.SolnoNor
         {
             #region Fill data reading timer
 
-            CancellationTokenSource.CancelAfter(3000);
+            TokenSource.CancelAfter(3000);
             await AddConsoleCommandValues();
 
             #if DEBUG
@@ -55,7 +55,7 @@ namespace PumpControl.Comm.SolnoNor
             PP ??= new SolnoNorTCP_PP();
             PP.Reset();
 
-            while (!CancellationTokenSource.Token.IsCancellationRequested)
+            while (!TokenSource.Token.IsCancellationRequested)
             {
                 #region Prepare unit unique ID to get status via Modbus TCP Simulator
 
@@ -66,7 +66,7 @@ namespace PumpControl.Comm.SolnoNor
 
                 #endregion
 
-                CancellationTokenSource.CancelAfter(3000);
+                TokenSource.CancelAfter(3000);
 
                 if (Device.DeviceCommands.GetCommandToWrite(out var commandModel))
                 {
@@ -216,7 +216,7 @@ namespace PumpControl.Comm.SolnoNor
                                 {
                                     // MPC limit is not equal to the one in the Pump already -> write into it
                                     Debug.WriteLine("Schreibe MPC.");
-                                    await ((FluentModbus.ModbusClient)Client).WriteSingleRegisterAsync(Device.DeviceSettings.UnitModbusId, 22, mpcValueToWrite, CancellationTokenSource.Token);
+                                    await ((FluentModbus.ModbusClient)Client).WriteSingleRegisterAsync(Device.DeviceSettings.UnitModbusId, 22, mpcValueToWrite, TokenSource.Token);
                                 }
                             }
 
@@ -233,7 +233,7 @@ namespace PumpControl.Comm.SolnoNor
                                     Debug.WriteLine("Schreibe Primes X zurück.");
                                     var sReset = new Int16[3];
 
-                                    await ((FluentModbus.ModbusClient)Client).WriteMultipleRegistersAsync<short>(Device.DeviceSettings.UnitModbusId, 21, sReset, CancellationTokenSource.Token);
+                                    await ((FluentModbus.ModbusClient)Client).WriteMultipleRegistersAsync<short>(Device.DeviceSettings.UnitModbusId, 21, sReset, TokenSource.Token);
 
                                     sReset = null;
                                 }
@@ -278,7 +278,7 @@ namespace PumpControl.Comm.SolnoNor
                     #endregion
                 }
 
-                await Task.Delay(10, CancellationTokenSource.Token);
+                await Task.Delay(10, TokenSource.Token);
                 Device.DeviceData.ReadOrWriteData = true;
 
             }

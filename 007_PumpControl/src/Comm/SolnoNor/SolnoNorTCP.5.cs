@@ -1,5 +1,4 @@
-using PumpControl.Commands.DeviceCommands;
-using PumpControl.Helpers;
+using static PumpControl.Commands.DeviceCommands;
 using PumpControl.Models;
 using NLog;
 using FluentModbus;
@@ -13,22 +12,20 @@ public partial class SolnoNorTCP : DeviceComm
 {
     public async Task Check()
     {
-        var dd = bzy.DeviceData;
-        var registersA = await caa.ReadHoldingRegistersAsync<ushort>(bzy.DeviceSettings.UnitModbusId, 532, 1, bzz.Token);
-        dd.ControlRawDataArray = registersA;
+        var dd = Device.DeviceData;
+        var registersA = await Client.ReadHoldingRegistersAsync<ushort>(Device.DeviceSettings.UnitModbusId, 532, 1, TokenSource.Token);
         ushort newData;
-        newData = Helpers.Helper.GetUshort(registersA, 532, 532);
-        bzy.DeviceData.HardwareLicenseStatus = newData;
+        newData = Helper.GetUshort(registersA, 532, 532);
+        Device.DeviceData.HardwareLicenseStatus = newData;
     }
     
     public async Task CheckDeviceProtocolVersion()
     {
-        var dd = bzy.DeviceData;
-        var registersA = await caa.ReadHoldingRegistersAsync<ushort>(bzy.DeviceSettings.UnitModbusId, 0, 1, bzz.Token);
-        dd.ControlRawDataArray = registersA;
+        var dd = Device.DeviceData;
+        var registersA = await Client.ReadHoldingRegistersAsync<ushort>(Device.DeviceSettings.UnitModbusId, 0, 1, TokenSource.Token);
         ushort newData;
-        newData = Helpers.Helper.GetUshort(registersA, 0, 0);
-        bzy.DeviceData.ProtocolNumber = newData;
+        newData = Helper.GetUshort(registersA, 0, 0);
+        Device.DeviceData.ProtocolNumber = newData;
     }
     
     public async Task WriteParametersForPressureTest(CommandModel command)
@@ -43,7 +40,7 @@ public partial class SolnoNorTCP : DeviceComm
 
     public async Task CheckAll(bool readControl, bool readEngine, bool readTransmission, bool readPump, bool readHydraulic, bool readControlWord, bool readOptional1, bool readOptional2, bool readOptional3, bool readOptional4)
     {
-        if (bzy.DeviceData.IsImpactLite)
+        if (Device.DeviceData.IsImpactLite)
         {
             await DoCheckAll(readControl, readEngine, readTransmission, readPump, readHydraulic, readControlWord, readOptional1, readOptional2, readOptional3, readOptional4);
         }
@@ -55,221 +52,219 @@ public partial class SolnoNorTCP : DeviceComm
 
     public async Task DoCheckAll105(bool readControl, bool readEngine, bool readTransmission, bool readPump, bool readHydraulic, bool readControlWord, bool readOptional1, bool readOptional2, bool readOptional3, bool readOptional4)
     {
-        bzz.CancelAfter(3000);
+        TokenSource.CancelAfter(3000);
 
         if (readControl)
         {
-            var dd = bzy.DeviceData;
-            var registersA = await caa.ReadHoldingRegistersAsync<ushort>(bzy.DeviceSettings.UnitModbusId, 0, 42, bzz.Token);
+            var dd = Device.DeviceData;
+            var registersA = await Client.ReadHoldingRegistersAsync<ushort>(Device.DeviceSettings.UnitModbusId, 0, 42, TokenSource.Token);
             dd.ControlRawDataArray = registersA;
-            f();
+            ParseLiteControlData();
         }
 
-        bzz.CancelAfter(3000);
+        TokenSource.CancelAfter(3000);
 
         if (readEngine)
         {
-            var ed = bzy.DeviceData;
-            var registersB = await caa.ReadHoldingRegistersAsync<ushort>(bzy.DeviceSettings.UnitModbusId, 50, 60, bzz.Token);
+            var ed = Device.DeviceData;
+            var registersB = await Client.ReadHoldingRegistersAsync<ushort>(Device.DeviceSettings.UnitModbusId, 50, 60, TokenSource.Token);
             ed.EngineRawDataArray = registersB;
-            G();
+            ParseLiteEngineData();
         }
 
-        bzz.CancelAfter(3000);
+        TokenSource.CancelAfter(3000);
 
         if (readTransmission)
         {
-            var td = bzy.DeviceData;
-            var registersC = await caa.ReadHoldingRegistersAsync<ushort>(bzy.DeviceSettings.UnitModbusId, 110, 30, bzz.Token);
+            var td = Device.DeviceData;
+            var registersC = await Client.ReadHoldingRegistersAsync<ushort>(Device.DeviceSettings.UnitModbusId, 110, 30, TokenSource.Token);
             td.TransmissionRawDataArray = registersC;
-            g();
+            ParseLiteTransmissionData();
         }
 
-        bzz.CancelAfter(3000);
+        TokenSource.CancelAfter(3000);
 
         if (readPump)
         {
-            var pd = bzy.DeviceData;
-            var registersD = await caa.ReadHoldingRegistersAsync<ushort>(bzy.DeviceSettings.UnitModbusId, 150, 40, bzz.Token);
+            var pd = Device.DeviceData;
+            var registersD = await Client.ReadHoldingRegistersAsync<ushort>(Device.DeviceSettings.UnitModbusId, 150, 40, TokenSource.Token);
             pd.PumpRawDataArray = registersD;
-            H();
+            ParseLitePumpData();
         }
 
-        bzz.CancelAfter(3000);
+        TokenSource.CancelAfter(3000);
 
         if (readHydraulic)
         {
-            var hd = bzy.DeviceData;
-            var registersE = await caa.ReadHoldingRegistersAsync<ushort>(bzy.DeviceSettings.UnitModbusId, 200, 24, bzz.Token);
+            var hd = Device.DeviceData;
+            var registersE = await Client.ReadHoldingRegistersAsync<ushort>(Device.DeviceSettings.UnitModbusId, 200, 24, TokenSource.Token);
             hd.HydraulicRawDataArray = registersE;
-            h();
+            ParseLiteHydraulicData();
         }
 
-        bzz.CancelAfter(3000);
+        TokenSource.CancelAfter(3000);
 
         if (readControlWord)
         {
-            var cd = bzy.DeviceData;
-            var registersF = await caa.ReadHoldingRegistersAsync<ushort>(bzy.DeviceSettings.UnitModbusId, 770, 1, bzz.Token);
-            cd.ControlRawDataArray = registersF;
-            A(registersF);
+            var cd = Device.DeviceData;
+            var registersF = await Client.ReadHoldingRegistersAsync<ushort>(Device.DeviceSettings.UnitModbusId, 770, 1, TokenSource.Token);
+            ParseUnitSystem(registersF);
         }
 
-        bzz.CancelAfter(3000);
+        TokenSource.CancelAfter(3000);
 
         if (readOptional2)
         {
-            var dd = bzy.DeviceData;
-            var registersG = await caa.ReadHoldingRegistersAsync<ushort>(bzy.DeviceSettings.UnitModbusId, 300, 120, bzz.Token);
+            var dd = Device.DeviceData;
+            var registersG = await Client.ReadHoldingRegistersAsync<ushort>(Device.DeviceSettings.UnitModbusId, 300, 120, TokenSource.Token);
             dd.DiagRawDataArray1 = registersG;
-            k();
+            UpdateErrorData();
         }
 
-        bzz.CancelAfter(3000);
+        TokenSource.CancelAfter(3000);
 
         if (readOptional3)
         {
-            var ed = bzy.DeviceData;
-            var registersH = await caa.ReadHoldingRegistersAsync<ushort>(bzy.DeviceSettings.UnitModbusId, 420, 48, bzz.Token);
+            var ed = Device.DeviceData;
+            var registersH = await Client.ReadHoldingRegistersAsync<ushort>(Device.DeviceSettings.UnitModbusId, 420, 48, TokenSource.Token);
             ed.DiagRawDataArray2 = registersH;
-            L();
+            UpdateDM1Data();
         }
 
         if (readOptional1)
         {
-            bzz.CancelAfter(3000);
+            TokenSource.CancelAfter(3000);
 
-            var fd = bzy.DeviceData;
-            var registersI = await caa.ReadHoldingRegistersAsync<ushort>(bzy.DeviceSettings.UnitModbusId, 500, 33, bzz.Token);
+            var fd = Device.DeviceData;
+            var registersI = await Client.ReadHoldingRegistersAsync<ushort>(Device.DeviceSettings.UnitModbusId, 500, 33, TokenSource.Token);
             fd.InfoRawDataArray1 = registersI;
-            I();
+            ParseLiteInfoData();
 
-            bzz.CancelAfter(3000);
+            TokenSource.CancelAfter(3000);
 
-            var gd = bzy.DeviceData;
-            var registersJ = await caa.ReadHoldingRegistersAsync<ushort>(bzy.DeviceSettings.UnitModbusId, 540, 41, bzz.Token);
+            var gd = Device.DeviceData;
+            var registersJ = await Client.ReadHoldingRegistersAsync<ushort>(Device.DeviceSettings.UnitModbusId, 540, 41, TokenSource.Token);
             gd.InfoRawDataArray2 = registersJ;
-            i();
+            UpdateEngineData();
 
-            bzz.CancelAfter(3000);
+            TokenSource.CancelAfter(3000);
 
-            var hd = bzy.DeviceData;
-            var registersK = await caa.ReadHoldingRegistersAsync<ushort>(bzy.DeviceSettings.UnitModbusId, 582, 81, bzz.Token);
+            var hd = Device.DeviceData;
+            var registersK = await Client.ReadHoldingRegistersAsync<ushort>(Device.DeviceSettings.UnitModbusId, 582, 81, TokenSource.Token);
             hd.InfoRawDataArray3 = registersK;
-            J();
+            UpdateTransmissionData();
 
-            bzz.CancelAfter(3000);
+            TokenSource.CancelAfter(3000);
 
-            var id = bzy.DeviceData;
-            var registersL = await caa.ReadHoldingRegistersAsync<ushort>(bzy.DeviceSettings.UnitModbusId, 664, 66, bzz.Token);
+            var id = Device.DeviceData;
+            var registersL = await Client.ReadHoldingRegistersAsync<ushort>(Device.DeviceSettings.UnitModbusId, 664, 66, TokenSource.Token);
             id.InfoRawDataArray4 = registersL;
-            j();
+            UpdatePumpData();
 
-            bzz.CancelAfter(3000);
+            TokenSource.CancelAfter(3000);
 
-            var jd = bzy.DeviceData;
-            var registersM = await caa.ReadHoldingRegistersAsync<ushort>(bzy.DeviceSettings.UnitModbusId, 730, 33, bzz.Token);
+            var jd = Device.DeviceData;
+            var registersM = await Client.ReadHoldingRegistersAsync<ushort>(Device.DeviceSettings.UnitModbusId, 730, 33, TokenSource.Token);
             jd.InfoRawDataArray5 = registersM;
-            K();
+            UpdateHydraulicData();
         }
     }
     public async Task DoCheckAll(bool readControl, bool readEngine, bool readTransmission, bool readPump, bool readHydraulic, bool readControlWord, bool readOptional1, bool readOptional2, bool readOptional3, bool readOptional4)
     {
         if (readControl)
         {
-            // Id 40000, 5 words (Control)
-            var dd = bzy.DeviceData;
-            var registersA = await caa.ReadHoldingRegistersAsync<ushort>(bzy.DeviceSettings.UnitModbusId, 0, 5, bzz.Token);
+            // Id 40000, 42 words (Control)
+            var dd = Device.DeviceData;
+            var registersA = await Client.ReadHoldingRegistersAsync<ushort>(Device.DeviceSettings.UnitModbusId, 0, 42, TokenSource.Token);
             dd.ControlRawDataArray = registersA;
-            t(registersA);
+            ParseLiteControlData();
         }
         if (readEngine)
         {
-            // Id 40050, 40 words (Engine)
-            var ed = bzy.DeviceData;
-            var registersB = await caa.ReadHoldingRegistersAsync<ushort>(bzy.DeviceSettings.UnitModbusId, 50, 40, bzz.Token);
+            // Id 40050, 60 words (Engine)
+            var ed = Device.DeviceData;
+            var registersB = await Client.ReadHoldingRegistersAsync<ushort>(Device.DeviceSettings.UnitModbusId, 50, 60, TokenSource.Token);
             ed.EngineRawDataArray = registersB;
-            u(registersB);
+            ParseLiteEngineData();
         }
         if (readTransmission)
         {
             // Id 40110, 30 words (Transmission)
-            var td = bzy.DeviceData;
-            var registersC = await caa.ReadHoldingRegistersAsync<ushort>(bzy.DeviceSettings.UnitModbusId, 110, 30, bzz.Token);
+            var td = Device.DeviceData;
+            var registersC = await Client.ReadHoldingRegistersAsync<ushort>(Device.DeviceSettings.UnitModbusId, 110, 30, TokenSource.Token);
             td.TransmissionRawDataArray = registersC;
-            v(registersC);
+            ParseLiteTransmissionData();
         }
         if (readPump)
         {
             // Id 40150, 40 words (Pump, big, par. 1)
-            var pd = bzy.DeviceData;
-            var registersD = await caa.ReadHoldingRegistersAsync<ushort>(bzy.DeviceSettings.UnitModbusId, 150, 40, bzz.Token);
+            var pd = Device.DeviceData;
+            var registersD = await Client.ReadHoldingRegistersAsync<ushort>(Device.DeviceSettings.UnitModbusId, 150, 40, TokenSource.Token);
             pd.PumpRawDataArray = registersD;
-            w(registersD);
+            ParseLitePumpData();
         }
         if (readHydraulic)
         {
             // Id 40200, 24 words (Hydraulic)
-            var hd = bzy.DeviceData;
-            var registersE = await caa.ReadHoldingRegistersAsync<ushort>(bzy.DeviceSettings.UnitModbusId, 200, 24, bzz.Token);
+            var hd = Device.DeviceData;
+            var registersE = await Client.ReadHoldingRegistersAsync<ushort>(Device.DeviceSettings.UnitModbusId, 200, 24, TokenSource.Token);
             hd.HydraulicRawDataArray = registersE;
-            x(registersE);
+            ParseLiteHydraulicData();
         }
         if (readControlWord)
         {
             // Id 40770, 1 word (Control word)
-            var cd = bzy.DeviceData;
-            var registersF = await caa.ReadHoldingRegistersAsync<ushort>(bzy.DeviceSettings.UnitModbusId, 770, 1, bzz.Token);
-            cd.ControlRawDataArray = registersF;
-            A(registersF);
+            var cd = Device.DeviceData;
+            var registersF = await Client.ReadHoldingRegistersAsync<ushort>(Device.DeviceSettings.UnitModbusId, 770, 1, TokenSource.Token);
+            ParseUnitSystem(registersF);
         }
         if (readOptional1)
         {
             // Id 40300, 120 words (Diag. data of device)
-            var dd = bzy.DeviceData;
-            var registersG = await caa.ReadHoldingRegistersAsync<ushort>(bzy.DeviceSettings.UnitModbusId, 300, 120, bzz.Token);
+            var dd = Device.DeviceData;
+            var registersG = await Client.ReadHoldingRegistersAsync<ushort>(Device.DeviceSettings.UnitModbusId, 300, 120, TokenSource.Token);
             dd.DiagRawDataArray1 = registersG;
-            y(registersG);
+            UpdateErrorData();
         }
         if (readOptional2)
         {
             // Id 40420, 48 words (Diag. data of device)
-            var ed = bzy.DeviceData;
-            var registersH = await caa.ReadHoldingRegistersAsync<ushort>(bzy.DeviceSettings.UnitModbusId, 420, 48, bzz.Token);
+            var ed = Device.DeviceData;
+            var registersH = await Client.ReadHoldingRegistersAsync<ushort>(Device.DeviceSettings.UnitModbusId, 420, 48, TokenSource.Token);
             ed.DiagRawDataArray2 = registersH;
-            z(registersH);
+            UpdateDM1Data();
         }
         if (readOptional4)
         {
             // Id 40500, 33 words (Info. parameters)
-            var fd = bzy.DeviceData;
-            var registersI = await caa.ReadHoldingRegistersAsync<ushort>(bzy.DeviceSettings.UnitModbusId, 500, 33, bzz.Token);
+            var fd = Device.DeviceData;
+            var registersI = await Client.ReadHoldingRegistersAsync<ushort>(Device.DeviceSettings.UnitModbusId, 500, 33, TokenSource.Token);
             fd.InfoRawDataArray1 = registersI;
-            aa(registersI);
+            ParseLiteInfoData();
 
             // Id 40540, 41 words (Info. parameters)
-            var gd = bzy.DeviceData;
-            var registersJ = await caa.ReadHoldingRegistersAsync<ushort>(bzy.DeviceSettings.UnitModbusId, 540, 41, bzz.Token);
+            var gd = Device.DeviceData;
+            var registersJ = await Client.ReadHoldingRegistersAsync<ushort>(Device.DeviceSettings.UnitModbusId, 540, 41, TokenSource.Token);
             gd.InfoRawDataArray2 = registersJ;
-            ab(registersJ);
+            UpdateEngineData();
 
             // Id 40582, 81 words (Info. parameters)
-            var hd = bzy.DeviceData;
-            var registersK = await caa.ReadHoldingRegistersAsync<ushort>(bzy.DeviceSettings.UnitModbusId, 582, 81, bzz.Token);
+            var hd = Device.DeviceData;
+            var registersK = await Client.ReadHoldingRegistersAsync<ushort>(Device.DeviceSettings.UnitModbusId, 582, 81, TokenSource.Token);
             hd.InfoRawDataArray3 = registersK;
-            ac(registersK);
+            UpdateTransmissionData();
 
             // Id 40664, 66 words (Info. parameters)
-            var id = bzy.DeviceData;
-            var registersL = await caa.ReadHoldingRegistersAsync<ushort>(bzy.DeviceSettings.UnitModbusId, 664, 66, bzz.Token);
+            var id = Device.DeviceData;
+            var registersL = await Client.ReadHoldingRegistersAsync<ushort>(Device.DeviceSettings.UnitModbusId, 664, 66, TokenSource.Token);
             id.InfoRawDataArray4 = registersL;
-            ad(registersL);
+            UpdatePumpData();
 
             // Id 40730, 33 words (Info. parameters)
-            var jd = bzy.DeviceData;
-            var registersM = await caa.ReadHoldingRegistersAsync<ushort>(bzy.DeviceSettings.UnitModbusId, 730, 33, bzz.Token);
+            var jd = Device.DeviceData;
+            var registersM = await Client.ReadHoldingRegistersAsync<ushort>(Device.DeviceSettings.UnitModbusId, 730, 33, TokenSource.Token);
             jd.InfoRawDataArray5 = registersM;
-            ae(registersM);
+            UpdateHydraulicData();
         }
     }
 }

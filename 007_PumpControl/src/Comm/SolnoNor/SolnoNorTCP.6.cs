@@ -1,11 +1,7 @@
 using FluentModbus;
 using NLog;
-using PumpControl.Commands.DeviceCommands;
-using PumpControl.Commands.MqttClient;
-using PumpControl.DeviceExtension;
+using static PumpControl.Commands.DeviceCommands;
 using PumpControl.Models;
-using PumpControl.Services;
-using PumpControl.Utilities;
 using System.IO.Ports;
 using System.Net.NetworkInformation;
 using System.Net.Sockets;

@@ -1,8 +1,4 @@
-using PumpControl.Commands.DeviceCommands;
-using PumpControl.Controls;
-using PumpControl.Controls.PayloadProtocols.HartProtocol;
-using PumpControl.Controls.User.DMSync;
-using PumpControl.Devices;
+using static PumpControl.Commands.DeviceCommands;
 using System.Diagnostics;
 using FluentModbus;
 using PumpControl.Models;
@@ -25,7 +21,7 @@ namespace PumpControl.Comm.SolnoNor
 
                     Connect();
                     Debug.WriteLine(Device.LogPrefix + "Modbus Connected.");
-                    NLogger.Info(Device.LogPrefix + "Modbus Connected.");
+                    Logger.Info(Device.LogPrefix + "Modbus Connected.");
 
                     await ReadData();
                 }
@@ -36,7 +32,7 @@ namespace PumpControl.Comm.SolnoNor
             }
             catch (Exception exception)
             {
-                NLogger.Error(exception, Device.LogPrefix + "Device Connection Failed...");
+                Logger.Error(exception, Device.LogPrefix + "Device Connection Failed...");
                 Device.DeviceData.ErrorMessage = Device.LogPrefix + "Device Connection Failed..." + Environment.NewLine + exception.Message;
             }
             finally
@@ -52,19 +48,19 @@ namespace PumpControl.Comm.SolnoNor
                 else
                 {
                     reconnectAttempts += 1;
-                    NLogger.Info($"{Device.LogPrefix + "Attempt Reconnect:"} {reconnectAttempts}");
+                    Logger.Info($"{Device.LogPrefix + "Attempt Reconnect:"} {reconnectAttempts}");
 
                     if (reconnectAttempts >= 5)
                     {
                         Close();
 
                         Device.DeviceData.ConnectingFailed = true;
-                        NLogger.Error(Device.LogPrefix + "5 Failed Reconnect Attempts.");
+                        Logger.Error(Device.LogPrefix + "5 Failed Reconnect Attempts.");
                         Debug.WriteLine(Device.LogPrefix + "5 Failed Reconnect Attempts.");
                     }
                     else
                     {
-                        NLogger.Error(Device.LogPrefix + "Failed Connection, Reattempting...");
+                        Logger.Error(Device.LogPrefix + "Failed Connection, Reattempting...");
                         Debug.WriteLine(Device.LogPrefix + "Failed Connection, Reattempting...");
                         await Task.Delay(1000);
                         Start();
@@ -122,7 +118,7 @@ namespace PumpControl.Comm.SolnoNor
 
             var registerNumber = ControlReg.FUNCTIONS_REGISTER;
             var register = EngineSpeedCommand(commandModel);
-            await ModbusClient.WriteSingleRegisterAsync(Device.DeviceSettings.UnitModbusId, registerNumber, register, cancellationTokenSource.Token);
+            await Client.WriteSingleRegisterAsync(Device.DeviceSettings.UnitModbusId, registerNumber, register, TokenSource.Token);
         }
 
         //5 Gear Drive Control, 8 Gear Dive Control
@@ -148,7 +144,7 @@ namespace PumpControl.Comm.SolnoNor
             var register = ModeCommand(gearDrive);
 
             var registerNumber = ControlReg.MODE_REGISTER;
-            await ModbusClient.WriteSingleRegisterAsync(Device.DeviceSettings.UnitModbusId, registerNumber, register, cancellationTokenSource.Token);
+            await Client.WriteSingleRegisterAsync(Device.DeviceSettings.UnitModbusId, registerNumber, register, TokenSource.Token);
         }
 
         private async Task OverPressure(CommandModel commandModel)
@@ -156,7 +152,7 @@ namespace PumpControl.Comm.SolnoNor
             var register = ModeCommand(commandModel);
 
             var registerNumber = ControlReg.MODE_REGISTER;
-            await ModbusClient.WriteSingleRegisterAsync(Device.DeviceSettings.UnitModbusId, registerNumber, register, cancellationTokenSource.Token);
+            await Client.WriteSingleRegisterAsync(Device.DeviceSettings.UnitModbusId, registerNumber, register, TokenSource.Token);
         }
 
         private async Task ModeControl(CommandModel commandModel)
@@ -164,7 +160,7 @@ namespace PumpControl.Comm.SolnoNor
             var register = ModeCommand(commandModel);
 
             var registerNumber = ControlReg.MODE_REGISTER;
-            await ModbusClient.WriteSingleRegisterAsync(Device.DeviceSettings.UnitModbusId, registerNumber, register, cancellationTokenSource.Token);
+            await Client.WriteSingleRegisterAsync(Device.DeviceSettings.UnitModbusId, registerNumber, register, TokenSource.Token);
         }
 
         private async Task SetpointMode(int unitModbusId, int register, float value, CancellationToken cancellationToken)
@@ -178,11 +174,11 @@ namespace PumpControl.Comm.SolnoNor
 
             if (!Device.DeviceData.IsImpactLite)
             {
-                await ModbusClient.WriteMultipleRegistersAsync(unitModbusId, register, new[] { value }, cancellationToken);
+                await Client.WriteMultipleRegistersAsync(unitModbusId, register, new[] { value }, cancellationToken);
             }
             else
             {
-                await ModbusClient.WriteMultipleRegistersAsync(unitModbusId, register, ushortsetpoints, cancellationToken);
+                await Client.WriteMultipleRegistersAsync(unitModbusId, register, ushortsetpoints, cancellationToken);
             }
         }
     }

@@ -1,0 +1,139 @@
+using PumpControl;
+using PumpControl.Models;
+using Xunit;
+
+namespace PumpControl.Tests.Core
+{
+    [Collection("Core")]
+    public class MultiPumpControlTests : IDisposable
+    {
+        private readonly CoreSetup setup = new CoreSetup();
+
+        public void Dispose() => setup.Dispose();
+
+        [Fact]
+        public void StartAndStop_TwoPumpsOnTheModbusSimulator()
+        {
+            var mpc = setup.Start(null, "A", "B");
+
+            mpc.Start();
+            Assert.True(mpc.IsStarted);
+            Assert.Equal(2, mpc.ActiveDevices.Length);
+            Assert.All(mpc.ActiveDevices, d => Assert.Equal(DeviceSettings.CommTypes.ModbusTCPSimulator, d.DeviceSettings.CommType));
+            Assert.Equal(MultiPumpSettings.NUMBER_OF_PUMPS, mpc.Devices.Length);
+            mpc.Stop();
+
+            Assert.False(mpc.IsStarted);
+        }
+
+        [Fact]
+        public void Settings_WrittenOnFirstStartAndReadBack()
+        {
+            string file = Path.Combine(setup.Folder, "first.json");
+
+            var mpc = new MultiPumpControl(file);
+            Assert.True(File.Exists(file));
+            Assert.Equal(MultiPumpSettings.NUMBER_OF_PUMPS, mpc.Settings.DeviceSettings.Count);
+            Assert.True(mpc.Settings.DeviceSettings.Last().IsBoostPump);
+
+            mpc.Settings.DeviceSettings[2].Enabled = true;
+            mpc.Settings.DeviceSettings[2].CommType = DeviceSettings.CommTypes.ModbusTCPSimulator;
+            mpc.Settings.DeviceSettings[2].Group = "C";
+            mpc.Settings.OverpressureSetpointLimit = 9000;
+            mpc.Settings.AlarmsSettings.BatteryVoltage.MinAlarmSetpoint = 22;
+            mpc.SaveSettings();
+
+            var read = new MultiPumpControl(file);
+            Assert.Equal(DeviceSettings.CommTypes.ModbusTCPSimulator, read.Settings.DeviceSettings[2].CommType);
+            Assert.Equal("C", read.Settings.DeviceSettings[2].Group);
+            Assert.Equal(9000, read.Settings.OverpressureSetpointLimit);
+            Assert.Equal(22, read.Settings.AlarmsSettings.BatteryVoltage.MinAlarmSetpoint);
+            Assert.Single(read.ActiveDevices);
+        }
+
+        [Fact]
+        public void Settings_DefaultFileInTheDataFolder_AndSaveAsWritesTheOtherFile()
+        {
+            var mpc = new MultiPumpControl(null);
+            string defaultFile = Path.Combine(mpc.GetDefaultSettingsFolder(), "default.json");
+            Assert.Equal(defaultFile, mpc.GetSettingsFilepath());
+            Assert.True(File.Exists(defaultFile));
+
+            mpc.AlternativeSettingsFilepath = Path.Combine(mpc.GetDefaultSettingsFolder(), "job2.json");
+            mpc.Settings.ShowDataTestWindow = true;
+            mpc.SaveSettings();
+
+            Assert.True(new MultiPumpControl(mpc.AlternativeSettingsFilepath).Settings.ShowDataTestWindow);
+            Assert.False(new MultiPumpControl(null).Settings.ShowDataTestWindow);
+        }
+
+        [Fact]
+        public async Task License_CheckWithTheRefusingServer_EndsUnlicensedWithItsStatusShown()
+        {
+            await using var server = await LicenseServer.RefusingLicenseServer.StartAsync();
+            string previous = Environment.GetEnvironmentVariable(DMSHelper.DMSLibrary.ServerSetting);
+            Environment.SetEnvironmentVariable(DMSHelper.DMSLibrary.ServerSetting, server.Address);
+            try
+            {
+                var appSettings = ApplicationSettings.Read();
+                appSettings.LicenseID = "MPC-1";
+                ApplicationSettings.Write(appSettings);
+
+                var mpc = setup.Start();
+                mpc.ExecuteLicense();
+
+                Assert.False(mpc.License.IsLoaded);
+                Assert.False(mpc.License.AutorateIsValid);
+                Assert.False(mpc.License.CloudExportIsValid);
+                Assert.NotEqual("OK", mpc.License.Status);
+                var message = Assert.Single(mpc.DiagnosticMessages.GetMessages("en"), m => m.ID == MultiPumpControl.LICENSE_MESSAGE_ID);
+                Assert.Contains(mpc.License.Status, message.Text);
+                Assert.False(File.Exists(Path.Combine(mpc.MPCDataFolder, MultiPumpControl.LICENSE_FILENAME)));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable(DMSHelper.DMSLibrary.ServerSetting, previous);
+            }
+        }
+
+        [Fact]
+        public void CombinedRate_OfAGroupIsTheSumOfItsPumps()
+        {
+            var mpc = setup.Start(null, "A", "A", "B");
+            float[] rates = { 1.5f, 2.25f, 4f };
+            for (int i = 0; i < 3; i++)
+            {
+                var pump = CoreSetup.Connected(mpc, i);
+                pump.DeviceData.CalculatedPumpRateFeedback_m3min = rates[i];
+                pump.DeviceData.PumpRate.Value = rates[i];
+                pump.DeviceData.PumpDischargePressure.Value = 1000 * (i + 1);
+            }
+
+            Assert.Equal(3.75, mpc.GetCombinedRate_m3min("A"), 6);
+            Assert.Equal(4, mpc.GetCombinedRate_m3min("B"), 6);
+            Assert.Equal(7.75, mpc.GetCombinedRate_m3min("ABCD"), 6);
+            Assert.Equal(0, mpc.GetCombinedRate_m3min("-"));
+
+            float[] data = mpc.GetCombinedData();
+            Assert.Equal(7.75f, mpc.MultiPumpData.CombinedPumpRate.Value, 4);
+            Assert.Equal(3.75f, mpc.MultiPumpData.CombinedPumpRateA.Value, 4);
+            Assert.Equal(4f, mpc.MultiPumpData.CombinedPumpRateB.Value, 4);
+            Assert.Equal(3000f, mpc.MultiPumpData.PressureMax.Value);
+            Assert.Equal(1500f, mpc.MultiPumpData.PressureAverageA.Value);
+            Assert.Equal(mpc.MultiPumpData.CombinedPumpRateA.Value, data[6]);
+        }
+
+        [Fact]
+        public void CombinedRateSetpoint_FollowsThePumpSetpoints()
+        {
+            var mpc = setup.Start(null, "A", "A");
+            mpc.Devices[0].DeviceData.PumpRateSetpoint_m3min = 1;
+            mpc.Devices[1].DeviceData.PumpRateSetpoint_m3min = 2;
+
+            mpc.CalculateCombinedRateSetpointData();
+
+            Assert.Equal(3, mpc.GetCombinedRateSetpoint_m3min("A"), 6);
+            Assert.Equal(0, mpc.GetCombinedRateSetpoint_m3min("B"), 6);
+        }
+    }
+}

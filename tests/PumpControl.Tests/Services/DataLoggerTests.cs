@@ -1,0 +1,66 @@
+using PumpControl;
+using PumpControl.Tests.Core;
+using Xunit;
+
+namespace PumpControl.Tests.Services
+{
+    [Collection("Core")]
+    public class DataLoggerTests : IDisposable
+    {
+        private readonly ServicesSetup setup = new ServicesSetup();
+        private MultiPumpControl mpc;
+
+        public void Dispose()
+        {
+            mpc?.Stop();
+            setup.Dispose();
+        }
+
+        private static string[] Lines(string path)
+        {
+            using var stream = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
+            return new StreamReader(stream).ReadToEnd().Split(Environment.NewLine, StringSplitOptions.RemoveEmptyEntries);
+        }
+
+        [Fact]
+        public async Task Logger_WritesARowASecond_AndRestartStartsANewFile()
+        {
+            mpc = setup.Start();
+            CoreSetup.Connected(mpc, 0).DeviceData.PumpDischargePressure.Value = 123.456f;
+            mpc.GetCombinedData();
+            mpc.Start();
+            var data = mpc.DataLogger.Data;
+            string first = data.Filepath;
+
+            await ServicesSetup.Until(() => Lines(first).Length >= 3);
+            var lines = Lines(first);
+            Assert.StartsWith("Date;Time;Active pumps max Pressure;", lines[0]);
+            var row = lines[2].Split(';');
+            Assert.Equal(22, row.Length);
+            Assert.Equal("123.46", row[2]);
+            Assert.True(data.Recording);
+
+            mpc.DataLogger.Restart("stage 2");
+
+            Assert.EndsWith("_stage 2.txt", data.Filepath);
+            await ServicesSetup.Until(() => File.Exists(data.Filepath) && Lines(data.Filepath).Length >= 3);
+            Assert.False(data.Error);
+        }
+
+        [Fact]
+        public async Task Restart_WithoutNewFile_RenamesTheFileAndGoesOn()
+        {
+            mpc = setup.Start();
+            mpc.Start();
+            var data = mpc.DataLogger.Data;
+            await ServicesSetup.Until(() => data.Recording);
+
+            mpc.DataLogger.Restart("renamed", false);
+
+            Assert.Single(Directory.GetFiles(data.Folder));
+            Assert.EndsWith("_renamed.txt", Directory.GetFiles(data.Folder)[0]);
+            int rows = Lines(data.Filepath).Length;
+            await ServicesSetup.Until(() => Lines(data.Filepath).Length > rows);
+        }
+    }
+}

@@ -1,0 +1,52 @@
+using Npgsql;
+using PumpControl;
+using PumpControl.Tests.Core;
+using Xunit;
+
+namespace PumpControl.Tests.Services
+{
+    /// <summary>
+    /// The core setup (temporary data folder) with the application settings the services read, and
+    /// reads of what the DB logger stored in PostgreSQL (started by .ci/run).
+    /// </summary>
+    public sealed class ServicesSetup : IDisposable
+    {
+        public CoreSetup Core { get; } = new CoreSetup();
+        public AppSettings AppSettings { get; } = new AppSettings();
+
+        /// <summary>Writes the application settings, then builds MultiPumpControl on them.</summary>
+        public MultiPumpControl Start(Action<PumpControl.Models.MultiPumpSettings> change = null, params string[] groups)
+        {
+            ApplicationSettings.Write(AppSettings);
+            return Core.Start(change, groups);
+        }
+
+        public T Scalar<T>(string sql, params (string Name, object Value)[] parameters)
+        {
+            using var connection = new NpgsqlConnection(new AppSettings().ConnectionString);
+            connection.Open();
+            using var command = new NpgsqlCommand(sql, connection);
+            foreach (var (name, value) in parameters)
+                command.Parameters.AddWithValue(name, value);
+            return (T)command.ExecuteScalar();
+        }
+
+        public static async Task Until(Func<bool> condition, int seconds = 5)
+        {
+            for (int i = 0; i < seconds * 20 && !condition(); i++)
+                await Task.Delay(50);
+            Assert.True(condition());
+        }
+
+        public static int FreePort()
+        {
+            var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
+        }
+
+        public void Dispose() => Core.Dispose();
+    }
+}
