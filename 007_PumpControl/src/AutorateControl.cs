@@ -17,10 +17,6 @@ namespace PumpControl
     public class AutorateControl
     {
         private static readonly Logger logger = LogManager.GetCurrentClassLogger();
-        /// <summary>
-        /// The rate step of a pump whose link gives none, in m3/min.
-        /// </summary>
-        private const double DEFAULT_RATE_BASE_STEP_m3min = 0.01;
         private readonly MultiPumpControl multiPumpControl;
         /// <summary>
         /// One per group, locked while its setpoints are recalculated.
@@ -126,12 +122,13 @@ namespace PumpControl
 
         /// <summary>
         /// Limits a link has not set come from the unit's engine, transmission and pump data: the
-        /// lowest rate is gear 1 at LILL, the highest the top allowed gear at RSUL.
+        /// lowest rate is gear 1 at LILL, the highest the top allowed gear at RSUL, and the rate
+        /// step is the base step of the pump's rate unit.
         /// </summary>
         private static void SetRateLimits(DeviceData data)
         {
             if (data.GearControlMaxBoth <= 0) data.GearControlMaxBoth = data.GearControlMax;
-            if (data.RateBaseStep <= 0) data.RateBaseStep = DEFAULT_RATE_BASE_STEP_m3min;
+            if (data.RateBaseStep <= 0) data.RateBaseStep = Helper.GetRateBaseStep(data.PumpRate.Unit);
             if (data.PumpRateMin_m3min <= 0) data.PumpRateMin_m3min = data.PumpData.Rate_m3min(data.EngineData.LILL_rpm / data.TransmissionData.Ratio(1));
             if (data.PumpRateMinAdjusted_m3min <= 0) data.PumpRateMinAdjusted_m3min = data.PumpRateMin_m3min;
             if (data.PumpRateMax_m3min <= 0) data.PumpRateMax_m3min = data.PumpData.Rate_m3min(data.EngineData.RSUL_rpm / data.TransmissionData.Ratio(data.GearControlMaxBoth));

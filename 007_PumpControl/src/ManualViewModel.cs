@@ -8,7 +8,6 @@ using System.Reactive.Disposables;
 using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using System.Reactive.Threading.Tasks;
-using System.Runtime.Remoting.Channels;
 using ReactiveUI.Fody.Helpers;
 using ReactiveUI;
 

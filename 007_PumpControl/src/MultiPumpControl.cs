@@ -80,6 +80,9 @@ namespace PumpControl
             if (Settings.DeviceSettings.Any(s => s.Enabled && s.CommType == DeviceSettings.CommTypes.MELVARIA))
                 telnoRel = new telnorel.TelnoRel(ApplicationSettings.DataFolder);
             // The Lime links' ProtocolController and the services are created here, before the devices.
+            if (Settings.DeviceSettings.Any(s => s.CommType == DeviceSettings.CommTypes.LimeMqtt))
+                ProtocolController = new PrimeWrapper.ProtocolController(AppSettings.LimeServerAddress, AppSettings.LimeServerPort,
+                    $"{{\"Address\":\"{AppSettings.LimeServerAddress}\",\"Port\":{AppSettings.LimeServerPort}}}");
 
             Devices = Settings.DeviceSettings.Select(s => new Device(this, s, License, handleCANs, ProtocolController, telnoRel)).ToArray();
             foreach (var device in Devices)
@@ -235,8 +238,10 @@ namespace PumpControl
                     handleCAN.Start();
             if (telnoRel != null)
                 _ = telnoRel.StartAsync();
-            foreach (var device in ActiveDevices)
+            foreach (var device in ActiveDevices.Where(d => d.DeviceComm != null && d.DeviceSettings.CommType != DeviceSettings.CommTypes.LimeMqtt))
                 device.Start();
+            if (ProtocolController != null)
+                _ = Task.Run(StartLimeUnitsAsync);
             MultiMissileValveControl.Start();
             OptaSystem.Start();
             DataLogger.Start();
@@ -257,13 +262,40 @@ namespace PumpControl
             DataStream.Stop();
             DataStream2.Stop();
             DBLoggerAndCloud.Stop();
-            ApiService.StopAsync().GetAwaiter().GetResult();
+            Task.Run(ApiService.StopAsync).GetAwaiter().GetResult();
             if (telnoRel != null)
                 telnoRel.StopAsync().GetAwaiter().GetResult();
+            if (ProtocolController != null)
+            {
+                ProtocolController.StopServerAsync().GetAwaiter().GetResult();
+                ProtocolController.Dispose();
+            }
             foreach (var handleCAN in handleCANs)
                 handleCAN.Stop();
             IsStarted = false;
             logger.Info("Stopped");
+        }
+
+        /// <summary>
+        /// Starts the Lime unit server and its client off the calling thread, then adds each active Lime unit to
+        /// the server and starts its link once added.
+        /// </summary>
+        private async Task StartLimeUnitsAsync()
+        {
+            try
+            {
+                await ProtocolController.StartServerAsync();
+                await ProtocolController.StartClientAsync();
+                foreach (var device in ActiveDevices.Where(d => d.DeviceSettings.CommType == DeviceSettings.CommTypes.LimeMqtt))
+                {
+                    await ProtocolController.AddDeviceToServerAsync(((Comm.Lime.LimeMqtt)device.DeviceComm).PumpId, device.DeviceSettings.IP);
+                    device.Start();
+                }
+            }
+            catch (Exception e)
+            {
+                logger.Error(e, "The Lime unit server could not be started");
+            }
         }
 
         private void Device_DeviceSettingsLoaded(object sender)

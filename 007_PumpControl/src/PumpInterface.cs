@@ -137,7 +137,7 @@ namespace PumpControl
             throw new ArgumentOutOfRangeException(nameof(endPosition));
         }
 
-        public IObservable<(int Position, double Percent)> MoveLiquid(int amount)
+        public IObservable<(int, double)> MoveLiquid(int amount)
         {
             return Observable.Defer(async () =>
             {
@@ -199,7 +199,7 @@ namespace PumpControl
             }
         }
 
-        public async Task<(int? PeakPosition, IObservable<double> MovePump)> MoveGradient(PumpGradient gradient)
+        public async Task<(int? Target, IObservable<double> Mover)> MoveGradient(PumpGradient gradient)
         {
             var startPosition = await Position.FirstAsync();
             var peakPosition = (int)((gradient.Start + gradient.End) / 120.0 * gradient.Duration);

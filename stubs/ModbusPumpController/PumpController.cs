@@ -32,7 +32,7 @@ namespace ModbusPumpController
         /// <summary>Fills the table from a file: one entry a line, "table address value [value...]".
         /// table: holding | input | coil | discrete. value: an integer (-32768..65535), f:1.5 (float, high word first),
         /// fl:1.5 (float, low word first), t:TEXT (one character a register) or b:TEXT (two ASCII characters a register,
-        /// first in the high byte). Lines starting with # are comments.</summary>
+        /// first in the high byte). A # starts a comment.</summary>
         public static PumpController FromFile(string path)
         {
             var controller = new PumpController();
@@ -44,8 +44,8 @@ namespace ModbusPumpController
         {
             foreach (var raw in File.ReadAllLines(path))
             {
-                var line = raw.Trim();
-                if (line.Length == 0 || line.StartsWith('#')) continue;
+                var line = raw.Split('#')[0].Trim();
+                if (line.Length == 0) continue;
                 var parts = line.Split((char[])null, 3, StringSplitOptions.RemoveEmptyEntries);
                 if (parts.Length < 3) throw new FormatException($"Bad table line: {line}");
                 var address = int.Parse(parts[1], CultureInfo.InvariantCulture);

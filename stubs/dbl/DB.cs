@@ -2,7 +2,8 @@
 // PostgreSQL. A job has units, each unit its channels; InsertData stores one row of the channel
 // values per unit with the database's clock, and the job properties are kept beside the job.
 // Init makes the tables when missing; with monitor, it checks the database size once a minute
-// against SizeLimitMb and, when enabled, deletes the oldest finished job past the threshold.
+// against SizeLimitMb and, when enabled, deletes the oldest finished job past the threshold
+// (archiving before deleting is not rebuilt: the flag is taken and not used).
 using dbl.Models;
 using Npgsql;
 
@@ -25,6 +26,8 @@ CREATE TABLE IF NOT EXISTS dbl_job_properties (job_id int NOT NULL REFERENCES db
 
         public const double WARNING_LEVEL = 90;
         public const double ERROR_LEVEL = 98;
+        /// <summary>The size the database may grow to; the free-space levels are parts of it.</summary>
+        private const double SizeLimitMb = 10240;
 
         private readonly string connectionString;
         private readonly Dictionary<UnitModel, int> unitIds = new();
@@ -45,8 +48,6 @@ CREATE TABLE IF NOT EXISTS dbl_job_properties (job_id int NOT NULL REFERENCES db
         public DbData Data { get; } = new DbData();
         /// <summary>The job being recorded; null when none is.</summary>
         public JobModel Job { get; private set; }
-        /// <summary>The size the database may grow to; the free-space levels are parts of it.</summary>
-        public double SizeLimitMb { get; set; } = 10240;
 
         public void Init(bool monitor)
         {

@@ -24,6 +24,8 @@ namespace PumpControl_UI.Views
         {
             InitializeComponent();
             this.DataContext = multiPumpControl;
+            UcDiagMessagesBox.SetAsExternalWindow();
+            if (multiPumpControl.ActiveDevices.Length > 0) UcDiagMessagesBox.ChangeDevice(multiPumpControl.ActiveDevices[0]);
         }
 
         public void LoadWindowSizeAndPosition(PumpControl.Models.WindowSettings windowSettings)

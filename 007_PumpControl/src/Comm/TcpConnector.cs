@@ -96,7 +96,7 @@ public class TcpConnector : DataConnector
                     break;
 
                 // Waits the disconnected-check interval after a failed connect or a dropped link.
-                await Helper.Delay(GetCommDisconnectedCheckingTime(), token.Token);
+                await Helper.Delay(GetSleepInterval(), token.Token);
             }
         }
 

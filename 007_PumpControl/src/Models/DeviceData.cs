@@ -436,12 +436,12 @@ namespace PumpControl.Models
         public bool OverpressureShutdownMPC { get => _overpressureShutdownMPC; set => Set(ref _overpressureShutdownMPC, value); }
         private bool _overpressureShutdownOPTA;
         public bool OverpressureShutdownOPTA { get => _overpressureShutdownOPTA; set => Set(ref _overpressureShutdownOPTA, value); }
-        private int _pPAnswerHPPU;
-        public int PPAnswerHPPU { get => _pPAnswerHPPU; set => Set(ref _pPAnswerHPPU, value); }
-        private int _pPAnswerMPC;
-        public int PPAnswerMPC { get => _pPAnswerMPC; set => Set(ref _pPAnswerMPC, value); }
-        private int _pPValue;
-        public int PPValue { get => _pPValue; set => Set(ref _pPValue, value); }
+        private short _pPAnswerHPPU;
+        public short PPAnswerHPPU { get => _pPAnswerHPPU; set => Set(ref _pPAnswerHPPU, value); }
+        private short _pPAnswerMPC;
+        public short PPAnswerMPC { get => _pPAnswerMPC; set => Set(ref _pPAnswerMPC, value); }
+        private short _pPValue;
+        public short PPValue { get => _pPValue; set => Set(ref _pPValue, value); }
         private string _pressureUnit = "";
         public string PressureUnit { get => _pressureUnit; set => Set(ref _pressureUnit, value); }
         private string _productionNumber = "";

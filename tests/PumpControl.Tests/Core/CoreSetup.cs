@@ -22,6 +22,17 @@ namespace PumpControl.Tests.Core
         {
             Directory.CreateDirectory(Folder);
             ApplicationSettings.DataFolder = Folder + Path.DirectorySeparatorChar;
+            // The HTTP API that Start opens listens on a free port of this machine.
+            ApplicationSettings.Write(new AppSettings { ApiServicePort = FreePort() });
+        }
+
+        public static int FreePort()
+        {
+            var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            return port;
         }
 
         /// <summary>
@@ -38,7 +49,7 @@ namespace PumpControl.Tests.Core
                 device.Enabled = true;
                 device.CommType = commType;
                 device.IP = "127.0.0.1";
-                device.Port = 15020 + i;
+                device.Port = FreePort();
                 device.Group = groups[i];
                 device.ValveIndex = i;
             }

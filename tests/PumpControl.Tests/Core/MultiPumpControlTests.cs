@@ -12,18 +12,32 @@ namespace PumpControl.Tests.Core
         public void Dispose() => setup.Dispose();
 
         [Fact]
-        public void StartAndStop_TwoPumpsOnTheModbusSimulator()
+        public async Task StartAndStop_TwoPumpsOnTheModbusSimulator()
         {
-            var mpc = setup.Start(null, "A", "B");
+            using var pump1 = new ModbusPumpController.PumpController();
+            using var pump2 = new ModbusPumpController.PumpController();
+            pump1.Start();
+            pump2.Start();
+            var mpc = setup.Start(s =>
+            {
+                s.DeviceSettings[0].Port = pump1.Port;
+                s.DeviceSettings[1].Port = pump2.Port;
+            }, "A", "B");
 
             mpc.Start();
-            Assert.True(mpc.IsStarted);
+            Assert.True(await WaitFor(() => pump1.ClientCount > 0 && pump2.ClientCount > 0));
             Assert.Equal(2, mpc.ActiveDevices.Length);
-            Assert.All(mpc.ActiveDevices, d => Assert.Equal(DeviceSettings.CommTypes.ModbusTCPSimulator, d.DeviceSettings.CommType));
-            Assert.Equal(MultiPumpSettings.NUMBER_OF_PUMPS, mpc.Devices.Length);
-            mpc.Stop();
 
+            mpc.Stop();
             Assert.False(mpc.IsStarted);
+            Assert.True(await WaitFor(() => pump1.ClientCount == 0 && pump2.ClientCount == 0));
+        }
+
+        private static async Task<bool> WaitFor(Func<bool> condition)
+        {
+            for (int i = 0; i < 100 && !condition(); i++)
+                await Task.Delay(50);
+            return condition();
         }
 
         [Fact]
@@ -134,6 +148,43 @@ namespace PumpControl.Tests.Core
 
             Assert.Equal(3, mpc.GetCombinedRateSetpoint_m3min("A"), 6);
             Assert.Equal(0, mpc.GetCombinedRateSetpoint_m3min("B"), 6);
+        }
+
+        [Fact]
+        public async Task Messages_ShownUntilConfirmed_AndTheUnitsAskedToConfirmTheirs()
+        {
+            var mpc = setup.Start();
+            var pump = CoreSetup.Connected(mpc, 0);
+            var written = new List<PumpControl.Commands.DeviceCommands.CommandModel>();
+
+            mpc.GetLogFunc()(DeviceErrors.Device_Disconnected, PumpControl.Models.DiagMessageModel.MessageSources.DataLogger, PumpControl.Models.DiagMessageModel.MessageType.Error, true, DateTime.UtcNow);
+            Assert.Contains(mpc.DiagnosticMessages.GetMessages("en"), m => m.ID == DeviceErrors.Device_Disconnected);
+
+            mpc.ConfirmDiagMessages();
+            Assert.Empty(mpc.DiagnosticMessages.GetMessages("en"));
+            Assert.True(await WaitFor(() =>
+            {
+                if (pump.DeviceCommands.GetCommandToWrite(out var command)) written.Add(command);
+                return written.Count >= 2;
+            }));
+            Assert.Contains(written, c => c.Command == PumpControl.Commands.DeviceCommands.Commands.ConfirmDiagnosticMessages);
+            Assert.Contains(written, c => c.Command == PumpControl.Commands.DeviceCommands.Commands.ConfirmDM1Messages);
+        }
+
+        [Fact]
+        public void UnitMessages_GoneToZero_ClearTheNewMessageFlags()
+        {
+            var mpc = setup.Start();
+            var pump = CoreSetup.Connected(mpc, 0);
+            var message = new DiagMessageModel("Pump 1", "", "", "600:1", DateTime.Now, "Low oil", DiagMessageModel.MessageSources.Engine, DiagMessageModel.MessageType.Error);
+
+            pump.DeviceData.EngineDiagMessages = new List<DiagMessageModel> { message };
+            pump.DeviceData.EngineDiagMessagesNewMessage = true;
+            Assert.Equal(1, pump.DeviceData.DiagnosticMessagesCount);
+
+            pump.DeviceData.EngineDiagMessages = new List<DiagMessageModel>();
+            Assert.Equal(0, pump.DeviceData.DiagnosticMessagesCount);
+            Assert.False(pump.DeviceData.EngineDiagMessagesNewMessage);
         }
     }
 }

@@ -124,6 +124,53 @@ namespace PumpControl.Tests.Services
             Assert.False(logger.Data.CloudAvailable);
         }
 
+        [Fact]
+        public async Task DatabaseLostWhileRecording_ErrorShownAndRecordingGoesOn()
+        {
+            using var proxy = new TcpProxy(5432);
+            setup.AppSettings.ConnectionString = $"Host=127.0.0.1;Port={proxy.Port};Database=pumpcontrol;Username=pumpcontrol;Password=pumpcontrol;Timeout=2";
+            var logger = await Logger();
+            var job = await Recording(logger);
+
+            proxy.Dispose();
+
+            await ServicesSetup.Until(() => logger.Data.DBState == DBStates.Error);
+            Assert.Contains(mpc.DiagnosticMessages.GetMessages("en"), m => m.Source == DiagMessageModel.MessageSources.DBDataLogger);
+            Assert.Same(job, logger.DB.Job);
+        }
+
+        /// <summary>Passes 127.0.0.1 connections on to a local port until disposed, which cuts them all.</summary>
+        private sealed class TcpProxy : IDisposable
+        {
+            private readonly System.Net.Sockets.TcpListener listener = new(System.Net.IPAddress.Loopback, 0);
+            private readonly List<System.Net.Sockets.TcpClient> clients = new();
+
+            public TcpProxy(int target)
+            {
+                listener.Start();
+                _ = Task.Run(async () =>
+                {
+                    while (true)
+                    {
+                        var client = await listener.AcceptTcpClientAsync();
+                        var server = new System.Net.Sockets.TcpClient();
+                        await server.ConnectAsync(System.Net.IPAddress.Loopback, target);
+                        lock (clients) clients.AddRange(new[] { client, server });
+                        _ = client.GetStream().CopyToAsync(server.GetStream());
+                        _ = server.GetStream().CopyToAsync(client.GetStream());
+                    }
+                });
+            }
+
+            public int Port => ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
+
+            public void Dispose()
+            {
+                listener.Stop();
+                lock (clients) clients.ForEach(c => c.Close());
+            }
+        }
+
         private async Task<(DbLoggerAndCloud, CloudServiceStandIn)> Exporting()
         {
             var service = await CloudServiceStandIn.StartAsync();

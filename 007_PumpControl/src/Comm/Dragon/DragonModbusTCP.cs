@@ -21,8 +21,6 @@ using static PumpControl.Commands.DeviceCommands;
 using PumpControl.Comm;
 using PumpControl.Comm.SolnoNor;
 using PumpControl.Models;
-using PumpControl.Settings;
-using PumpControl.Unit.Helper;
 
 namespace PumpControl.Comm.Dragon;
 
@@ -745,7 +743,7 @@ public class DragonModbusTCP : DeviceComm
 	/// </summary>
 	public override void InitChannelSettings()
 	{
-		_device.DeviceData.EngineSpeedControl.SetUnit(Units.PSI, GetUnitTranslation(Units.PSI));
+		_device.DeviceData.EngineSpeedControl.SetUnit(Units.Percentage, GetUnitTranslation(Units.Percentage));
 		_device.DeviceData.OverpressureSetPoint.SetUnit(Units.PSI, GetUnitTranslation(Units.PSI));
 		_device.DeviceData.WorkhoursEngineRunning.SetUnit(Units.hours, GetUnitTranslation(Units.hours));
 		_device.DeviceData.WorkhoursTransmissionRunning.SetUnit(Units.hours, GetUnitTranslation(Units.hours));
@@ -844,13 +842,13 @@ public class DragonModbusTCP : DeviceComm
 		_device.DeviceData.TransmissionCurrentGearFeedbackActual = GetLevelValue(Helper.GetShort(memory, 43, start));
 		// A raw lockup value of 2 becomes 4 and any other raw value becomes 2.
 		_device.DeviceData.TransmissionLockup = ((Helper.GetShort(memory, 25, start) == 2) ? ((short)4) : ((short)2));
-		_device.DeviceData.TransmissionLockupHighlight = _device.DeviceData.TransmissionLockup == 1;
+		_device.DeviceData.TransmissionLockupHighlight = _device.DeviceData.TransmissionLockup == 4;
 		_device.DeviceData.TransmissionLockupInhibitHighlight = _device.DeviceData.LockupInhibit;
 		_device.DeviceData.TransmissionTotalHoursOfOperation.Value = Helper.ConvertShortToFloat(memory, 10, start);
 		_device.DeviceData.PumpPELubeOilPressure.Value = Helper.ConvertShortToFloat(memory, 29, start, 0.1f);
 		_device.DeviceData.PumpPELubeOilTemperature.Value = Helper.ConvertShortToFloat(memory, 30, start, 0.01f);
 		_device.DeviceData.PumpRate.Value = Helper.ConvertShortToFloat(memory, 31, start, 0.001f);
-		_device.DeviceData.PumpRate.Value = Helper.ConvertShortToFloat(memory, 32, start, 0.1f);
+		_device.DeviceData.PumpTotal.Value = Helper.ConvertShortToFloat(memory, 32, start, 0.1f);
 		_device.DeviceData.PumpDischargePressure.Value = Helper.ConvertShortToFloat(memory, 28, start);
 		_device.DeviceData.PumpOverpressureSetpoint.Value = Helper.ConvertShortToFloat(memory, 34, start);
 		_device.DeviceData.PumpDischargePressurePrimary.Value = Helper.ConvertShortToFloat(memory, 28, start);
@@ -1021,7 +1019,7 @@ public class DragonModbusTCP : DeviceComm
 					byte oc = 0;
 					number = Helper.GetUshort(memory, (ushort)(50 + i), start);
 					fmi = (byte)Helper.GetUshort(memory, (ushort)(60 + i), start);
-					oc = (byte)Helper.GetUshort(memory, (ushort)(60 + i), start);
+					oc = (byte)(Helper.GetUshort(memory, (ushort)(60 + i), start) >> 8);
 					string description = PumpControl.Lang.Lang.Unknown;
 					// A zero SPN marks an empty slot and is skipped.
 					if (number == 0)
@@ -1055,6 +1053,9 @@ public class DragonModbusTCP : DeviceComm
 					uint number2 = 0u;
 					byte fmi2 = 0;
 					byte oc2 = 0;
+					number2 = Helper.GetUshort(memory2, (ushort)(100 + i), start2);
+					fmi2 = (byte)Helper.GetUshort(memory2, (ushort)(105 + i), start2);
+					oc2 = (byte)(Helper.GetUshort(memory2, (ushort)(105 + i), start2) >> 8);
 					string description2 = PumpControl.Lang.Lang.Unknown;
 					if (number2 == 0)
 					{

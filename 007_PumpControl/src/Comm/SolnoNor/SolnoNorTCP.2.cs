@@ -250,6 +250,7 @@ namespace PumpControl.Comm.SolnoNor
             }
 
             Device.DeviceData.IsActive = isActive;
+            Device.DeviceData.CanControl = isActive;
 
             // ControlReg2
             _controlReg2 = controlTraits.GetUshort(2, controlOffset);

@@ -205,7 +205,7 @@ public partial class SolnoNorTCP : DeviceComm
         {
             Device.DeviceData.PumpRateSetpoint_m3min = 0;
             Device.DeviceData.GearControlAutorateSetpoint = gear;
-            Device.DeviceData.EngineSpeedAutorateSetpoint = Device.DeviceData.EngineData != null ? Device.DeviceData.EngineData.LILL_rpm : 0;
+            Device.DeviceData.EngineSpeedAutorateSetpoint = Device.DeviceData.EngineData != null ? (float)Device.DeviceData.EngineData.LILL_rpm : 0;
             Device.DeviceData.HoldAutorate = true;
         }
 

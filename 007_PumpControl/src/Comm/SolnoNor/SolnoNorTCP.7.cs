@@ -84,7 +84,7 @@ namespace PumpControl.Comm.SolnoNor
             {
                 await Task.Delay(TimeSpan.FromSeconds(3));
 
-                var hardwareResult = await hardwareLicense.CheckModule(softwareLicenseInfo, DMServices.Config.cloudServiceUrl);
+                var hardwareResult = await hardwareLicense.CheckModule(softwareLicenseInfo, Device.MultiPumpControl.AppSettings.CloudApiBaseAddress);
 
                 if (hardwareResult != null)
                 {

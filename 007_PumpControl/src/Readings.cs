@@ -1,6 +1,6 @@
-// The program's hidden string table (Readings.CommonMessageTable, Readings.DataBaseFIelds),
-// referred to by DbLoggerAndCloud through the dbl namespace. Nothing is decoded: each entry
-// returns its own key.
+// The program's hidden string table (Readings.CommonMessageTable, Readings.DataBaseFIelds), used by
+// DbLoggerAndCloud only. It lies in the namespace dbl, which that file imports, because in PumpControl
+// it would hide PumpControl.Models.ApiService.Readings. Nothing is decoded: each entry returns its own key.
 namespace dbl
 {
     public static class Readings
