@@ -11,11 +11,11 @@ namespace PumpControl_UI
     {
         protected override void OnStartup(StartupEventArgs e)
         {
-            // A second instance ends here, before its main window is made
+            // A second instance ends here: its main window (StartupUri) is not opened
             if (System.Diagnostics.Process.GetProcessesByName(System.Diagnostics.Process.GetCurrentProcess().ProcessName).Length > 1)
             {
                 MessageBox.Show(Helper.TryFindTranslation("CannotStartMoreMPCInstances"), Helper.TryFindTranslation("Error"));
-                StartupUri = null;
+                Navigating += (sender, args) => args.Cancel = true;
                 Shutdown();
                 return;
             }

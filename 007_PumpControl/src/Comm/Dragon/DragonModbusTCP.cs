@@ -894,6 +894,7 @@ public class DragonModbusTCP : DeviceComm
 		ushort[] array = MemoryMarshal.Cast<byte, ushort>(_device.DeviceData.RawDataArray4.Span).ToArray();
 		_device.DeviceData.OverpressureActive = Helper.CheckBit(array[0], 14);
 		_device.DeviceData.IsActive = Helper.CheckBit(array[1], 0);
+		_device.DeviceData.CanControl = _device.DeviceData.IsActive;
 		_device.DeviceData.WarmUpInd = Helper.CheckBit(array[1], 4);
 		_device.DeviceData.LockupInhibit = Helper.CheckBit(array[1], 13);
     }
