@@ -13,11 +13,9 @@ namespace LogicProgram
 {
     public static class FileDownloader
     {
-        /// <summary>
-        /// Login on the controller (its factory account unless set otherwise).
-        /// </summary>
-        public static string UserName { get; set; } = "admin";
-        public static string Password { get; set; } = "";
+        // Login on the controller: its factory account.
+        private const string UserName = "admin";
+        private const string Password = "";
         private static readonly TimeSpan Timeout = TimeSpan.FromSeconds(5);
 
         public static string DownloadLogicXml(string host, ref bool ignoreSftp1, string sftpPath1,

@@ -9,6 +9,7 @@ using static dmsl.LicenseLibrary;
 
 namespace PumpControl.Tests.Dmsl
 {
+    [Collection("Core")] // shares the DMS_LICENSE_SERVER setting with the Core licence test
     public class LicenseLibraryTests
     {
         private const string AppLicenseId = "L-100";

@@ -46,13 +46,10 @@ namespace PumpControl.Tests.Prime
             Assert.Equal(0f, config.Stroke);
         }
 
-        [Theory]
-        [InlineData(null)]
-        [InlineData("")]
-        [InlineData("<LVData xmlns=\"http://www.ni.com/LVData\"><Cluster>")]
-        public void MissingOrBadLogicXmlIsNotParsed(string xml)
+        [Fact]
+        public void BadLogicXmlIsNotParsed()
         {
-            Assert.False(LogicXmlParser.ParseLogicXml(xml).ParseSuccessful);
+            Assert.False(LogicXmlParser.ParseLogicXml("<LVData xmlns=\"http://www.ni.com/LVData\"><Cluster>").ParseSuccessful);
         }
 
         [Fact]

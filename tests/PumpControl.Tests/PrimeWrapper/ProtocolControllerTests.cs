@@ -1,5 +1,3 @@
-using System.Net;
-using System.Net.Sockets;
 using PrimeWrapper;
 using Xunit;
 
@@ -15,10 +13,7 @@ namespace PumpControl.Tests.Prime
 
         public async Task InitializeAsync()
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
+            int port = PumpControl.Tests.Core.CoreSetup.FreePort();
             controller = new ProtocolController("127.0.0.1", port, $"{{\"Address\":\"127.0.0.1\",\"Port\":{port}}}");
             Assert.True(await controller.StartServerAsync());
             Assert.True(await controller.StartClientAsync());
@@ -41,13 +36,6 @@ namespace PumpControl.Tests.Prime
                 await Task.Delay(100);
             }
             throw new TimeoutException("no matching live data");
-        }
-
-        [Fact]
-        public void ServerAndClientStart()
-        {
-            Assert.True(controller.IsServerStarted);
-            Assert.True(controller.IsClientConnected);
         }
 
         [Fact]

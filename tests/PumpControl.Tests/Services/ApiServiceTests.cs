@@ -41,7 +41,7 @@ namespace PumpControl.Tests.Services
 
         private void Start()
         {
-            setup.AppSettings.ApiServicePort = ServicesSetup.FreePort();
+            setup.AppSettings.ApiServicePort = CoreSetup.FreePort();
             mpc = setup.Start();
             var pump = CoreSetup.Connected(mpc, 0);
             pump.DeviceData.UnitUID = "UID-1";

@@ -59,7 +59,7 @@ namespace PumpControl.Tests.Services
         [Fact]
         public async Task JobStream_TcpServer_SendsTheCombinedDataAsAscii()
         {
-            int port = ServicesSetup.FreePort();
+            int port = CoreSetup.FreePort();
             Started(s => { s.Port = port; s.TcpIpIsEnabled = true; });
 
             using var client = await Connect(port);
@@ -72,7 +72,7 @@ namespace PumpControl.Tests.Services
         [Fact]
         public async Task JobStream_AccuFrac_SendsBinaryFloatsPerPump()
         {
-            int port = ServicesSetup.FreePort();
+            int port = CoreSetup.FreePort();
             Started(s => { s.Port = port; s.OutputFormat = OutputFormats.AccuFrac; s.TcpIpIsEnabled = true; });
 
             using var client = await Connect(port);
@@ -107,7 +107,7 @@ namespace PumpControl.Tests.Services
         [Fact]
         public async Task UnitsStream_AllPumpsOnThePort_AndEachPumpOnItsOwn()
         {
-            int port = ServicesSetup.FreePort();
+            int port = CoreSetup.FreePort();
             Started(units: s => { s.Port = port; s.TcpIpIsEnabled = true; });
 
             using var all = await Connect(port);

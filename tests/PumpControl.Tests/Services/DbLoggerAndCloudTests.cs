@@ -113,7 +113,7 @@ namespace PumpControl.Tests.Services
         [Fact]
         public async Task DatabaseDown_NotInstalledAndNoJob()
         {
-            setup.AppSettings.ConnectionString = $"Host=127.0.0.1;Port={ServicesSetup.FreePort()};Database=pumpcontrol;Username=pumpcontrol;Password=pumpcontrol;Timeout=2";
+            setup.AppSettings.ConnectionString = $"Host=127.0.0.1;Port={CoreSetup.FreePort()};Database=pumpcontrol;Username=pumpcontrol;Password=pumpcontrol;Timeout=2";
             var logger = await Logger();
 
             logger.StartMainJob();
