@@ -30,7 +30,7 @@ namespace PumpControl.Comm.SolnoNor
 
             #region Slow data reading block - suspension of the general data sending command in progress
 
-            await SendCommandCheckConsiderSlowData(false, false, false, false, false, true, false, false, false, false);
+            await SendCommandCheckConsiderSlowData(true, false, false, false, false, true, false, false, false, false);
 
             DeviceConnectedOrSettingsLoaded();
 

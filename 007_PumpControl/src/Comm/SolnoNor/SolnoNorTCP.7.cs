@@ -13,6 +13,7 @@ namespace PumpControl.Comm.SolnoNor
         /// </summary>
         public async Task ModbusTCPConRead()
         {
+            var tokenSource = TokenSource;
             try
             {
                 Close();
@@ -63,7 +64,7 @@ namespace PumpControl.Comm.SolnoNor
                         Logger.Error(Device.LogPrefix + "Failed Connection, Reattempting...");
                         Debug.WriteLine(Device.LogPrefix + "Failed Connection, Reattempting...");
                         await Task.Delay(1000);
-                        Start();
+                        if (!retryCycle && tokenSource == TokenSource) Start();
                     }
                 }
             }

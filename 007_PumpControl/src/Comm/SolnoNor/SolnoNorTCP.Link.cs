@@ -81,7 +81,14 @@ namespace PumpControl.Comm.SolnoNor
         private async Task ReadData()
         {
             reconnectAttempts = 0;
-            await Work();
+            try
+            {
+                await Work();
+            }
+            finally
+            {
+                Close();
+            }
         }
 
         public override void DeviceConnectedOrSettingsLoaded() => OnDeviceCommSettingsLoaded();
@@ -230,7 +237,7 @@ namespace PumpControl.Comm.SolnoNor
                 Commands.TriggerDm11 => ControlReg.TRIGGER_DM11_BIT,
                 _ => -1,
             };
-            return ApplyMode(_controlReg2, bit, commandModel.Value is CommandModes value ? value : commandModel.Mode);
+            return ApplyMode(_controlReg2, bit, commandModel.Mode);
         }
 
         private static ushort ApplyMode(ushort register, int bit, CommandModes mode)
