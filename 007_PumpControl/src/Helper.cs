@@ -37,9 +37,7 @@ namespace PumpControl
         /// </summary>
         public static List<TranslationsModel> ReadChannelListFromFile(string path)
         {
-            if (!Path.IsPathRooted(path))
-                path = Path.Combine(AppContext.BaseDirectory, path);
-            return JsonSerializer.Deserialize<List<TranslationsModel>>(File.ReadAllText(path), new JsonSerializerOptions { PropertyNameCaseInsensitive = true });
+            return JsonSerializer.Deserialize<List<TranslationsModel>>(File.ReadAllText(Global.GetFilePath(path)), new JsonSerializerOptions { PropertyNameCaseInsensitive = true });
         }
 
         public static void ReplaceNanAndInfinityValues(ref float[] values)

@@ -19,14 +19,12 @@ namespace PumpControl
         public event DiagnosticMessagesChangedEvent DiagnosticMessagesChanged;
         public event DiagnosticMessagesNewOrChangedEvent DiagnosticMessagesNewOrChanged;
 
-        private readonly MultiPumpSettings settings;
         private readonly List<DiagMessageModel> messages = new List<DiagMessageModel>();
 
         public string UnitName { get; }
 
         public MPCDiagnosticMessages(MultiPumpSettings settings, string unitName)
         {
-            this.settings = settings;
             UnitName = unitName;
         }
 

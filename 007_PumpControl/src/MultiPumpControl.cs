@@ -72,7 +72,8 @@ namespace PumpControl
             Settings = ReadSettings();
             DiagnosticMessages = new MPCDiagnosticMessages(Settings, "MPC");
 
-            CheckLicense();
+            // Waited for off the calling (window) thread, whose context the licence check's await would return to.
+            Task.Run(CheckLicense).GetAwaiter().GetResult();
 
             MultiMissileValveControl = new MultiMissileValveControl(this, Settings.MultiMissileValveControlSettings);
             AutorateControl = new AutorateControl(this);
@@ -108,6 +109,8 @@ namespace PumpControl
         private MultiPumpSettings ReadSettings()
         {
             string fileName = GetSettingsFilepath();
+            var settings = new MultiPumpSettings();
+            settings.CompleteDeviceSettings();
             if (File.Exists(fileName))
             {
                 try
@@ -117,13 +120,9 @@ namespace PumpControl
                 catch (Exception e)
                 {
                     logger.Error(e, $"Unable to read the settings {fileName}; defaults are used");
-                    var defaults = new MultiPumpSettings();
-                    defaults.CompleteDeviceSettings();
-                    return defaults;
+                    return settings;
                 }
             }
-            var settings = new MultiPumpSettings();
-            settings.CompleteDeviceSettings();
             settings.Language = AppSettings.Language;
             SaveSettings(settings, fileName);
             return settings;
@@ -153,7 +152,7 @@ namespace PumpControl
         /// licence server) for this computer's hardware code, and fills License. Its status is shown
         /// as a diagnostic message while the program is unlicensed.
         /// </summary>
-        public void CheckLicense()
+        public async Task CheckLicense()
         {
             var status = dmsl.LicenseLibrary.Statuses.Null;
             dmsl.Models.LicenseType licenseType = null;
@@ -169,7 +168,7 @@ namespace PumpControl
                     content = "";
                 if (!string.IsNullOrEmpty(content))
                 {
-                    licenseType = dmsl.LicenseLibrary.ValidateLicenseAsync(licenseId, hwCode, content).GetAwaiter().GetResult();
+                    licenseType = await dmsl.LicenseLibrary.ValidateLicenseAsync(licenseId, hwCode, content);
                     status = licenseType.LicenseStatus;
                 }
             }
@@ -207,7 +206,7 @@ namespace PumpControl
             {
                 logger.Error(e, "Licence download failed");
             }
-            CheckLicense();
+            Task.Run(CheckLicense).GetAwaiter().GetResult();
         }
 
         public string GetHardwareCode()
@@ -262,12 +261,13 @@ namespace PumpControl
             DataStream.Stop();
             DataStream2.Stop();
             DBLoggerAndCloud.Stop();
+            // Waited for off the calling (window) thread, so their continuations can't wait for it.
             Task.Run(ApiService.StopAsync).GetAwaiter().GetResult();
             if (telnoRel != null)
-                telnoRel.StopAsync().GetAwaiter().GetResult();
+                Task.Run(telnoRel.StopAsync).GetAwaiter().GetResult();
             if (ProtocolController != null)
             {
-                ProtocolController.StopServerAsync().GetAwaiter().GetResult();
+                Task.Run(ProtocolController.StopServerAsync).GetAwaiter().GetResult();
                 ProtocolController.Dispose();
             }
             foreach (var handleCAN in handleCANs)
@@ -495,9 +495,6 @@ namespace PumpControl
             DiagnosticMessages.Clear();
         }
 
-        /// <summary>
-        /// The GPS position of the computer for the job properties of the DB logger.
-        /// </summary>
         public void HighlightAcidPumpAndSupplementaryPumps()
         {
             var settings = MultiMissileValveControl.Settings;
@@ -506,14 +503,14 @@ namespace PumpControl
                     && (device.DeviceSettings.DeviceIndex == settings.AcidPumpIndex || device.DeviceSettings.IsSupplementaryAcidPump);
         }
 
+        /// <summary>
+        /// The GPS position of the computer for the job properties of the DB logger.
+        /// </summary>
         public void SaveLocationInJobProperties(double latitude, double longitude, double accuracy)
         {
-            Location = (latitude, longitude, accuracy);
             DBLoggerAndCloud.UpdateLocation(DBLoggerAndCloud.DB, latitude, longitude, accuracy);
             DBLoggerAndCloud.UpdateLocation(DBLoggerAndCloud.DB2, latitude, longitude, accuracy);
         }
-
-        public (double Latitude, double Longitude, double Accuracy)? Location { get; private set; }
         #endregion
     }
 }

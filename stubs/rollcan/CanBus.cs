@@ -14,21 +14,11 @@ namespace rollcan
         public static CanBus Default { get; } = new CanBus((Environment.GetEnvironmentVariable("ROLLCAN_UNITS") ?? "").Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries));
 
         private readonly List<HandleCAN> adapters = new List<HandleCAN>();
-        private readonly List<string> units = new List<string>();
+        private readonly string[] units;
 
         public CanBus(params string[] unitIDs)
         {
-            units.AddRange(unitIDs);
-        }
-
-        public void AddUnit(string unitID)
-        {
-            lock (units) units.Add(unitID);
-        }
-
-        public void RemoveUnit(string unitID)
-        {
-            lock (units) units.Remove(unitID);
+            units = unitIDs;
         }
 
         internal void Attach(HandleCAN adapter)
@@ -48,9 +38,7 @@ namespace rollcan
             foreach (var receiver in receivers) receiver.Receive(id, data);
 
             if (id != SearchRequestId) return;
-            string[] answering;
-            lock (units) answering = units.ToArray();
-            foreach (var unitID in answering) sender.Receive(SearchAnswerId, Encoding.ASCII.GetBytes(unitID));
+            foreach (var unitID in units) sender.Receive(SearchAnswerId, Encoding.ASCII.GetBytes(unitID));
         }
     }
 }

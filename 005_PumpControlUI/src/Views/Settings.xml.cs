@@ -134,7 +134,7 @@ namespace PumpControl_UI.Views
 
             Task.Run(async () =>
             {
-                mpc.CheckLicense();
+                await mpc.CheckLicense();
                 mpc.ExecuteLicense();
             });
         }

@@ -100,18 +100,7 @@ namespace PumpControl.Commands
             On,
             Off,
             ON,
-            OFF,
-            ActiveAndWaitingState,
-            ActiveInTimeSpan,
-            Engage,
-            HoldKeyDown,
-            Impulse,
-            InactiveState,
-            RESET_FLOW_TOTAL,
-            Release,
-            Reset,
-            Start,
-            Stop
+            OFF
         }
 
         public class CommandModel

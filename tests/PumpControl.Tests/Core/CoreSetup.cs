@@ -36,6 +36,16 @@ namespace PumpControl.Tests.Core
         }
 
         /// <summary>
+        /// Waits up to the given seconds for the condition, which must then hold.
+        /// </summary>
+        public static async Task Until(Func<bool> condition, int seconds = 5)
+        {
+            for (int i = 0; i < seconds * 20 && !condition(); i++)
+                await Task.Delay(50);
+            Assert.True(condition());
+        }
+
+        /// <summary>
         /// Writes a settings file whose first units are enabled pumps of the given link type on this
         /// machine, with the given groups.
         /// </summary>

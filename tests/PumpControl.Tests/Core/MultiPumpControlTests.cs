@@ -25,19 +25,12 @@ namespace PumpControl.Tests.Core
             }, "A", "B");
 
             mpc.Start();
-            Assert.True(await WaitFor(() => pump1.ClientCount > 0 && pump2.ClientCount > 0));
+            await CoreSetup.Until(() => pump1.ClientCount > 0 && pump2.ClientCount > 0);
             Assert.Equal(2, mpc.ActiveDevices.Length);
 
             mpc.Stop();
             Assert.False(mpc.IsStarted);
-            Assert.True(await WaitFor(() => pump1.ClientCount == 0 && pump2.ClientCount == 0));
-        }
-
-        private static async Task<bool> WaitFor(Func<bool> condition)
-        {
-            for (int i = 0; i < 100 && !condition(); i++)
-                await Task.Delay(50);
-            return condition();
+            await CoreSetup.Until(() => pump1.ClientCount == 0 && pump2.ClientCount == 0);
         }
 
         [Fact]
@@ -162,11 +155,11 @@ namespace PumpControl.Tests.Core
 
             mpc.ConfirmDiagMessages();
             Assert.Empty(mpc.DiagnosticMessages.GetMessages("en"));
-            Assert.True(await WaitFor(() =>
+            await CoreSetup.Until(() =>
             {
                 if (pump.DeviceCommands.GetCommandToWrite(out var command)) written.Add(command);
                 return written.Count >= 2;
-            }));
+            });
             Assert.Contains(written, c => c.Command == PumpControl.Commands.DeviceCommands.Commands.ConfirmDiagnosticMessages);
             Assert.Contains(written, c => c.Command == PumpControl.Commands.DeviceCommands.Commands.ConfirmDM1Messages);
         }

@@ -1,5 +1,3 @@
-using System.Net;
-using System.Net.Sockets;
 using PumpControl;
 using PumpControl.Models;
 using PumpControl.Tests.Core;
@@ -21,11 +19,7 @@ namespace PumpControl.Tests.Lime
 
         public LimeMqttTests()
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            ApplicationSettings.Write(new AppSettings { LimeServerPort = port });
+            ApplicationSettings.Write(new AppSettings { LimeServerPort = CoreSetup.FreePort() });
             setup.WriteSettings(DeviceSettings.CommTypes.LimeMqtt, "A");
             mpc = new MultiPumpControl(setup.SettingsFile);
             pump = mpc.Devices[0];
@@ -38,11 +32,7 @@ namespace PumpControl.Tests.Lime
             setup.Dispose();
         }
 
-        private static async Task WaitUntil(Func<bool> done)
-        {
-            for (int i = 0; i < 150 && !done(); i++) await Task.Delay(50);
-            Assert.True(done());
-        }
+        private static Task WaitUntil(Func<bool> done) => CoreSetup.Until(done, 8);
 
         private PrimeWrapper.EquipmentData UnitData => mpc.ProtocolController.GetSinglePumpControllerByName("Pump1")?.GetLatestData();
 

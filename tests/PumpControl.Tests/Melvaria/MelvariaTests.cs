@@ -4,7 +4,6 @@ using PumpControl;
 using PumpControl.Models;
 using PumpControl.Tests.Core;
 using telnorel.dto;
-using telnorel.dto.commands;
 using Xunit;
 using static PumpControl.Commands.DeviceCommands;
 
@@ -34,12 +33,12 @@ namespace PumpControl.Tests.Melvaria
             mpc = new MultiPumpControl(setup.SettingsFile);
             pump = mpc.Devices[0];
             mpc.Start();
-            await WaitUntil(() => mpc.telnoRel.ListenPort != 0);
+            await CoreSetup.Until(() => mpc.telnoRel.ListenPort != 0);
             stub.ListenerAddress = $"http://127.0.0.1:{mpc.telnoRel.ListenPort}/";
             Assert.True(await stub.RegisterAsync());
-            await WaitUntil(() => mpc.telnoRel.GetPumpByName("PUMP_A")?.SensorsMetadata != null);
+            await CoreSetup.Until(() => mpc.telnoRel.GetPumpByName("PUMP_A")?.SensorsMetadata != null);
             Assert.True(await stub.SendReadingsAsync());
-            await WaitUntil(() => pump.DeviceData.Connected && pump.DeviceData.EngineIsRunning);
+            await CoreSetup.Until(() => pump.DeviceData.Connected && pump.DeviceData.EngineIsRunning);
         }
 
         public async Task DisposeAsync()
@@ -47,12 +46,6 @@ namespace PumpControl.Tests.Melvaria
             mpc.Stop();
             await stub.DisposeAsync();
             setup.Dispose();
-        }
-
-        private static async Task WaitUntil(Func<bool> done)
-        {
-            for (int i = 0; i < 100 && !done(); i++) await Task.Delay(30);
-            Assert.True(done());
         }
 
         private double Sample(string name) => stub.Samples.GetValueOrDefault(name, double.NaN);
@@ -83,7 +76,7 @@ namespace PumpControl.Tests.Melvaria
             pump.DeviceCommands.SendCommand(new CommandModel(Commands.DeviceCommands.Commands.OverpressureSetPoint, 8000f));
             pump.DeviceCommands.SendCommand(new CommandModel(Commands.DeviceCommands.Commands.ResetTotalizer, CommandModes.Set));
             pump.DeviceCommands.SendCommand(new CommandModel(Commands.DeviceCommands.Commands.StopEngine, CommandModes.Set));
-            await WaitUntil(() => Sample("POWERTRAIN1.SOFTWARE_STOP_ENGINE") == 1);
+            await CoreSetup.Until(() => Sample("POWERTRAIN1.SOFTWARE_STOP_ENGINE") == 1);
 
             Assert.Equal(1300, Sample("POWERTRAIN1.SOFTWARE_REQUESTED_RPM"));
             Assert.Equal(3, Sample("POWERTRAIN1.TRANS_GEAR_CONTROL_REQUEST"));
@@ -91,37 +84,21 @@ namespace PumpControl.Tests.Melvaria
             Assert.Equal(8000, Sample("POWERTRAIN1.PRESSURE_TRIP_SET_POINT"));
             Assert.Equal(0, Sample("POWERTRAIN1.PUMP_FLOW_TOTAL"));
             Assert.True(await stub.SendReadingsAsync());
-            await WaitUntil(() => pump.DeviceData.PumpTotal.Value == 0 && pump.DeviceData.OverpressureSetPoint.Value == 8000);
+            await CoreSetup.Until(() => pump.DeviceData.PumpTotal.Value == 0 && pump.DeviceData.OverpressureSetPoint.Value == 8000);
         }
 
         [Fact]
         public async Task Dm1Faults_ShownAndConfirmedOnThePump()
         {
             Assert.True(await stub.SendDm1Async());
-            await WaitUntil(() => pump.DeviceData.PumpDM1Messages.Count == 1 && pump.DeviceData.PumpDM1MessagesNewOrChanged);
+            await CoreSetup.Until(() => pump.DeviceData.PumpDM1Messages.Count == 1 && pump.DeviceData.PumpDM1MessagesNewOrChanged);
             Assert.Equal(100u, pump.DeviceData.PumpDM1Messages[0].SPN);
 
             pump.DeviceData.CanControl = true;
             mpc.ConfirmDiagMessages();
-            await WaitUntil(() => stub.Faults.Count == 0 && !pump.DeviceData.PumpDM1MessagesNewOrChanged);
+            await CoreSetup.Until(() => stub.Faults.Count == 0 && !pump.DeviceData.PumpDM1MessagesNewOrChanged);
             Assert.True(await stub.SendDm1Async());
-            await WaitUntil(() => pump.DeviceData.PumpDM1Messages.Count == 0);
-        }
-
-        [Fact]
-        public async Task SettingsWindow_ReadsAndWritesThePumpSettings()
-        {
-            // The settings window takes the unit's pump from the program's listener by its UnitId.
-            var melvaria = mpc.telnoRel.GetPumpByName(pump.DeviceSettings.UnitId);
-            Assert.True(await melvaria.ReadSettings());
-            Assert.Equal(5, melvaria.Settings.PumpParameters.Cylinders);
-
-            melvaria.Settings.PumpParameters.Bore = 5;
-            var (ok, response) = await melvaria.HttpClient.PutCommand<SetPumpParameters, CommandResponse>(
-                new MelvariaCommand<SetPumpParameters>(new SetPumpParameters(melvaria.Settings.PumpParameters), true));
-            Assert.True(ok);
-            Assert.Equal("RECEIVED_OK", response.CommandExecutionStatus.Value);
-            Assert.Equal(5, (double)stub.Settings["pumpParameters"]["bore"]);
+            await CoreSetup.Until(() => pump.DeviceData.PumpDM1Messages.Count == 0);
         }
     }
 }

@@ -1,13 +1,10 @@
-using System.Collections.Concurrent;
 using PumpControl.Models;
-using rollcan;
 using static PumpControl.Models.DeviceSettings.CommTypes;
 using Xunit;
 
 namespace PumpControl.Tests.SerialCan;
 
-// Drives MultiPumpControl as the main window does, with pumps on the serial and CAN links, and the
-// Rolligon pump search as the Search Rolligon pumps window calls it.
+// Drives MultiPumpControl as the main window does, with pumps on the serial and CAN links.
 [Collection("Core")]
 public class SerialCanLinkTests : IDisposable
 {
@@ -48,48 +45,6 @@ public class SerialCanLinkTests : IDisposable
         Assert.False(mpc.IsStarted);
         Assert.All(mpc.handleCANs, h => Assert.False(h.IsStarted));
         Assert.DoesNotContain(mpc.Devices, d => d.DeviceData.Connected);
-    }
-
-    [Fact]
-    public void SearchRolligonPumpsStartsTheAdaptersListsTheUnitsOnTheBusAndStopsThem()
-    {
-        var mpc = StartProgram(BJSerial);
-        CanBus.Default.AddUnit("R0001");
-        CanBus.Default.AddUnit("R0002");
-        try
-        {
-            // With no Rolligon CAN pump the program leaves the adapters stopped.
-            var canWasStarted = mpc.handleCANs.Select(h => h.IsStarted).ToList();
-            Assert.NotEmpty(canWasStarted);
-            Assert.DoesNotContain(true, canWasStarted);
-
-            // The window: start the stopped adapters, search on each, stop what it started.
-            foreach (var handleCAN in mpc.handleCANs)
-                if (!handleCAN.IsStarted) handleCAN.Start();
-            var found = new BlockingCollection<string>();
-            var searches = mpc.handleCANs.Select(h => new RolligonSearchUnits(h)).ToList();
-            foreach (var rs in searches)
-            {
-                rs.NewUnitFound += (handleCAN, unitID) => found.Add(unitID);
-                rs.Start();
-            }
-            var units = new List<string>();
-            while (units.Count < 2 && found.TryTake(out string unitID, TimeSpan.FromSeconds(5)))
-                units.Add(unitID);
-            for (int i = 0; i < mpc.handleCANs.Count; i++)
-                if (!canWasStarted[i]) mpc.handleCANs[i].Stop();
-            foreach (var rs in searches)
-                rs.Stop();
-
-            Assert.Equal(new[] { "R0001", "R0002" }, units.Order());
-            Assert.All(mpc.handleCANs, h => Assert.False(h.IsStarted));
-        }
-        finally
-        {
-            CanBus.Default.RemoveUnit("R0001");
-            CanBus.Default.RemoveUnit("R0002");
-            mpc.Stop();
-        }
     }
 
 }

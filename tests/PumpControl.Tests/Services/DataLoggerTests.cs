@@ -32,7 +32,7 @@ namespace PumpControl.Tests.Services
             var data = mpc.DataLogger.Data;
             string first = data.Filepath;
 
-            await ServicesSetup.Until(() => Lines(first).Length >= 3);
+            await CoreSetup.Until(() => Lines(first).Length >= 3);
             var lines = Lines(first);
             Assert.StartsWith("Date;Time;Active pumps max Pressure;", lines[0]);
             var row = lines[2].Split(';');
@@ -43,7 +43,7 @@ namespace PumpControl.Tests.Services
             mpc.DataLogger.Restart("stage 2");
 
             Assert.EndsWith("_stage 2.txt", data.Filepath);
-            await ServicesSetup.Until(() => File.Exists(data.Filepath) && Lines(data.Filepath).Length >= 3);
+            await CoreSetup.Until(() => File.Exists(data.Filepath) && Lines(data.Filepath).Length >= 3);
             Assert.False(data.Error);
         }
 
@@ -53,14 +53,14 @@ namespace PumpControl.Tests.Services
             mpc = setup.Start();
             mpc.Start();
             var data = mpc.DataLogger.Data;
-            await ServicesSetup.Until(() => data.Recording);
+            await CoreSetup.Until(() => data.Recording);
 
             mpc.DataLogger.Restart("renamed", false);
 
             Assert.Single(Directory.GetFiles(data.Folder));
             Assert.EndsWith("_renamed.txt", Directory.GetFiles(data.Folder)[0]);
             int rows = Lines(data.Filepath).Length;
-            await ServicesSetup.Until(() => Lines(data.Filepath).Length > rows);
+            await CoreSetup.Until(() => Lines(data.Filepath).Length > rows);
         }
     }
 }

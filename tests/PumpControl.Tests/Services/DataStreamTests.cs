@@ -124,7 +124,7 @@ namespace PumpControl.Tests.Services
         {
             Started(s => { s.SerialPort = "/dev/no-such-port"; s.SerialIsEnabled = true; });
 
-            await ServicesSetup.Until(() => mpc.DiagnosticMessages.GetMessages("en").Any(m => m.Source == DiagMessageModel.MessageSources.DataStream_Jobs));
+            await CoreSetup.Until(() => mpc.DiagnosticMessages.GetMessages("en").Any(m => m.Source == DiagMessageModel.MessageSources.DataStream_Jobs));
         }
     }
 }

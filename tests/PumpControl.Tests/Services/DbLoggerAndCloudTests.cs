@@ -35,7 +35,7 @@ namespace PumpControl.Tests.Services
         private async Task<JobModel> Recording(DbLoggerAndCloud logger, string name = "")
         {
             logger.StartMainJob(name);
-            await ServicesSetup.Until(() => logger.Data.DBState == DBStates.WritingToDB);
+            await CoreSetup.Until(() => logger.Data.DBState == DBStates.WritingToDB);
             return logger.DB.Job;
         }
 
@@ -49,7 +49,7 @@ namespace PumpControl.Tests.Services
             pump.DeviceData.PumpRate.Value = 2.5f;
 
             var job = await Recording(logger, "Well 7");
-            await ServicesSetup.Until(() => Rows(job) >= 2);
+            await CoreSetup.Until(() => Rows(job) >= 2);
             logger.ChangeJobName("Well 7b");
             logger.StopMainJob();
 
@@ -69,7 +69,7 @@ namespace PumpControl.Tests.Services
 
             await logger.StartCountdown();
 
-            await ServicesSetup.Until(() => logger.Data.DBState == DBStates.WritingToDB);
+            await CoreSetup.Until(() => logger.Data.DBState == DBStates.WritingToDB);
             Assert.Equal(0, logger.Data.StartCountdownCounter);
         }
 
@@ -81,10 +81,10 @@ namespace PumpControl.Tests.Services
             string Property(string key) => setup.Scalar<string>("SELECT property_value FROM dbl_job_properties WHERE job_id = @id AND property_key = @key", ("id", job.Id), ("key", key));
 
             mpc.SaveLocationInJobProperties(48.25, 17.5, 12.5);
-            await ServicesSetup.Until(() => Property(JobPropertyModel.POSITION_ACCURACY) == "12.5");
+            await CoreSetup.Until(() => Property(JobPropertyModel.POSITION_ACCURACY) == "12.5");
             mpc.SaveLocationInJobProperties(40, 10, 20);
             mpc.SaveLocationInJobProperties(48.5, 17.75, 8);
-            await ServicesSetup.Until(() => Property(JobPropertyModel.POSITION_ACCURACY) == "8");
+            await CoreSetup.Until(() => Property(JobPropertyModel.POSITION_ACCURACY) == "8");
 
             Assert.Equal("48.5", Property(JobPropertyModel.POSITION_LATITUDE));
             Assert.Equal("17.75", Property(JobPropertyModel.POSITION_LONGITUDE));
@@ -103,10 +103,10 @@ namespace PumpControl.Tests.Services
             logger.StartPumpDataJob();
 
             // The loop compares the units with the job every 10 seconds.
-            await ServicesSetup.Until(() => logger.Data.DBState2 == DBStates.WritingToDB && logger.DB2.Job != null, 15);
+            await CoreSetup.Until(() => logger.Data.DBState2 == DBStates.WritingToDB && logger.DB2.Job != null, 15);
             var job = logger.DB2.Job;
             Assert.Equal(new[] { "UID-0", "UID-1" }, job.Units.Select(u => u.UID));
-            await ServicesSetup.Until(() => Rows(job) >= 2);
+            await CoreSetup.Until(() => Rows(job) >= 2);
             Assert.Equal((long)JobModel.JobTypes.Pump, setup.Scalar<int>("SELECT job_type FROM dbl_jobs WHERE id = @id", ("id", job.Id)));
         }
 
@@ -134,7 +134,7 @@ namespace PumpControl.Tests.Services
 
             proxy.Dispose();
 
-            await ServicesSetup.Until(() => logger.Data.DBState == DBStates.Error);
+            await CoreSetup.Until(() => logger.Data.DBState == DBStates.Error);
             Assert.Contains(mpc.DiagnosticMessages.GetMessages("en"), m => m.Source == DiagMessageModel.MessageSources.DBDataLogger);
             Assert.Same(job, logger.DB.Job);
         }
@@ -193,10 +193,10 @@ namespace PumpControl.Tests.Services
 
             logger.StartExportingToCloud();
 
-            await ServicesSetup.Until(() => logger.Data.CloudExportState == CloudStates.Exporting);
+            await CoreSetup.Until(() => logger.Data.CloudExportState == CloudStates.Exporting);
             Assert.False(string.IsNullOrEmpty(logger.Data.CloudOJP));
             Assert.Contains(logger.DB.Job.Identifier, logger.Data.CloudOJPLink);
-            await ServicesSetup.Until(() => logger.Data.CloudExportState == CloudStates.Idle, 8);
+            await CoreSetup.Until(() => logger.Data.CloudExportState == CloudStates.Idle, 8);
         }
 
         [Fact]
@@ -208,10 +208,10 @@ namespace PumpControl.Tests.Services
 
             logger.StartExportingToCloud();
 
-            await ServicesSetup.Until(() => logger.Data.CloudExportState == CloudStates.Error);
+            await CoreSetup.Until(() => logger.Data.CloudExportState == CloudStates.Error);
             Assert.Contains(mpc.DiagnosticMessages.GetMessages("en"), m => m.Source == DiagMessageModel.MessageSources.CloudExport);
             logger.StopMainJob();
-            await ServicesSetup.Until(() => logger.Data.CloudExportState == CloudStates.Idle);
+            await CoreSetup.Until(() => logger.Data.CloudExportState == CloudStates.Idle);
         }
     }
 }

@@ -31,13 +31,6 @@ namespace PumpControl.Tests.Services
             return (T)command.ExecuteScalar();
         }
 
-        public static async Task Until(Func<bool> condition, int seconds = 5)
-        {
-            for (int i = 0; i < seconds * 20 && !condition(); i++)
-                await Task.Delay(50);
-            Assert.True(condition());
-        }
-
         public void Dispose() => Core.Dispose();
     }
 }

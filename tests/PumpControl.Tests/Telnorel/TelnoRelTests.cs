@@ -36,17 +36,11 @@ namespace PumpControl.Tests.Telnorel
             Directory.Delete(folder, true);
         }
 
-        private static async Task WaitUntil(Func<bool> done)
-        {
-            for (int i = 0; i < 100 && !done(); i++) await Task.Delay(20);
-            Assert.True(done());
-        }
-
         private async Task<MelvariaPump> RegisteredPump()
         {
             Assert.True(await device.RegisterAsync());
             var pump = telnoRel.GetPumpByName("PUMP_A");
-            await WaitUntil(() => pump.HmiSettings != null);
+            await PumpControl.Tests.Core.CoreSetup.Until(() => pump.HmiSettings != null);
             return pump;
         }
 

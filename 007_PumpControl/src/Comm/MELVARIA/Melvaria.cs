@@ -15,7 +15,6 @@ using telnorel.dto.commands;
 using static PumpControl.Commands.DeviceCommands;
 using static PumpControl.Models.DiagMessageModel;
 using TelnoRel;
-using static TelnoRel.MelvariaApi;
 
 namespace PumpControl.Comm.MELVARIA
 {
@@ -310,9 +309,7 @@ namespace PumpControl.Comm.MELVARIA
                     if (device.DeviceData.OverpressureActive) await SendCommand(new ResetPressureTripped());
                     break;
                 case Commands.ConfirmDM1Messages:
-                    ConfirmDM confirmDM = new ConfirmDM(1000, PumpId);
-                    confirmDM.Load();
-                    if (confirmDM.SendMessage()) log.Info($"{device.LogPrefix}{MelvariaMessages.ClearActiveTroubleCodes}");
+                    if (await SendCommand(new ClearActiveTroubleCodes())) log.Info($"{device.LogPrefix}{MelvariaMessages.ClearActiveTroubleCodes}");
                     else log.Error($"{device.LogPrefix}{MelvariaMessages.FailedToClearActiveTroubleCodes}");
                     break;
                 case Commands.WorkMode:
