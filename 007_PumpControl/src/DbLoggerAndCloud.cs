@@ -383,6 +383,7 @@ namespace PumpControl
 				Data.StartCountdownCounter = 0;
 
 				cancellationTokenSource = new CancellationTokenSource();
+				var token = cancellationTokenSource.Token; // the countdown that StopMainJob re-arms replaces the field
 				new Task(async () =>
 				{
 					Debug.WriteLine(Readings.CommonMessageTable[019]);
@@ -402,7 +403,7 @@ namespace PumpControl
 						// A failed insert sets Error but does not end the loop; the next
 						// successful insert puts the state back to WritingToDB and clears the
 						// message.
-						while (!cancellationTokenSource.Token.IsCancellationRequested)
+						while (!token.IsCancellationRequested)
 						{
 							UpdateDbJobData();
 							if (DB.InsertData())
@@ -418,7 +419,7 @@ namespace PumpControl
 							}
 							// Runs on every pass, whether or not the insert succeeded.
 							DB.UpdateJobProperties();
-							await Helper.Delay(TimeSpan.FromSeconds(1), cancellationTokenSource.Token);
+							await Helper.Delay(TimeSpan.FromSeconds(1), token);
 						}
 					}
 					else

@@ -1,4 +1,4 @@
-// Hidden-string accessors (na.tf.X(), dmak.tf.X()): the strings are not decoded here; each
+// Hidden-string accessors (na.tf.X(), dmak.tf.X(), TcpConnector's tf.X()): the strings are not decoded here; each
 // accessor returns its own name. Partial, so a file that joins the build can add the ones it calls.
 
 namespace na
@@ -84,5 +84,17 @@ namespace dmak
         public static string PSI() => nameof(PSI);
         public static string klbf() => nameof(klbf);
         public static string psi() => nameof(psi);
+    }
+}
+
+namespace PumpControl.Comm
+{
+    internal static class tf
+    {
+        public static string TryTcpConnection() => nameof(TryTcpConnection);
+        public static string TcpConnected() => nameof(TcpConnected);
+        public static string TcpConnectionFail() => nameof(TcpConnectionFail);
+        public static string ErrorMessage() => nameof(ErrorMessage);
+        public static string StopTcpConnector() => nameof(StopTcpConnector);
     }
 }

@@ -36,7 +36,7 @@ namespace PumpControl.Tests.Melvaria
             await CoreSetup.Until(() => mpc.telnoRel.ListenPort != 0);
             stub.ListenerAddress = $"http://127.0.0.1:{mpc.telnoRel.ListenPort}/";
             Assert.True(await stub.RegisterAsync());
-            await CoreSetup.Until(() => mpc.telnoRel.GetPumpByName("PUMP_A")?.SensorsMetadata != null);
+            await CoreSetup.Until(() => mpc.telnoRel.GetPumpByName("PUMP_A")?.HmiSettings != null); // read after the sensor metadata; speed commands need its engine
             Assert.True(await stub.SendReadingsAsync());
             await CoreSetup.Until(() => pump.DeviceData.Connected && pump.DeviceData.EngineIsRunning);
         }

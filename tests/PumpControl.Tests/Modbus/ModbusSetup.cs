@@ -28,15 +28,7 @@ namespace PumpControl.Tests.Modbus
             });
         }
 
-        public static async Task WaitFor(Func<bool> condition, int timeoutMs = 8000)
-        {
-            var end = DateTime.UtcNow.AddMilliseconds(timeoutMs);
-            while (!condition())
-            {
-                if (DateTime.UtcNow > end) throw new TimeoutException("Condition not reached in time.");
-                await Task.Delay(20);
-            }
-        }
+        public static Task WaitFor(Func<bool> condition, int timeoutMs = 8000) => CoreSetup.Until(condition, timeoutMs / 1000);
 
         public Task WaitForWrite(string entry) => WaitFor(() => Controller.WriteLog.Contains(entry));
 

@@ -17,7 +17,7 @@ namespace PumpControl.Tests.Modbus
             var data = setup.Device.DeviceData;
 
             setup.Device.Start();
-            await ModbusSetup.WaitFor(() => data.Connected && data.UnitName == "PUMP-7" && data.PumpData.IsValid);
+            await ModbusSetup.WaitFor(() => data.Connected && data.UnitName == "PUMP-7" && data.PumpSerialNumber == "P1111111" && data.PumpData.IsValid); // the last identity block read
 
             Assert.False(data.IsImpactLite);
             Assert.Equal(4, data.ProtocolNumber);
@@ -228,7 +228,7 @@ namespace PumpControl.Tests.Modbus
             Assert.False(device.DeviceData.CanControl);
 
             device.DeviceCommands.SendCommand(new CommandModel(Commands.StartEngine, CommandModes.Set));
-            await Task.Delay(700);
+            await setup.WaitForWrite("FC06 holding 2 = 0"); // the take-control release, queued after the command
 
             Assert.DoesNotContain(setup.Controller.WriteLog, w => w.StartsWith("FC06 holding 3 "));
         }

@@ -54,6 +54,18 @@ namespace PumpControl.Tests.Services
             }
         }
 
+        // A free port whose next one, where the first pump listens, is free too: the system hands
+        // the port after each free one it gives out to outgoing connections, so it may be taken.
+        private static int FreePortAndNext()
+        {
+            while (true)
+            {
+                int port = CoreSetup.FreePort();
+                try { var next = new TcpListener(IPAddress.Any, port + 1); next.Start(); next.Stop(); return port; }
+                catch (SocketException) { }
+            }
+        }
+
         private static string ReadLine(TcpClient client) => new StreamReader(client.GetStream()).ReadLine();
 
         [Fact]
@@ -107,7 +119,7 @@ namespace PumpControl.Tests.Services
         [Fact]
         public async Task UnitsStream_AllPumpsOnThePort_AndEachPumpOnItsOwn()
         {
-            int port = CoreSetup.FreePort();
+            int port = FreePortAndNext();
             Started(units: s => { s.Port = port; s.TcpIpIsEnabled = true; });
 
             using var all = await Connect(port);

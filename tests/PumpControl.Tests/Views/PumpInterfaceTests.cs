@@ -29,7 +29,7 @@ public class PumpInterfaceTests
         var pumped = await pump.MoveLiquid(1000).ToList().Timeout(Limit);
         Assert.Equal((1000, 1.0), pumped[^1]);
         Assert.Equal(3000, await pump.Position.FirstAsync().Timeout(Limit));
-        await Task.Delay(200); // the status follows 65 ms behind
+        await PumpControl.Tests.Core.CoreSetup.Until(() => { lock (statuses) return statuses[^1] == PumpStatus.Ready; }); // the status follows 65 ms behind
         lock (statuses)
         {
             Assert.Contains(PumpStatus.Calibrating, statuses);
