@@ -1,6 +1,6 @@
 /*
- * One missile valve block, an add-on device over Modbus TCP. It has its own command queue; the
- * Modbus link that writes the valve setpoints joins in the issue on the extension devices.
+ * One missile valve block, an add-on device over Modbus TCP. It has its own command queue, which
+ * its link (MissileValveModbusTCP) writes to the block as valve setpoints.
  */
 using PumpControl.Models;
 
@@ -24,6 +24,7 @@ namespace PumpControl
         {
             ExtensionDeviceData = new MissileValveControlData();
             DeviceCommands = new PumpControl.Commands.DeviceCommands(this, null, multiPumpControl, false);
+            modbusTCP = new PumpControl.Comm.MissileValveModbusTCP(multiPumpControl, this, ((MissileValveControlSettings)Settings).MissileId);
         }
     }
 }

@@ -33,6 +33,7 @@ namespace PumpControl
                 DasChannels.Add(Valves[i]._Position);
             }
             DeviceCommands = new DeviceCommands(this, null, multiPumpControl, true);
+            DeviceCommands.NewCommand += HandOnCommands;
             MissileValveControls = settings.MissileValveControlsSettings
                 .Select(s => new MissileValveControl(multiPumpControl, s, ref extensionDevices)).ToArray();
         }
@@ -56,6 +57,25 @@ namespace PumpControl
                 command = new DeviceCommands.CommandModel(command.Command, multiPumpControl.Devices[deviceIndex].DeviceSettings.ValveIndex) { Mode = command.Mode };
             }
             DeviceCommands.SendCommand(command);
+        }
+
+        /// <summary>
+        /// Hands the commands that pass the interlock rules on to the blocks that hold their valves:
+        /// a valve's to its missile's block, the acid valve's to the block that has it, the others to all.
+        /// </summary>
+        private void HandOnCommands()
+        {
+            while (DeviceCommands.GetCommandToWrite(out DeviceCommands.CommandModel command))
+            {
+                foreach (MissileValveControl block in MissileValveControls.Where(b => command.Command switch
+                {
+                    DeviceCommands.Commands.OpenValve or DeviceCommands.Commands.CloseValve
+                        => command.Value is int valve && valve / VALVES_PER_MISSILE == ((MissileValveControlSettings)b.Settings).MissileId,
+                    DeviceCommands.Commands.OpenAcidValve or DeviceCommands.Commands.CloseAcidValve => b.Data.AcidValveIsInstalled,
+                    _ => true
+                }))
+                    block.DeviceCommands.AddCommandToQueue(command);
+            }
         }
 
         public void Start()

@@ -21,6 +21,7 @@ namespace PumpControl.Tests.Core
             {
                 s.MultiMissileValveControlSettings.IsEnabled = automaticValves;
                 s.MultiMissileValveControlSettings.WorkMode = MultiMissileValveControlSettings.WorkModes.Automatic;
+                s.MultiMissileValveControlSettings.MissileValveControlsSettings.Add(new MissileValveControlSettings());
             }, "A", "A");
             mpc.PopupMessage += popups.Add;
             return mpc;
@@ -239,7 +240,7 @@ namespace PumpControl.Tests.Core
             pump.DeviceCommands.SendCommand(new CommandModel(Commands.BrakeControl, CommandModes.Set));
             Assert.Equal(2, Drain(pump.DeviceCommands).Count);
 
-            var valveCommands = Drain(mpc.MultiMissileValveControl.DeviceCommands);
+            var valveCommands = Drain(mpc.MultiMissileValveControl.MissileValveControls[0].DeviceCommands);
             Assert.Equal(new[] { Commands.OpenValve, Commands.CloseValve }, valveCommands.Select(c => c.Command));
             Assert.All(valveCommands, c => Assert.Equal(pump.DeviceSettings.ValveIndex, c.Value));
         }
@@ -253,7 +254,7 @@ namespace PumpControl.Tests.Core
 
             pump.DeviceCommands.SendCommand(new CommandModel(Commands.SetGear, (object)(short)0));
             Assert.Single(Drain(pump.DeviceCommands));
-            Assert.Empty(Drain(mpc.MultiMissileValveControl.DeviceCommands));
+            Assert.Empty(Drain(mpc.MultiMissileValveControl.MissileValveControls[0].DeviceCommands));
         }
     }
 }
