@@ -1,9 +1,10 @@
-// Stand-in for a MELVARIA pump controller (a device, not rebuilt). On 127.0.0.1 it answers the calls of
+// Stand-in for a MELVARIA pump controller (a device, not rebuilt). On its loopback address (127.0.0.1 unless
+// given another, e.g. 127.0.0.2, so that several stand-ins are told apart like pumps) it answers the calls of
 // telnorel's MelvariaHttpClient: GET /etc/sensorMetadata.json, GET /etc/hmiSettings.config and
 // PUT /control/command. It keeps the settings and control values it is sent and confirms each command
 // (REQUEST_COMMAND_STATUS). Like a pump it pushes to the program's listener: registration, readings (its
-// samples), DM1 faults and STW errors. Port 0 takes a free port; the program reaches it on the sender's
-// address and the PumpPort of MelvariaSettings.json.
+// samples), DM1 faults and STW errors, from the same address. Port 0 takes a free port; the program reaches
+// it on the sender's address and the PumpPort of MelvariaSettings.json.
 using System.Net;
 using System.Text;
 using System.Text.Json;
@@ -22,13 +23,27 @@ namespace MelvariaPumpStub
         private readonly HttpClient _push;
         private readonly Dictionary<int, string> _statuses = [];
 
-        private PumpController(WebApplication app, string name, string listenerAddress, string address)
+        private PumpController(WebApplication app, string name, string listenerAddress, string address, IPAddress ip)
         {
             _app = app;
             Name = name;
             ListenerAddress = listenerAddress;
             Address = address;
-            _push = new HttpClient { Timeout = TimeSpan.FromSeconds(3) };
+            // Pushes leave from the pump's own address, which the listener tells the pumps apart by.
+            _push = new HttpClient(new SocketsHttpHandler
+            {
+                ConnectCallback = async (context, token) =>
+                {
+                    var socket = new System.Net.Sockets.Socket(System.Net.Sockets.SocketType.Stream, System.Net.Sockets.ProtocolType.Tcp);
+                    try
+                    {
+                        socket.Bind(new IPEndPoint(ip, 0));
+                        await socket.ConnectAsync(context.DnsEndPoint, token);
+                        return new System.Net.Sockets.NetworkStream(socket, true);
+                    }
+                    catch { socket.Dispose(); throw; }
+                },
+            }) { Timeout = TimeSpan.FromSeconds(3) };
         }
 
         public string Name { get; }
@@ -55,11 +70,12 @@ namespace MelvariaPumpStub
         /// <summary>Every command received, in order.</summary>
         public List<JsonObject> Commands { get; } = [];
 
-        public static async Task<PumpController> StartAsync(string name, string listenerAddress, int port = 0)
+        public static async Task<PumpController> StartAsync(string name, string listenerAddress, int port = 0, IPAddress ip = null)
         {
+            ip ??= IPAddress.Loopback;
             var builder = WebApplication.CreateSlimBuilder();
             builder.Logging.ClearProviders();
-            builder.WebHost.ConfigureKestrel(options => options.Listen(IPAddress.Loopback, port));
+            builder.WebHost.ConfigureKestrel(options => options.Listen(ip, port));
             var app = builder.Build();
             PumpController pump = null;
             app.MapGet("/etc/sensorMetadata.json", () => pump.Json(() => pump.Settings["sensorMetadata"]));
@@ -73,7 +89,7 @@ namespace MelvariaPumpStub
                 return pump.Json(() => pump.Execute(command, body["messageId"]?.GetValue<int>() ?? 0));
             });
             await app.StartAsync();
-            pump = new PumpController(app, name, listenerAddress, app.Urls.First() + "/");
+            pump = new PumpController(app, name, listenerAddress, app.Urls.First() + "/", ip);
             return pump;
         }
 

@@ -41,7 +41,7 @@ namespace PumpControl_UI.UserControls
 
             // The pump id is only used for pumps of the Rolligon type,
             // when another type is selected, the pump id is cleared.
-            if ((CommTypes)cbCommType.SelectedValue != CommTypes.Rolligon)
+            if ((CommTypes)cbCommType.SelectedValue != CommTypes.RolligonCAN)
             {
                 var settings = (DeviceSettings)this.DataContext;
                 settings.PumpID = "";
@@ -100,7 +100,7 @@ namespace PumpControl_UI.UserControls
                         {
                             var deviceControl = (UCDeviceParamsField)item;
 
-                            if ((CommTypes)deviceControl.cbCommType.SelectedValue == CommTypes.Rolligon)
+                            if ((CommTypes)deviceControl.cbCommType.SelectedValue == CommTypes.RolligonCAN)
                             {
                                 var pumpId = deviceControl.SelectedPumpId;
 

@@ -438,15 +438,15 @@ namespace PumpControl_UI.UserControls
 
         private void BtnBrake_Click(object sender, RoutedEventArgs e)
         {
-            // Brake and neutral send the same ApplyPumpBraking command and differ only in the
+            // Brake and neutral send the same SetGear command as the tile and differ only in the
             // short value.
-            SendToAllSelected(new CommandModel(Commands.BrakeControl, (short)-2));
+            SendToAllSelected(new CommandModel(Commands.SetGear, (short)-2));
         }
 
         private void BtnNeutral_Click(object sender, RoutedEventArgs e)
         {
             short brakingValue = (short)0;
-            SendToAllSelected(new CommandModel(Commands.NeutralControl, brakingValue));
+            SendToAllSelected(new CommandModel(Commands.SetGear, brakingValue));
         }
 
         private void BtnRpmSync_Click(object sender, RoutedEventArgs e)

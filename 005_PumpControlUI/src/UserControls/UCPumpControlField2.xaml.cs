@@ -189,7 +189,7 @@ public partial class UCPumpControlField2 : UserControl
 
             dataTestWindow.LvData.ItemsSource = device.DeviceData.Readings;
 
-            if (device.DeviceSettings.CommType == DeviceSettings.CommTypes.Lime)
+            if (device.DeviceSettings.CommType == DeviceSettings.CommTypes.LimeMqtt)
             {
                 LimeTestWindow limeTestWindow = new(device);
                 limeTestWindow.Owner = Window.GetWindow(this);
@@ -655,9 +655,9 @@ public partial class UCPumpControlField2 : UserControl
     {
 
         if (mpc.MultiMissileValveControl.Valves[device.DeviceSettings.ValveIndex].SetpointOpen)
-            SendCommand(new(Commands.OpenValve, device?.DeviceSettings.ValveIndex));
-        else if (mpc.MultiMissileValveControl.Valves[device.DeviceSettings.ValveIndex].SetpointClose)
             SendCommand(new(Commands.CloseValve, device?.DeviceSettings.ValveIndex));
+        else if (mpc.MultiMissileValveControl.Valves[device.DeviceSettings.ValveIndex].SetpointClose)
+            SendCommand(new(Commands.OpenValve, device?.DeviceSettings.ValveIndex));
     }
 
     private void BtnResetManualMaxRate_Click(object sender, RoutedEventArgs e)

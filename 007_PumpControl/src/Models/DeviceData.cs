@@ -111,7 +111,15 @@ namespace PumpControl.Models
         public short TransmissionCurrentGearFeedback
         {
             get => _transmissionCurrentGearFeedback;
-            set { Set(ref _transmissionCurrentGearFeedback, value); _TransmissionCurrentGearFeedback.Value = value; }
+            set
+            {
+                Set(ref _transmissionCurrentGearFeedback, value);
+                _TransmissionCurrentGearFeedback.Value = value;
+                // As the tiles send them: 0 is neutral, -2 the brake, any other gear is engaged.
+                TransmissionIsGearNeutral = value == 0;
+                TransmissionInBrake = value == -2;
+                TransmissionInGear = value != 0 && value != -2;
+            }
         }
 
         private bool _transmissionLockupEngaged;
@@ -239,7 +247,7 @@ namespace PumpControl.Models
         private Memory<ushort> _configRawDataArray;
         public Memory<ushort> ConfigRawDataArray { get => _configRawDataArray; set => Set(ref _configRawDataArray, value); }
         private bool _connected;
-        public bool Connected { get => _connected; set => Set(ref _connected, value); }
+        public bool Connected { get => _connected; set { Set(ref _connected, value); IsOnline = value; } }
         private bool _connectingFailed;
         public bool ConnectingFailed { get => _connectingFailed; set => Set(ref _connectingFailed, value); }
         private Memory<ushort> _controlRawDataArray;

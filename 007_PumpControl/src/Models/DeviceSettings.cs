@@ -30,8 +30,6 @@ namespace PumpControl.Models
             [Description("CAN")] Can,
             [Description("Kom")] Kom,
             [Description("Kom simulator")] KomSimulator,
-            [Description("Lime")] Lime,
-            [Description("Rolligon")] Rolligon,
             [Description("S&S CC")] SAndSCC,
             [Description("Serial")] Serial
         }

@@ -64,7 +64,7 @@ namespace PumpControl.Tests.Core
         {
             var mpc = Start();
             var pump = CoreSetup.Connected(mpc, 0);
-            pump.DeviceData.TransmissionInGear = true;
+            pump.DeviceData.TransmissionCurrentGearFeedback = 2;
 
             pump.DeviceCommands.SendCommand(new CommandModel(Commands.BrakeControl, CommandModes.Set));
 
@@ -176,7 +176,7 @@ namespace PumpControl.Tests.Core
 
             // Brake (and gear -2) only out of gear.
             Assert.True(validator.ValidateCommand(new CommandModel(Commands.SetGear, (short)-2)));
-            pump.DeviceData.TransmissionInGear = true;
+            pump.DeviceData.TransmissionCurrentGearFeedback = 2;
             Assert.False(validator.ValidateCommand(new CommandModel(Commands.SetGear, (short)-2)));
 
             // Hold is always allowed; releasing it needs keypad and gear 1 to be allowed.
@@ -197,9 +197,9 @@ namespace PumpControl.Tests.Core
             pump.DeviceData.EngineIsRunning = true;
             Assert.True(validator.CanOpenValve(new CommandModel(Commands.OpenValve, (object)0)));
 
-            pump.DeviceData.TransmissionInGear = true;
+            pump.DeviceData.TransmissionCurrentGearFeedback = 2;
             Assert.False(validator.CanCloseValve(new CommandModel(Commands.CloseValve, (object)0)));
-            pump.DeviceData.TransmissionInGear = false;
+            pump.DeviceData.TransmissionCurrentGearFeedback = 0;
             Assert.True(validator.CanCloseValve(new CommandModel(Commands.CloseValve, (object)0)));
 
             pump.DeviceData.Connected = false;
@@ -223,7 +223,7 @@ namespace PumpControl.Tests.Core
             acidPump.DeviceData.ValveData.Position = ValveData.POSITION_CLOSE;
             Assert.True(validator.ValidateCommand(new CommandModel(Commands.StartAcidPump, CommandModes.Set)));
 
-            acidPump.DeviceData.TransmissionInGear = true;
+            acidPump.DeviceData.TransmissionCurrentGearFeedback = 2;
             Assert.False(validator.ValidateCommand(new CommandModel(Commands.StartAcidPump, CommandModes.Clear)));
             Assert.False(validator.ValidateCommand(new CommandModel(Commands.CloseAcidValve, CommandModes.Set)));
             Assert.Equal(3, popups.Count);

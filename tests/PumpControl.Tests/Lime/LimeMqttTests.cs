@@ -51,7 +51,6 @@ namespace PumpControl.Tests.Lime
             Assert.Equal("Check engine", pump.DeviceData.EngineDiagMessages[0].Text);
             Assert.Equal(100u, pump.DeviceData.EngineDM1Messages[0].SPN);
 
-            pump.DeviceData.CanControl = true;
             mpc.ConfirmDiagMessages();
             await WaitUntil(() => !pump.DeviceData.EngineDM1MessagesNewOrChanged && !pump.DeviceData.EngineDiagMessagesNewMessage);
         }
@@ -59,8 +58,7 @@ namespace PumpControl.Tests.Lime
         [Fact]
         public async Task EngineStartSpeedGearOvertripAndResetTotal_ReachTheUnit()
         {
-            await WaitUntil(() => pump.DeviceData.Connected);
-            pump.DeviceData.CanControl = true;
+            await WaitUntil(() => pump.DeviceData.Connected && pump.DeviceData.CanControl);
             pump.DeviceCommands.SendCommand(new CommandModel(Commands.DeviceCommands.Commands.LimeTestIgnition, CommandModes.Set));
             pump.DeviceCommands.SendCommand(new CommandModel(Commands.DeviceCommands.Commands.StartEngine, CommandModes.Set));
             pump.DeviceCommands.SendCommand(new CommandModel(Commands.DeviceCommands.Commands.EngineSpeed, 100f));

@@ -98,6 +98,25 @@ namespace PumpControl.Tests.Modbus
         }
 
         [Fact]
+        public async Task ImpactPro_BrakeRefusedWhileTheGearFeedbackShowsAGear()
+        {
+            using var setup = new ModbusSetup("impact-pro.txt"); // gear feedback (register 216) 2
+            var device = setup.Device;
+            device.Start();
+            await ModbusSetup.WaitFor(() => device.DeviceData.CanControl && device.DeviceData.TransmissionInGear);
+
+            device.DeviceCommands.SendCommand(new CommandModel(Commands.SetGear, (object)(short)-2));
+            device.DeviceCommands.SendCommand(new CommandModel(Commands.EngineSpeed, (object)55f));
+            await ModbusSetup.WaitFor(() => Float(setup, 7) == 55f);
+            Assert.DoesNotContain(setup.Controller.WriteLog, e => e.StartsWith("FC06 holding 5 ="));
+
+            setup.Controller.SetHolding(216, "0");
+            await ModbusSetup.WaitFor(() => device.DeviceData.TransmissionIsGearNeutral && !device.DeviceData.TransmissionInGear);
+            device.DeviceCommands.SendCommand(new CommandModel(Commands.SetGear, (object)(short)-2));
+            await setup.WaitForWrite("FC06 holding 5 = 65534");
+        }
+
+        [Fact]
         public async Task ImpactLite_SetpointsAreWrittenLowWordFirst()
         {
             using var setup = new ModbusSetup("impact-lite.txt");

@@ -329,6 +329,7 @@ namespace PumpControl.Comm.Lime
             if (this.device.MultiPumpControl.Settings.ShowDataTestWindow) ShowData(data);
 
             device.DeviceData.IsActive = true;
+            device.DeviceData.CanControl = true;
             // Either kill input being true reports the unit as in emergency stop.
             device.DeviceData.EStop = data.GetSensorValue<bool>(LimeMqttChannelMapping.EKillRoad) ||
                                       data.GetSensorValue<bool>(LimeMqttChannelMapping.EKillCurb);

@@ -176,6 +176,7 @@ namespace PumpControl.Comm.MELVARIA
         {
             var data = device.DeviceData;
             data.IsActive = true;
+            data.CanControl = true;
             foreach (var (sensor, channel) in Channels)
             {
                 if (pump.GetSensorValue(sensor, out double value)) channel.Value = (float)value;
