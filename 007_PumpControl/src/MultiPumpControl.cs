@@ -23,7 +23,10 @@ namespace PumpControl
         private static readonly string[] GROUPS = { "A", "B", "C", "D" };
 
         private readonly string settingsFilepath;
-        private readonly Dictionary<string, double> combinedRateSetpoints_m3min = new Dictionary<string, double>();
+        // Written from the links' threads and the window's.
+        private readonly System.Collections.Concurrent.ConcurrentDictionary<string, double> combinedRateSetpoints_m3min = new();
+        // Keeps MultiPumpData current for the data logger, the data streams and the HTTP API while the program runs.
+        private Timer combinedDataTimer;
         private bool firstDeviceSettingsLoaded;
         private string hardwareCode;
 
@@ -247,12 +250,14 @@ namespace PumpControl
             DataStream.Start();
             DataStream2.Start();
             _ = ApiService.StartAsync(AppSettings.ApiServicePort);
+            combinedDataTimer = new Timer(_ => GetCombinedData(), null, 0, 500);
             IsStarted = true;
             logger.Info($"Started with {ActiveDevices.Length} active units");
         }
 
         public void Stop()
         {
+            combinedDataTimer?.Dispose();
             foreach (var device in ActiveDevices)
                 device.Stop();
             MultiMissileValveControl.Stop();

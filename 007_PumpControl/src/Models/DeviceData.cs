@@ -238,10 +238,10 @@ namespace PumpControl.Models
         public bool CPumpAvailable { get => _cPumpAvailable; set => Set(ref _cPumpAvailable, value); }
         private bool _calHighPressure;
         public bool CalHighPressure { get => _calHighPressure; set => Set(ref _calHighPressure, value); }
-        private double _calculatedPumpRateFeedback_m3min;
-        public double CalculatedPumpRateFeedback_m3min { get => _calculatedPumpRateFeedback_m3min; set => Set(ref _calculatedPumpRateFeedback_m3min, value); }
-        private double _calculatedPumpRate_m3min;
-        public double CalculatedPumpRate_m3min { get => _calculatedPumpRate_m3min; set => Set(ref _calculatedPumpRate_m3min, value); }
+        /// <summary>The rate the pump reports, in m3/min.</summary>
+        public double CalculatedPumpRateFeedback_m3min => Helper.RateToRate_m3min(PumpRate.Value, PumpRate.Unit);
+        /// <summary>The rate of the pump's engine speed through its present gear, from the pump parameters.</summary>
+        public double CalculatedPumpRate_m3min => TransmissionData.Ratio(TransmissionCurrentGearFeedback) is double ratio && ratio > 0 ? PumpData.Rate_m3min(EngineSpeed.Value / ratio) : 0;
         private bool _canControl;
         public bool CanControl { get => _canControl; set => Set(ref _canControl, value); }
         private Memory<ushort> _configRawDataArray;

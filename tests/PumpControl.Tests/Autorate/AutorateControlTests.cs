@@ -78,14 +78,14 @@ namespace PumpControl.Tests.Autorate
             var data = pumps[0].DeviceData;
             data.PumpRateSetpoint_m3min = 2.0;
 
-            data.CalculatedPumpRateFeedback_m3min = 1.99;
+            data.PumpRate.Value = 1.99f;
             Assert.True(pumps[0].Autorate.IsTargetRateSetpointReached);
-            data.CalculatedPumpRateFeedback_m3min = 1.98;
+            data.PumpRate.Value = 1.98f;
             Assert.False(pumps[0].Autorate.IsTargetRateSetpointReached);
-            data.CalculatedPumpRateFeedback_m3min = 2.03;
+            data.PumpRate.Value = 2.03f;
             Assert.False(pumps[0].Autorate.IsTargetRateSetpointReached);
             data.PumpRateSetpoint_m3min = 0;
-            data.CalculatedPumpRateFeedback_m3min = 0;
+            data.PumpRate.Value = 0;
             Assert.True(pumps[0].Autorate.IsTargetRateSetpointReached);
         }
 

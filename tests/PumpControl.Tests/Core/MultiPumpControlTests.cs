@@ -111,7 +111,6 @@ namespace PumpControl.Tests.Core
             for (int i = 0; i < 3; i++)
             {
                 var pump = CoreSetup.Connected(mpc, i);
-                pump.DeviceData.CalculatedPumpRateFeedback_m3min = rates[i];
                 pump.DeviceData.PumpRate.Value = rates[i];
                 pump.DeviceData.PumpDischargePressure.Value = 1000 * (i + 1);
             }

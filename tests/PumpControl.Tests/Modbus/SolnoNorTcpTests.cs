@@ -117,6 +117,25 @@ namespace PumpControl.Tests.Modbus
         }
 
         [Fact]
+        public async Task ImpactPro_Licensed_EntersAutorateAtItsPresentRate()
+        {
+            using var setup = new ModbusSetup("impact-pro.txt"); // 1500 rpm in gear 2 (ratio 2.69), reporting 1.2
+            var data = setup.Device.DeviceData;
+            setup.Mpc.License.AutorateIsValid = true; // behind the licence check
+            setup.Device.Start();
+            await ModbusSetup.WaitFor(() => data.CanControl && data.PumpData.IsValid && data.AllowAutorate);
+            Assert.Equal(1.2, setup.Mpc.GetCombinedRate_m3min("A"), 4);
+
+            setup.Device.DeviceCommands.SendCommand(new CommandModel(Commands.WorkMode, (object)DeviceData.WorkModes.Autorate));
+            await ModbusSetup.WaitFor(() => data.WorkMode == DeviceData.WorkModes.Autorate && data.PumpRateSetpoint_m3min > 0);
+
+            double present = data.PumpData.Rate_m3min(1500 / 2.69);
+            Assert.True(present > 0);
+            Assert.Equal(present, data.PumpRateSetpoint_m3min, 4);
+            Assert.Equal(present, setup.Mpc.GetCombinedRateSetpoint_m3min("A"), 4);
+        }
+
+        [Fact]
         public async Task ImpactLite_SetpointsAreWrittenLowWordFirst()
         {
             using var setup = new ModbusSetup("impact-lite.txt");

@@ -25,19 +25,16 @@ namespace PumpControl.Tests.Services
         [Fact]
         public async Task Logger_WritesARowASecond_AndRestartStartsANewFile()
         {
-            mpc = setup.Start();
-            CoreSetup.Connected(mpc, 0).DeviceData.PumpDischargePressure.Value = 123.456f;
-            mpc.GetCombinedData();
+            mpc = setup.StartWithPump();
+            setup.Pump.SetHolding(319, "f:4321.456"); // discharge pressure
             mpc.Start();
             var data = mpc.DataLogger.Data;
             string first = data.Filepath;
 
-            await CoreSetup.Until(() => Lines(first).Length >= 3);
+            await CoreSetup.Until(() => Lines(first).Skip(2).Any(l => l.Split(';')[2] == "4321.46"));
             var lines = Lines(first);
             Assert.StartsWith("Date;Time;Active pumps max Pressure;", lines[0]);
-            var row = lines[2].Split(';');
-            Assert.Equal(22, row.Length);
-            Assert.Equal("123.46", row[2]);
+            Assert.Equal(22, lines[2].Split(';').Length);
             Assert.True(data.Recording);
 
             mpc.DataLogger.Restart("stage 2");

@@ -22,15 +22,12 @@ namespace PumpControl.Tests.Services
 
         private MultiPumpControl Started(Action<DataStreamSettings> job = null, Action<DataStreamSettings> units = null)
         {
-            mpc = setup.Start(s =>
+            mpc = setup.StartWithPump(s =>
             {
                 job?.Invoke(s.DataStreamSettings);
                 units?.Invoke(s.DataStream2Settings);
             }, "A", "B");
-            var pump = CoreSetup.Connected(mpc, 0);
-            pump.DeviceData.PumpDischargePressure.Value = 55;
-            pump.DeviceData.UnitUID = "UID-7";
-            mpc.GetCombinedData();
+            mpc.Devices[0].DeviceData.UnitUID = "UID-7";
             mpc.Start();
             return mpc;
         }
@@ -75,10 +72,10 @@ namespace PumpControl.Tests.Services
             Started(s => { s.Port = port; s.TcpIpIsEnabled = true; });
 
             using var client = await Connect(port);
-            var fields = ReadLine(client).Split(',');
+            string[] fields = null;
 
+            await CoreSetup.Until(() => (fields = ReadLine(client).Split(','))[1] == "5000"); // once the pump is read
             Assert.Equal(21, fields.Length);
-            Assert.Equal("55", fields[1]);
         }
 
         [Fact]
@@ -89,10 +86,10 @@ namespace PumpControl.Tests.Services
 
             using var client = await Connect(port);
             var frame = new byte[(1 + 24 * 3) * 4];
-            await client.GetStream().ReadExactlyAsync(frame);
 
             // Combined total, then suction, discharge and rate of each unit.
-            Assert.Equal(55f, BitConverter.ToSingle(frame, 2 * 4));
+            await CoreSetup.Until(() => { client.GetStream().ReadExactly(frame); return BitConverter.ToSingle(frame, 2 * 4) == 5000f; });
+            Assert.Equal(150.5f, BitConverter.ToSingle(frame, 0));
         }
 
         [Fact]

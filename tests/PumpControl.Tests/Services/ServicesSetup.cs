@@ -21,6 +21,16 @@ namespace PumpControl.Tests.Services
             return Core.Start(change, groups);
         }
 
+        /// <summary>The Impact Pro stand-in (discharge pressure 5000, total 150.5) linked to the first unit by StartWithPump.</summary>
+        public ModbusPumpController.PumpController Pump { get; private set; }
+
+        public MultiPumpControl StartWithPump(Action<PumpControl.Models.MultiPumpSettings> change = null, params string[] groups)
+        {
+            Pump = ModbusPumpController.PumpController.FromFile(Path.Combine(AppContext.BaseDirectory, "ModbusPumpTables", "impact-pro.txt"));
+            Pump.Start();
+            return Start(s => { s.DeviceSettings[0].Port = Pump.Port; change?.Invoke(s); }, groups);
+        }
+
         public T Scalar<T>(string sql, params (string Name, object Value)[] parameters)
         {
             using var connection = new NpgsqlConnection(new AppSettings().ConnectionString);
@@ -31,6 +41,10 @@ namespace PumpControl.Tests.Services
             return (T)command.ExecuteScalar();
         }
 
-        public void Dispose() => Core.Dispose();
+        public void Dispose()
+        {
+            Pump?.Dispose();
+            Core.Dispose();
+        }
     }
 }

@@ -91,7 +91,12 @@ namespace PumpControl.Comm.SolnoNor
             }
         }
 
-        public override void DeviceConnectedOrSettingsLoaded() => OnDeviceCommSettingsLoaded();
+        public override void DeviceConnectedOrSettingsLoaded()
+        {
+            // The unit runs autorate through its mode register (ControlReg.AUTORATE_THROTTLE_RAMP_BIT) where the licence allows it.
+            Device.DeviceData.AllowAutorate = Device.MultiPumpControl.License.AutorateIsValid;
+            OnDeviceCommSettingsLoaded();
+        }
 
         public override void GetUnitUniqueID()
         {
