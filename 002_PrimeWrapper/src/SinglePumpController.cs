@@ -1225,6 +1225,7 @@ public class SinglePumpController : IDisposable
     
     private void FetchConfigurationDelayed(int delayMs = 100)
     {
+        Task.Run(async () => { await Task.Delay(delayMs); await FetchConfigurationAsync(); });
     }
 
     public bool SetPLube(double value, bool overrideCommand)

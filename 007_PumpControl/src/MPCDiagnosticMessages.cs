@@ -51,19 +51,6 @@ namespace PumpControl
             SetOrUpdate(id, source, type, active, text);
         }
 
-        /// <summary>
-        /// Drops every message; used when the operator confirms the list.
-        /// </summary>
-        public void Clear()
-        {
-            lock (messages)
-            {
-                if (messages.Count == 0) return;
-                messages.Clear();
-            }
-            DiagnosticMessagesChanged?.Invoke(this);
-        }
-
         private bool SetOrUpdate(string id, MessageSources source, MessageType type, bool active, string text)
         {
             bool newOrChanged = false;

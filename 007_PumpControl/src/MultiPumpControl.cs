@@ -283,23 +283,40 @@ namespace PumpControl
 
         /// <summary>
         /// Starts the Lime unit server and its client off the calling thread, then adds each active Lime unit to
-        /// the server and starts its link once added.
+        /// the server and starts its link once added. A failure is reported on the units it concerns.
         /// </summary>
         private async Task StartLimeUnitsAsync()
         {
+            var limeUnits = ActiveDevices.Where(d => d.DeviceSettings.CommType == DeviceSettings.CommTypes.LimeMqtt).ToArray();
             try
             {
-                await ProtocolController.StartServerAsync();
-                await ProtocolController.StartClientAsync();
-                foreach (var device in ActiveDevices.Where(d => d.DeviceSettings.CommType == DeviceSettings.CommTypes.LimeMqtt))
+                if (!await ProtocolController.StartServerAsync() || !await ProtocolController.StartClientAsync())
                 {
-                    await ProtocolController.AddDeviceToServerAsync(((Comm.Lime.LimeMqtt)device.DeviceComm).PumpId, device.DeviceSettings.IP);
-                    device.Start();
+                    LimeStartFailed(limeUnits, $"The Lime unit server on {AppSettings.LimeServerAddress}:{AppSettings.LimeServerPort} could not be started");
+                    return;
+                }
+                foreach (var device in limeUnits)
+                {
+                    if (await ProtocolController.AddDeviceToServerAsync(((Comm.Lime.LimeMqtt)device.DeviceComm).PumpId, device.DeviceSettings.IP) == "failed")
+                        LimeStartFailed(new[] { device }, "The unit could not be added to the Lime unit server");
+                    else
+                        device.Start();
                 }
             }
             catch (Exception e)
             {
                 logger.Error(e, "The Lime unit server could not be started");
+                LimeStartFailed(limeUnits, "The Lime unit server could not be started: " + e.Message);
+            }
+        }
+
+        private void LimeStartFailed(IEnumerable<Device> units, string message)
+        {
+            foreach (var device in units)
+            {
+                device.DeviceData.ErrorMessage = device.LogPrefix + message;
+                device.DeviceData.ConnectingFailed = true;
+                LogMsg(device.LogPrefix + message, MessageSources.Interface, MessageType.Error, true);
             }
         }
 
@@ -487,7 +504,7 @@ namespace PumpControl
 
         /// <summary>
         /// The operator confirms the messages: the units are asked to confirm theirs, and the new
-        /// message flags and the program's own list are cleared.
+        /// message flags of every unit's lists are cleared. The messages stay listed while they hold.
         /// </summary>
         public void ConfirmDiagMessages()
         {
@@ -495,9 +512,8 @@ namespace PumpControl
             {
                 device.DeviceCommands.SendCommand(new CommandModel(Commands.DeviceCommands.Commands.ConfirmDiagnosticMessages, CommandModes.SetAndRelease, 1000));
                 device.DeviceCommands.SendCommand(new CommandModel(Commands.DeviceCommands.Commands.ConfirmDM1Messages, CommandModes.SetAndRelease, 1000));
-                device.DeviceData.MPCDiagMessagesNewMessage = false;
+                device.DeviceComm?.ConfirmAndRollbackActiveCodesForAllECUs();
             }
-            DiagnosticMessages.Clear();
         }
 
         public void HighlightAcidPumpAndSupplementaryPumps()

@@ -269,7 +269,7 @@ namespace PumpControl.Comm
         /// The operator confirms the unit's messages: the new-message flags of the diagnostic and
         /// DM1 messages of all its control units are cleared.
         /// </summary>
-        private protected void ConfirmAndRollbackActiveCodesForAllECUs()
+        public void ConfirmAndRollbackActiveCodesForAllECUs()
         {
             ClearDiagnosticMessages();
             ClearDM1Messages();

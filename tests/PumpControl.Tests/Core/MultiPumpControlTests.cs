@@ -143,24 +143,46 @@ namespace PumpControl.Tests.Core
         }
 
         [Fact]
-        public async Task Messages_ShownUntilConfirmed_AndTheUnitsAskedToConfirmTheirs()
+        public async Task Messages_ConfirmedStayListedWhileTheyHold_AndReachAPumpOutOfRemoteMode()
         {
-            var mpc = setup.Start();
-            var pump = CoreSetup.Connected(mpc, 0);
-            var written = new List<PumpControl.Commands.DeviceCommands.CommandModel>();
-
-            mpc.GetLogFunc()(DeviceErrors.Device_Disconnected, PumpControl.Models.DiagMessageModel.MessageSources.DataLogger, PumpControl.Models.DiagMessageModel.MessageType.Error, true, DateTime.UtcNow);
-            Assert.Contains(mpc.DiagnosticMessages.GetMessages("en"), m => m.ID == DeviceErrors.Device_Disconnected);
-
-            mpc.ConfirmDiagMessages();
-            Assert.Empty(mpc.DiagnosticMessages.GetMessages("en"));
-            await CoreSetup.Until(() =>
+            using var lite = new Modbus.ModbusSetup("impact-lite.txt", prepare: c =>
             {
-                if (pump.DeviceCommands.GetCommandToWrite(out var command)) written.Add(command);
-                return written.Count >= 2;
+                c.SetHolding(1, "0");                       // interface mode 0: not in remote mode
+                c.SetHolding(420, "190", "0", "259", "0");  // engine DM1: SPN 190
             });
-            Assert.Contains(written, c => c.Command == PumpControl.Commands.DeviceCommands.Commands.ConfirmDiagnosticMessages);
-            Assert.Contains(written, c => c.Command == PumpControl.Commands.DeviceCommands.Commands.ConfirmDM1Messages);
+            var data = lite.Device.DeviceData;
+            lite.Device.Start();
+            await CoreSetup.Until(() => data.EngineDM1MessagesNewOrChanged);
+            Assert.False(data.CanControl);
+
+            lite.Mpc.ConfirmDiagMessages();
+
+            Assert.False(data.EngineDM1MessagesNewOrChanged);
+            Assert.Single(data.EngineDM1Messages);
+            Assert.Contains(lite.Mpc.DiagnosticMessages.GetMessages("en"), m => m.ID == MultiPumpControl.LICENSE_MESSAGE_ID);
+        }
+
+        [Fact]
+        public async Task LimeUnitServerThatCannotStart_IsReportedOnItsUnits()
+        {
+            var appSettings = ApplicationSettings.Read();
+            appSettings.LimeServerPort = 70000;
+            ApplicationSettings.Write(appSettings);
+            setup.WriteSettings(DeviceSettings.CommTypes.LimeMqtt, "A");
+            var mpc = new MultiPumpControl(setup.SettingsFile);
+            var pump = mpc.Devices[0];
+            mpc.Start();
+            try
+            {
+                await CoreSetup.Until(() => pump.DeviceData.ConnectingFailed, 15);
+                Assert.False(pump.DeviceData.Connected);
+                Assert.Contains(":70000", pump.DeviceData.ErrorMessage);
+                Assert.Contains(mpc.DiagnosticMessages.GetMessages("en"), m => m.Text == pump.DeviceData.ErrorMessage);
+            }
+            finally
+            {
+                mpc.Stop();
+            }
         }
 
         [Fact]

@@ -271,7 +271,7 @@ namespace PumpControl.Comm.SolnoNor
                         }
                         else
                         {
-                            await SendCommandCheckConsiderSlowData(false, false, false, false, false, false, false, false, false, true);
+                            await SendCommandCheckConsiderSlowData(false, false, false, false, false, false, true, false, false, true);
                         }
                     }
 
