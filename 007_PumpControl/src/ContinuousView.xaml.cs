@@ -1,4 +1,4 @@
-// AppView's continuous view (its XAML was missing): pumps the volume in AmountBox, which the status bar shows.
+// AppView's continuous view: pumps the volume in AmountBox, which the status bar shows.
 using System.Windows;
 using System.Windows.Controls;
 

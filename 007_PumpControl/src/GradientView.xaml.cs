@@ -1,4 +1,4 @@
-// The gradient of AppView's manual view (its XAML was missing): start and end drain rates and the duration, from
+// The gradient of AppView's manual view: start and end drain rates and the duration, from
 // the pump settings; its view model is the PumpGradient that ManualViewModel.GoCommand runs.
 using System.Reactive.Disposables;
 using PumpControl.ControlExtensions.PumpControl.ControlExtensions;

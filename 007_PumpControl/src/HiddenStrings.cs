@@ -1,5 +1,5 @@
 // Hidden-string accessors (na.tf.X(), dmak.tf.X(), TcpConnector's tf.X()): the strings are not decoded here; each
-// accessor returns its own name. Partial, so a file that joins the build can add the ones it calls.
+// accessor returns its own name.
 
 namespace na
 {

@@ -1,4 +1,4 @@
-// AppView's manual view (its XAML was missing): moves the plunger to PositionBox, or runs the gradient of
+// AppView's manual view: moves the plunger to PositionBox, or runs the gradient of
 // GradientView when Gradient is checked, through ManualViewModel.GoCommand.
 using System.Reactive.Disposables;
 using System.Reactive.Linq;

@@ -1,6 +1,5 @@
 /*
  * The Opta system, an add-on device over Modbus TCP; its channels are offered by the HTTP API.
- * The Modbus link that reads them joins in the issue on the extension devices.
  */
 using PumpControl.Models;
 

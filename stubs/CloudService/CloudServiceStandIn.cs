@@ -1,10 +1,9 @@
 // Stand-in for the DMS cloud export service (the maker's service that uploads logged jobs from the
 // local database to the cloud), which can't be had. It runs one export at a time holding the jobs
 // that clients start (a start during a running export joins it), moves each job on as time passes
-// (its unit's last processed record follows the clock; the job completes after ExportDuration),
-// grows its database by MbPerSecond of export, and once the database reaches LimitGb it fails the
-// running jobs and refuses new starts. An export ends at the first request after all its jobs are
-// done; a job is cancelled on request. Binds 127.0.0.1 only; port 0 takes a free port.
+// (its unit's last processed record follows the clock; the job completes after ExportDuration) and
+// reports its database's size and limit (SizeMb, LimitGb). An export ends at the first request
+// after all its jobs are done; a job is cancelled on request. Binds 127.0.0.1 only; port 0 takes a free port.
 // Point the setting CloudApiBaseAddress at Address.
 using System.Net;
 using System.Security.Cryptography;
@@ -35,16 +34,12 @@ namespace CloudService
         private readonly Dictionary<string, Job> _jobs = new();
         private readonly List<string> _exportJobs = new();
         private string _exportId;
-        private DateTime _lastAdvance = DateTime.Now;
         private WebApplication _app;
 
         public string Address { get; private set; }
         public TimeSpan ExportDuration { get; set; } = TimeSpan.FromSeconds(10);
-        public double MbPerSecond { get; set; } = 0.01;
         public double SizeMb { get; set; }
         public double LimitGb { get; set; } = 1;
-
-        private bool Full => SizeMb >= LimitGb * 1000;
 
         public static async Task<CloudServiceStandIn> StartAsync(int port = 0)
         {
@@ -80,8 +75,6 @@ namespace CloudService
         private void Advance()
         {
             DateTime now = DateTime.Now;
-            double seconds = (now - _lastAdvance).TotalSeconds;
-            _lastAdvance = now;
             if (_exportId == null)
                 return;
             if (_exportJobs.All(id => _jobs[id].Done))
@@ -92,12 +85,6 @@ namespace CloudService
             }
             foreach (Job job in _exportJobs.Select(id => _jobs[id]).Where(j => !j.Done))
             {
-                if (Full)
-                {
-                    job.Errors.Add("Cloud database size limit reached.");
-                    continue;
-                }
-                SizeMb += seconds * MbPerSecond;
                 job.LastProcessed = now;
                 job.IsCompleted = now - job.Started >= ExportDuration;
             }
@@ -128,8 +115,6 @@ namespace CloudService
         {
             if (ids == null || ids.Length == 0 || ids.Any(string.IsNullOrWhiteSpace))
                 return Results.BadRequest(new { Messages = new[] { "No job identifier given." } });
-            if (Full)
-                return Results.Conflict(new { Messages = new[] { "Cloud database size limit reached." } });
             _exportId ??= Guid.NewGuid().ToString();
             foreach (string id in ids)
             {

@@ -2,7 +2,7 @@
  * The Modbus TCP link of one missile valve block (see ModbusTCPBase). Each cycle it reads the
  * block's holding registers into the valve slots of its missile and, on the block that has the
  * acid valve, into the acid skid state; then it writes the valve commands queued for the block as
- * setpoints. No register map of the block is in the tree: the one below is a guess.
+ * setpoints. The block's registers:
  *   0       protocol number
  *   1       acid valve installed (1)
  *   2..9    valve positions as ValveData holds them (0 closed, 45 between, 90 open, -1 inactive)

@@ -79,7 +79,7 @@ namespace PumpControl.Commands
             LimeTestStart,
             LimeTestStart2,
             PressureTestStart,
-            // Requests of the screens that no link acts on yet
+            // Requests of the screens that no link acts on
             RequestPGN,
             RequestDM1,
             RmCommand,

@@ -34,7 +34,6 @@ namespace PumpControl.Models
         public string Name { get; set; } = "";
         [JsonIgnore]
         public TranslationsModel Translations { get; set; }
-        public string UnitTranslated { get; private set; } = "";
         [JsonIgnore]
         public string DisplayUnit => Unit;
 
@@ -104,7 +103,6 @@ namespace PumpControl.Models
         public void SetUnit(string unit, string unitTranslated = null)
         {
             Unit = unit ?? "";
-            UnitTranslated = unitTranslated ?? Unit;
         }
 
         public void SetRange(DeviceUnits.Unit unit, float min, float max)

@@ -80,7 +80,6 @@ namespace PumpControl.Tests.Cloud
             JobResponse job = Assert.Single(await cloud.GetJobsWithStatuses());
             Assert.Equal("job-1", job.Identifier);
             Assert.True(job.IsCompleted);
-            Assert.True(service.SizeMb > 0);
         }
 
         [Fact]
@@ -127,23 +126,6 @@ namespace PumpControl.Tests.Cloud
             Assert.Equal(ExportStates.Error, started.ExportState);
             Assert.NotEmpty(started.Errors);
             Assert.Null(await cloud.GetJobsWithStatuses());
-        }
-
-        [Fact]
-        public async Task FullDatabase_RefusesStartAndFailsRunningExport()
-        {
-            await using var service = await CloudServiceStandIn.StartAsync();
-            var cloud = Client(service);
-            Assert.Equal(ExportStates.Exporting, (await cloud.StartExportAsync("job-1")).ExportState);
-
-            service.LimitGb = 0;
-            ShortResponse failed = await cloud.GetExportState("job-1");
-            ShortResponse refused = await cloud.StartExportAsync("job-2");
-
-            Assert.Equal(ExportStates.Error, failed.ExportState);
-            Assert.Contains("Cloud database size limit reached.", failed.Errors);
-            Assert.Equal(ExportStates.Error, refused.ExportState);
-            Assert.Contains("Cloud database size limit reached.", refused.Errors);
         }
     }
 }

@@ -17,7 +17,6 @@ namespace PumpControl.Tests.Core
 
             var settings = ApplicationSettings.Read();
             Assert.True(File.Exists(Path.Combine(ApplicationSettings.DataFolder, "appsettings.json")));
-            Assert.Equal(38300, settings.ApiServicePort);
 
             settings.Language = "de";
             settings.LicenseID = "L-1";

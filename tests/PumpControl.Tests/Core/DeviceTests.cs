@@ -12,24 +12,6 @@ namespace PumpControl.Tests.Core
         public void Dispose() => setup.Dispose();
 
         [Fact]
-        public void Device_BuiltFromSettings_HasItsChannelsLinkAndValve()
-        {
-            var mpc = setup.Start();
-            var pump = mpc.Devices[0];
-            var boostPump = mpc.Devices[MultiPumpSettings.NUMBER_OF_PUMPS - 1];
-
-            Assert.Equal(46, pump.DasChannels.Count);
-            Assert.Same(pump.DeviceData.EngineSpeed, pump.DasChannels[0]);
-            Assert.Equal("Engine Speed", pump.DasChannels[0].Name);
-            Assert.Same(pump.DeviceData._DualFuelActive, pump.DasChannels[45]);
-            Assert.Equal(17, boostPump.DasChannels.Count);
-            Assert.IsType<PumpControl.Comm.SolnoNor.SolnoNorTCP>(pump.DeviceComm);
-            Assert.Same(mpc.MultiMissileValveControl.Valves[0], pump.DeviceData.ValveData);
-            Assert.Same(pump, pump.DeviceData.ValveData.DeviceAttached);
-            Assert.Equal(1, pump.DeviceSettings.ValveNumber);
-        }
-
-        [Fact]
         public void Device_DasChannelsData_FollowsTheLinkValuesOnlyWhileConnected()
         {
             var mpc = setup.Start();

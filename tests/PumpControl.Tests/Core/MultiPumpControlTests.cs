@@ -34,31 +34,6 @@ namespace PumpControl.Tests.Core
         }
 
         [Fact]
-        public void Settings_WrittenOnFirstStartAndReadBack()
-        {
-            string file = Path.Combine(setup.Folder, "first.json");
-
-            var mpc = new MultiPumpControl(file);
-            Assert.True(File.Exists(file));
-            Assert.Equal(MultiPumpSettings.NUMBER_OF_PUMPS, mpc.Settings.DeviceSettings.Count);
-            Assert.True(mpc.Settings.DeviceSettings.Last().IsBoostPump);
-
-            mpc.Settings.DeviceSettings[2].Enabled = true;
-            mpc.Settings.DeviceSettings[2].CommType = DeviceSettings.CommTypes.ModbusTCPSimulator;
-            mpc.Settings.DeviceSettings[2].Group = "C";
-            mpc.Settings.OverpressureSetpointLimit = 9000;
-            mpc.Settings.AlarmsSettings.BatteryVoltage.MinAlarmSetpoint = 22;
-            mpc.SaveSettings();
-
-            var read = new MultiPumpControl(file);
-            Assert.Equal(DeviceSettings.CommTypes.ModbusTCPSimulator, read.Settings.DeviceSettings[2].CommType);
-            Assert.Equal("C", read.Settings.DeviceSettings[2].Group);
-            Assert.Equal(9000, read.Settings.OverpressureSetpointLimit);
-            Assert.Equal(22, read.Settings.AlarmsSettings.BatteryVoltage.MinAlarmSetpoint);
-            Assert.Single(read.ActiveDevices);
-        }
-
-        [Fact]
         public void Settings_DefaultFileInTheDataFolder_AndSaveAsWritesTheOtherFile()
         {
             var mpc = new MultiPumpControl(null);

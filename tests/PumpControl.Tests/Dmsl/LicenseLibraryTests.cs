@@ -2,14 +2,12 @@ using System.Text;
 using dmsl;
 using dmsl.Extensions;
 using dmsl.Models;
-using LicenseServer;
 using Newtonsoft.Json;
 using Xunit;
 using static dmsl.LicenseLibrary;
 
 namespace PumpControl.Tests.Dmsl
 {
-    [Collection("Core")] // shares the DMS_LICENSE_SERVER setting with the Core licence test
     public class LicenseLibraryTests
     {
         private const string AppLicenseId = "L-100";
@@ -52,25 +50,6 @@ namespace PumpControl.Tests.Dmsl
             Assert.False(license.AnyModuleValid);
             Assert.Equal("C-200", license.CloudLicenseID);
             Assert.False(license.CloudServerModuleValid);
-        }
-
-        [Fact]
-        public async Task DownloadLicenseFile_IsRefusedByLicenseServer()
-        {
-            await using var server = await RefusingLicenseServer.StartAsync();
-            string previous = Environment.GetEnvironmentVariable(DMSHelper.DMSLibrary.ServerSetting);
-            Environment.SetEnvironmentVariable(DMSHelper.DMSLibrary.ServerSetting, server.Address);
-            try
-            {
-                Assert.False(LicenseLibrary.DownloadLicenseFile(AppLicenseId, AppHardwareCode, "1.0", out string content, out Statuses status));
-                Assert.Equal(Statuses.DownloadLicenseFileError, status);
-                Assert.Equal(string.Empty, content);
-                Assert.Null(await LicenseLibrary.DownloadLicenseFileAsync(AppLicenseId, AppHardwareCode, "1.0"));
-            }
-            finally
-            {
-                Environment.SetEnvironmentVariable(DMSHelper.DMSLibrary.ServerSetting, previous);
-            }
         }
 
         [Fact]

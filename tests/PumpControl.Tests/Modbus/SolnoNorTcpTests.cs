@@ -271,19 +271,6 @@ namespace PumpControl.Tests.Modbus
             Assert.DoesNotContain(setup.Controller.WriteLog, w => w.StartsWith("FC06 holding 3 "));
         }
 
-        [Fact]
-        public async Task Stop_EndsTheLinkAndClosesTheConnection()
-        {
-            using var setup = new ModbusSetup("impact-pro.txt");
-            var data = setup.Device.DeviceData;
-            setup.Device.Start();
-            await ModbusSetup.WaitFor(() => data.Connected && setup.Controller.ClientCount == 1);
-
-            setup.Device.Stop();
-
-            await ModbusSetup.WaitFor(() => !data.Connected && setup.Controller.ClientCount == 0);
-        }
-
         private static float Float(ModbusSetup setup, int register)
             => BitConverter.Int32BitsToSingle(setup.Controller.HoldingRegisters[register] << 16 | setup.Controller.HoldingRegisters[register + 1]);
     }

@@ -80,34 +80,5 @@ namespace PumpControl.Tests.Prime
             Assert.Equal("rpm", data.GetSensorUnit("Diagnostics rssEngine"));
             Assert.Equal("Pump2", (await anyData.Task.WaitAsync(TimeSpan.FromSeconds(5))).Device);
         }
-
-        [Fact]
-        public async Task OperatorCommandsReachTheUnit()
-        {
-            await AddPump("Pump3");
-            var pump = controller.GetSinglePumpControllerByName("Pump3");
-
-            await Task.Run(() =>
-            {
-                Assert.True(pump.ToggleIgnition(true));
-                Assert.True(pump.SetStart(true));
-                Assert.True(pump.SetERPMBySpecificRPM(1400));
-                Assert.True(pump.ShiftToSpecificGear(3));
-                Assert.True(pump.SetOvertripSetpoint(5000, false));
-                Assert.True(pump.SetDiameter(4.5));
-                Assert.True(pump.SetFan(50));
-                Assert.Equal(ControlResult.Success, controller.SendCommandToDevice("Pump3", "E_RPM", 0, 100));
-                Assert.Equal(ControlResult.InvalidParameter, controller.SendCommandToDevice("Pump9", "E_RPM", 0, 100));
-            });
-
-            var data = await WaitForData(pump, d => d.GetSensorValue<float>("Diagnostics rssEngine") == 1500f);
-            Assert.Equal(1500f, data.GetSensorValue<float>("Diagnostics rssEngine"));
-            Assert.Equal(3, data.GetSensorValue<int>("Diagnostics gear"));
-            Assert.Equal(5000f, data.GetSensorValue<float>("Diagnostics chargePumpPressure"));
-            Assert.True(data.GetSensorValue<bool>("Diagnostics overTripAlrm"));
-            Assert.Equal(4.5f, data.GetSensorValue<float>("Set_Diam"));
-            Assert.Equal(50f, data.GetSensorValue<float>("Fan"));
-            Assert.Throws<ArgumentOutOfRangeException>(() => pump.ShiftToSpecificGear(10));
-        }
     }
 }

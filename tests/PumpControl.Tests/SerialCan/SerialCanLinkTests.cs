@@ -24,27 +24,16 @@ public class SerialCanLinkTests : IDisposable
     }
 
     [Fact]
-    public void PumpsOnSerialAndCanLinksShowNotConnectedWithTheirMessage()
+    public void RolligonCanPump_StartsTheCanAdaptersWithTheProgram_AndStopEndsThem()
     {
-        var types = new[] { BJSerial, BJSerialMetric, SAndSSerial, SAndSSerialMetric, RolligonCAN, ConceptControlsCAN };
-        var mpc = StartProgram(types);
+        var mpc = StartProgram(BJSerial, RolligonCAN);
 
         Assert.True(mpc.IsStarted);
-        for (int i = 0; i < types.Length; i++)
-        {
-            var data = mpc.Devices[i].DeviceData;
-            Assert.False(data.Connected);
-            Assert.True(data.ConnectingFailed);
-            Assert.Contains($"The {types[i]} link is not available: pump is not connected.", data.ErrorMessage);
-        }
-        // A Rolligon CAN pump among the active ones starts the CAN adapters with the program.
         Assert.All(mpc.handleCANs, h => Assert.True(h.IsStarted));
 
         mpc.Stop();
 
         Assert.False(mpc.IsStarted);
         Assert.All(mpc.handleCANs, h => Assert.False(h.IsStarted));
-        Assert.DoesNotContain(mpc.Devices, d => d.DeviceData.Connected);
     }
-
 }

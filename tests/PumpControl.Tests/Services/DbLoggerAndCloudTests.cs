@@ -176,7 +176,6 @@ namespace PumpControl.Tests.Services
             var service = await CloudServiceStandIn.StartAsync();
             service.ExportDuration = TimeSpan.FromSeconds(2);
             setup.AppSettings.CloudApiBaseAddress = service.Address;
-            CloudServiceClient.InternetConnection.Address = service.Address;
             var logger = await Logger();
             // Behind the licence check: the cloud client is set up as the licensed start would.
             await logger.CloudExport.Init(true);
@@ -203,8 +202,7 @@ namespace PumpControl.Tests.Services
         public async Task CloudExport_Failed_ShowsErrorAndRetriesUntilStopped()
         {
             var (logger, service) = await Exporting();
-            await using var _ = service;
-            service.SizeMb = service.LimitGb * 1000;
+            await service.DisposeAsync(); // the service goes away
 
             logger.StartExportingToCloud();
 

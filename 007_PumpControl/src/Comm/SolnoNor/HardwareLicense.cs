@@ -1,8 +1,7 @@
 /*
  * Hardware licence of a unit's controller module, asked by SolnoNorTCP.EstablishHardwareLicense.
- * Update gives this program's version; CheckModule is where the cloud would confirm the module's
- * licence. No licence service is reachable here, so it confirms none (null): the licence fields of
- * DeviceData stay empty and the check stays in force.
+ * Update gives this program's version; CheckModule confirms no module licence (null), so the
+ * licence fields of DeviceData stay empty and the check stays in force.
  */
 using System.Reflection;
 

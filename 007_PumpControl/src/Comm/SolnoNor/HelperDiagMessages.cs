@@ -1,6 +1,5 @@
 /*
- * Helper.GetDiagMessages: the diagnostic messages of the GOES message list. It joins the build
- * with the SolnoNor folder, whose message list (SolnoNorDiagMess) it reads.
+ * Helper.GetDiagMessages: the diagnostic messages of the GOES message list (SolnoNorDiagMess).
  */
 using PumpControl.Comm.SolnoNor;
 using PumpControl.Models;

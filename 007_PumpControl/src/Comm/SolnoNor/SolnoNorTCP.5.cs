@@ -108,7 +108,6 @@ public partial class SolnoNorTCP : DeviceComm
         {
             var cd = Device.DeviceData;
             var registersF = await Client.ReadHoldingRegistersAsync<ushort>(Device.DeviceSettings.UnitModbusId, 770, 1, TokenSource.Token);
-            ParseUnitSystem(registersF);
         }
 
         TokenSource.CancelAfter(3000);
@@ -216,7 +215,6 @@ public partial class SolnoNorTCP : DeviceComm
             // Id 40770, 1 word (Control word)
             var cd = Device.DeviceData;
             var registersF = await Client.ReadHoldingRegistersAsync<ushort>(Device.DeviceSettings.UnitModbusId, 770, 1, TokenSource.Token);
-            ParseUnitSystem(registersF);
         }
         if (readOptional1)
         {

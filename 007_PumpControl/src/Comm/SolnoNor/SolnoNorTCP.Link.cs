@@ -22,7 +22,6 @@ namespace PumpControl.Comm.SolnoNor
         private const string GOES_DIAG_MESS = "PumpControl/files/GoesDiagMess.txt";
 
         private readonly Device Device;
-        private readonly LicenseData _license;
         private ModbusTcpClient Client;
         private CancellationTokenSource TokenSource = new();
         private SolnoNorTCP_PP PP;
@@ -31,14 +30,12 @@ namespace PumpControl.Comm.SolnoNor
         private ushort _controlReg2;
         private ushort _controlReg3;
         private ushort[] _unitsArray;
-        private ushort _unitSystem;
         private bool retryCycle;
         private int reconnectAttempts;
 
         public SolnoNorTCP(Device device, LicenseData license) : base(device)
         {
             Device = device;
-            _license = license;
         }
 
         public override void Start()
@@ -445,14 +442,6 @@ namespace PumpControl.Comm.SolnoNor
             Device.DeviceData.UnitName = data.GetTextImpactLite(ImpactLite.DEVICE_NAME, offset, 30);
             Device.DeviceData.ProductionNumber = data.GetTextImpactLite(ImpactLite.DEVICE_PRODUCTION_NUMBER, offset, 30);
             Device.DeviceData.HardwareLicenseStatus = data.GetUshort(ImpactLite.LICENSE_STATUS, offset);
-        }
-
-        /// <summary>
-        /// Unit system of the Lite (register 770); the unit table of SolnoNorTCP.cs selects by it.
-        /// </summary>
-        private void ParseUnitSystem(Memory<ushort> registers)
-        {
-            _unitSystem = registers.GetUshort(ImpactLite.UNIT_SYSTEM, ImpactLite.UNIT_SYSTEM);
         }
 
         #endregion
