@@ -111,15 +111,7 @@ namespace PumpControl.Models
         public short TransmissionCurrentGearFeedback
         {
             get => _transmissionCurrentGearFeedback;
-            set
-            {
-                Set(ref _transmissionCurrentGearFeedback, value);
-                _TransmissionCurrentGearFeedback.Value = value;
-                // As the tiles send them: 0 is neutral, -2 the brake, any other gear is engaged.
-                TransmissionIsGearNeutral = value == 0;
-                TransmissionInBrake = value == -2;
-                TransmissionInGear = value != 0 && value != -2;
-            }
+            set { Set(ref _transmissionCurrentGearFeedback, value); _TransmissionCurrentGearFeedback.Value = value; }
         }
 
         private bool _transmissionLockupEngaged;
@@ -241,13 +233,20 @@ namespace PumpControl.Models
         /// <summary>The rate the pump reports, in m3/min.</summary>
         public double CalculatedPumpRateFeedback_m3min => Helper.RateToRate_m3min(PumpRate.Value, PumpRate.Unit);
         /// <summary>The rate of the pump's engine speed through its present gear, from the pump parameters.</summary>
-        public double CalculatedPumpRate_m3min => TransmissionData.Ratio(TransmissionCurrentGearFeedback) is double ratio && ratio > 0 ? PumpData.Rate_m3min(EngineSpeed.Value / ratio) : 0;
+        public double CalculatedPumpRate_m3min
+        {
+            get
+            {
+                double ratio = TransmissionData.Ratio(TransmissionCurrentGearFeedback);
+                return ratio > 0 ? PumpData.Rate_m3min(EngineSpeed.Value / ratio) : 0;
+            }
+        }
         private bool _canControl;
         public bool CanControl { get => _canControl; set => Set(ref _canControl, value); }
         private Memory<ushort> _configRawDataArray;
         public Memory<ushort> ConfigRawDataArray { get => _configRawDataArray; set => Set(ref _configRawDataArray, value); }
         private bool _connected;
-        public bool Connected { get => _connected; set { Set(ref _connected, value); IsOnline = value; } }
+        public bool Connected { get => _connected; set => Set(ref _connected, value); }
         private bool _connectingFailed;
         public bool ConnectingFailed { get => _connectingFailed; set => Set(ref _connectingFailed, value); }
         private Memory<ushort> _controlRawDataArray;
@@ -384,8 +383,7 @@ namespace PumpControl.Models
         public bool IsActive { get => _isActive; set => Set(ref _isActive, value); }
         private bool _isImpactLite;
         public bool IsImpactLite { get => _isImpactLite; set => Set(ref _isImpactLite, value); }
-        private bool _isOnline;
-        public bool IsOnline { get => _isOnline; set => Set(ref _isOnline, value); }
+        public bool IsOnline => Connected;
         private bool _limeCheckEngine;
         public bool LimeCheckEngine { get => _limeCheckEngine; set => Set(ref _limeCheckEngine, value); }
         private bool _limeCheckPump;
@@ -539,12 +537,10 @@ namespace PumpControl.Models
         public bool TransmissionDiagMessagesNewMessage { get => _transmissionDiagMessagesNewMessage; set => Set(ref _transmissionDiagMessagesNewMessage, value); }
         private bool _transmissionError;
         public bool TransmissionError { get => _transmissionError; set => Set(ref _transmissionError, value); }
-        private bool _transmissionInBrake;
-        public bool TransmissionInBrake { get => _transmissionInBrake; set => Set(ref _transmissionInBrake, value); }
-        private bool _transmissionInGear;
-        public bool TransmissionInGear { get => _transmissionInGear; set => Set(ref _transmissionInGear, value); }
-        private bool _transmissionIsGearNeutral;
-        public bool TransmissionIsGearNeutral { get => _transmissionIsGearNeutral; set => Set(ref _transmissionIsGearNeutral, value); }
+        // From the gear feedback, as the tiles send gears: 0 is neutral, -2 the brake, any other gear is engaged.
+        public bool TransmissionInBrake => TransmissionCurrentGearFeedback == -2;
+        public bool TransmissionInGear => !TransmissionIsGearNeutral && !TransmissionInBrake;
+        public bool TransmissionIsGearNeutral => TransmissionCurrentGearFeedback == 0;
         private short _transmissionLockup;
         public short TransmissionLockup { get => _transmissionLockup; set => Set(ref _transmissionLockup, value); }
         private bool _transmissionLockupHighlight;
