@@ -7,13 +7,14 @@
  */
 using NLog;
 using PumpControl.Models;
+using System.ComponentModel;
 using rollcan;
 using static PumpControl.Commands.DeviceCommands;
 using static PumpControl.Models.DiagMessageModel;
 
 namespace PumpControl
 {
-    public class MultiPumpControl
+    public class MultiPumpControl : INotifyPropertyChanged
     {
         private static readonly Logger logger = LogManager.GetCurrentClassLogger();
 
@@ -39,6 +40,16 @@ namespace PumpControl
         public MultiPumpData MultiPumpData { get; } = new MultiPumpData();
         public AutorateControl AutorateControl { get; private set; }
         public MPCDiagnosticMessages DiagnosticMessages { get; private set; }
+        private List<DiagMessageModel> _diagMessages = new List<DiagMessageModel>();
+        /// <summary>
+        /// The program's own messages in the language setting; the Diagnostics window lists them.
+        /// </summary>
+        public List<DiagMessageModel> DiagMessages
+        {
+            get => _diagMessages;
+            private set { _diagMessages = value; PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(DiagMessages))); }
+        }
+        public event PropertyChangedEventHandler PropertyChanged;
         // The CAN adapters (one here), started with the Rolligon CAN pumps and by the Rolligon pump search.
         public List<HandleCAN> handleCANs { get; set; } = new List<HandleCAN> { new HandleCAN() };
         public telnorel.TelnoRel telnoRel { get; set; }
@@ -74,6 +85,7 @@ namespace PumpControl
             AppSettings = ApplicationSettings.Read();
             Settings = ReadSettings();
             DiagnosticMessages = new MPCDiagnosticMessages(Settings, "MPC");
+            DiagnosticMessages.DiagnosticMessagesChanged += DiagnosticMessages_MessagesChanged;
 
             // Waited for off the calling (window) thread, whose context the licence check's await would return to.
             Task.Run(CheckLicense).GetAwaiter().GetResult();
@@ -495,6 +507,11 @@ namespace PumpControl
         {
             if (active) logger.Warn($"{source} {type}: {message}");
             DiagnosticMessages.SetOrUpdateDiagnosticMessage(message, source, type, active, message);
+        }
+
+        private void DiagnosticMessages_MessagesChanged(object sender)
+        {
+            DiagMessages = DiagnosticMessages.GetMessages(Settings.Language);
         }
 
         public Action<string, MessageSources, MessageType, bool, DateTime> GetLogFunc()

@@ -134,7 +134,7 @@ namespace PumpControl.Tests.Core
 
             Assert.False(data.EngineDM1MessagesNewOrChanged);
             Assert.Single(data.EngineDM1Messages);
-            Assert.Contains(lite.Mpc.DiagnosticMessages.GetMessages("en"), m => m.ID == MultiPumpControl.LICENSE_MESSAGE_ID);
+            Assert.Contains(lite.Mpc.DiagMessages, m => m.ID == MultiPumpControl.LICENSE_MESSAGE_ID && m.Text.StartsWith("Unlicensed: "));
         }
 
         [Fact]
