@@ -134,7 +134,7 @@ namespace PrimeWrapper
                 {
                     Label = Labels[index],
                     Value = index < currentData.Count ? currentData[index] : null,
-                    Unit = index < Units.Count ? Units[index] ?? string.Empty : string.Empty,
+                    Unit = Units != null && index < Units.Count ? Units[index] ?? string.Empty : string.Empty,
                     Timestamp = TimeStamp
                 };
             }
@@ -158,7 +158,7 @@ namespace PrimeWrapper
                     {
                         Label = Labels[i] ?? string.Empty,
                         Value = i < currentData.Count ? currentData[i] : null,
-                        Unit = i < Units.Count ? Units[i] ?? string.Empty : string.Empty,
+                        Unit = Units != null && i < Units.Count ? Units[i] ?? string.Empty : string.Empty,
                         Timestamp = TimeStamp
                     });
                 }
