@@ -71,6 +71,7 @@ namespace PrimeWrapper
         /// disposed while it is held, so those handlers run under the lock.
         /// </summary>
         private readonly object _pumpersLock = new object();
+        private readonly HashSet<string> _addingNames = new HashSet<string>();
         private readonly string _serverconfig;
         private readonly string _ip;
         private readonly int _port;
@@ -135,10 +136,14 @@ namespace PrimeWrapper
 
                 // Give the server time to start
                 Thread.Sleep(SERVER_START_DELAY_MS);
+                if (!_serverThread.IsAlive)
+                {
+                    return Task.FromResult(false);
+                }
 
-                // The flag and event follow only the fixed wait, not any signal from the native
-                // server, and the wait blocks the caller because the method returns an already
-                // completed task.
+                // The flag and event follow only the fixed wait and whether the server thread is
+                // still running, not any signal from the native server, and the wait blocks the
+                // caller because the method returns an already completed task.
                 _serverStarted = true;
                 ServerIsStarted?.Invoke(this, "Server Started");
                 return Task.FromResult(_serverStarted);
@@ -334,6 +339,7 @@ namespace PrimeWrapper
                 throw new ArgumentException("Device name cannot be null or empty", nameof(name));
             if (string.IsNullOrEmpty(ipCom))
                 throw new ArgumentException("IP/COM cannot be null or empty", nameof(ipCom));
+            bool reserved = false;
             try
             {
                 // Returns a string rather than throwing: the device name on success or when
@@ -349,10 +355,11 @@ namespace PrimeWrapper
                 {
                     // Names match exactly and case-sensitively; a duplicate returns the name
                     // without sending anything to the server or raising PumpIsAdded.
-                    if (pumpers.Any(p => p._name == name))
+                    if (pumpers.Any(p => p._name == name) || _addingNames.Contains(name))
                     {
                         return name;
                     }
+                    reserved = _addingNames.Add(name);
                 }
 
                 // Create device config and send to server
@@ -382,6 +389,16 @@ namespace PrimeWrapper
             {
                 Debug.WriteLine($"Error adding device {name}: {ex.Message}");
                 return "failed";
+            }
+            finally
+            {
+                if (reserved)
+                {
+                    lock (_pumpersLock)
+                    {
+                        _addingNames.Remove(name);
+                    }
+                }
             }
         }
 
@@ -539,10 +556,10 @@ namespace PrimeWrapper
             {
                 try
                 {
-                    // The removals and the server stop are started without being awaited, so the
-                    // loop below disposes and clears whatever controllers are still listed at that
-                    // moment.
-                    RemoveAllDevices();
+                    // The removals are waited for before the server stop, which is started without
+                    // being awaited; the loop below disposes and clears whatever controllers are
+                    // still listed at that moment.
+                    Task.Run(() => Task.WhenAll(GetConnectedPumpList().Select(p => RemoveDeviceFromServerAsync(p.Key)))).Wait();
                     StopServerAsync();
 
                     lock (_pumpersLock)
