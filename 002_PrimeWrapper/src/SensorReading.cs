@@ -16,7 +16,8 @@ namespace PrimeWrapper
 
             try
             {
-                return (T)Convert.ChangeType(Value, typeof(T));
+                var targetType = Nullable.GetUnderlyingType(typeof(T)) ?? typeof(T);
+                return (T)Convert.ChangeType(Value, targetType);
             }
             catch (Exception ex)
             {
