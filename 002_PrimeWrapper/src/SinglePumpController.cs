@@ -496,6 +496,7 @@ public class SinglePumpController : IDisposable
         _termString = termString;
         _mode = mode;
         _begString = begString;
+        _configRefreshInterval = logicXMLRefreshInterval;
 
         // Initialize the connection with specific topic for this device
         Connect("PrimeComm/" + _name + "/livedata");
@@ -667,12 +668,13 @@ public class SinglePumpController : IDisposable
     }
     
     /// <summary>
-    /// Disposes the client outright rather than sending a disconnect. The field is not cleared, so
-    /// InitializeMqttClientAsync will not build a replacement on a later connect.
+    /// Disposes the client outright rather than sending a disconnect. The field is then cleared, so
+    /// InitializeMqttClientAsync builds a replacement on a later connect.
     /// </summary>
     public void Disconnect()
     {
         _client.Dispose();
+        _client = null;
     }
 
     /// <summary>
@@ -726,6 +728,7 @@ public class SinglePumpController : IDisposable
     private void SetLatestData(EquipmentData value)
     {
         lock (_dataLock)
+        lock (_configLock)
         {
             if (_latestConfig != null)
             {
@@ -1930,13 +1933,15 @@ public class SinglePumpController : IDisposable
 
     protected virtual void Dispose(bool disposing)
     {
-        // Cleanup runs only when disposing is true, and only the MQTT client is released here.
+        // Cleanup runs only when disposing is true, and the configuration timer and MQTT client
+        // are released here.
         if (!_disposed)
         {
             if (disposing)
             {
                 try
                 {
+                    StopConfigurationPolling();
                     // Disconnect MQTT
                     Disconnect();
                     // If no client was ever created, Disconnect throws a NullReferenceException
