@@ -24,6 +24,8 @@ namespace CloudServiceClient
 
         private System.Timers.Timer timer = new System.Timers.Timer(1000);
 
+        private DateTime lastDbInfoCheck = DateTime.Now;
+
         public CloudExport(DmsCloudServiceClient apiClient)
         {
             this.apiClient = apiClient;
@@ -55,8 +57,10 @@ namespace CloudServiceClient
 
         private void CheckDBSizeTimer_Elapsed(object sender, ElapsedEventArgs e)
         {
-            if (DateTime.Now.Second == 0)
+            var now = DateTime.Now;
+            if (now.Minute != lastDbInfoCheck.Minute || (now - lastDbInfoCheck).TotalMinutes >= 1)
             {
+                lastDbInfoCheck = now;
                 System.Diagnostics.Debug.WriteLine("Get DB Info");
                 this.GetDatabaseInfo().Wait();
             }
