@@ -13,7 +13,6 @@ namespace PumpControl_UI.UserControls
             get { return (float)gauge.Value; }
             set {
                 gauge.Value = value;
-                ucApproxValue.Value = double.Parse(string.Format("{0:F2}", gauge.Value));
             }
         }
 
@@ -104,7 +103,6 @@ namespace PumpControl_UI.UserControls
         public void SetGaugeValue(float value)
         {
             Value1 = value;
-            ucApproxValue.Value = float.Parse($"{value:F2}");
 
             progressBar.Value = value;
             progressBar.MinAlarmActive = value < Minimum;
