@@ -64,9 +64,12 @@ namespace PumpControl_UI.UserControls
         {
             set
             {
-                double tmp = lbMin.MaxWidth;
-                lbMin.MaxWidth = lbMax.MaxWidth;
-                lbMax.MaxWidth = tmp;
+                if (progBarTest.FlowDirection != (value ? FlowDirection.RightToLeft : FlowDirection.LeftToRight))
+                {
+                    double tmp = lbMin.MaxWidth;
+                    lbMin.MaxWidth = lbMax.MaxWidth;
+                    lbMax.MaxWidth = tmp;
+                }
 
                 // flip
                 progBarTest.FlowDirection = value ? FlowDirection.RightToLeft : FlowDirection.LeftToRight;
