@@ -47,14 +47,17 @@ namespace PumpControl_UI.UserControls
                     break;
             }
 
-            ctrlField.DeviceControlFieldClose.MouseLeftButtonUp += (object sender, MouseButtonEventArgs e) =>
-            {
-                Helper.SaveSettings(multiPumpControl);
-                Application.Current.Shutdown();
-            };
+            ctrlField.DeviceControlFieldClose.MouseLeftButtonUp -= DeviceControlFieldClose_MouseLeftButtonUp;
+            ctrlField.DeviceControlFieldClose.MouseLeftButtonUp += DeviceControlFieldClose_MouseLeftButtonUp;
 
             // Save settings              
             Helper.SaveSettings(multiPumpControl);
+        }
+
+        private void DeviceControlFieldClose_MouseLeftButtonUp(object sender, MouseButtonEventArgs e)
+        {
+            Helper.SaveSettings(multiPumpControl);
+            Application.Current.Shutdown();
         }
     }
 }
