@@ -115,7 +115,11 @@ namespace PumpControl_UI
                         if (messageBufferCopy.Count == 0)
                         {
                             //Increase timer interval to indefinite until new message appears.
-                            _displayTimer.Change(Timeout.Infinite, Timeout.Infinite);
+                            lock (messageBuffer)
+                            {
+                                if (messageBuffer.Count == 0)
+                                    _displayTimer.Change(Timeout.Infinite, Timeout.Infinite);
+                            }
 
                             //Finally refresh visible content
                             popupMessages.Items.Clear();
