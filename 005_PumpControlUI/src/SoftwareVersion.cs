@@ -16,27 +16,45 @@ namespace PumpControl_UI
     {
         private static string softwareKey = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Installer\UserData\S-1-5-18\Products";
 
+        private static bool InstallKeyExists(string subkey_name, string childName)
+        {
+            using (RegistryKey root = Registry.LocalMachine.OpenSubKey(softwareKey))
+            using (RegistryKey product = root?.OpenSubKey(subkey_name))
+            {
+                if (childName == null)
+                    return product != null;
+                using (RegistryKey child = product?.OpenSubKey(childName))
+                    return child != null;
+            }
+        }
+
+        private static object ReadInstallValue(string subkey_name, string valueName)
+        {
+            using (RegistryKey root = Registry.LocalMachine.OpenSubKey(softwareKey))
+            using (RegistryKey product = root?.OpenSubKey(subkey_name))
+            using (RegistryKey properties = product?.OpenSubKey(@"InstallProperties"))
+                return properties?.GetValue(valueName);
+        }
+
         public static bool ReadVersion(string programName, out string version)
         {
             try
             {
 
-                RegistryKey keyinstallpath = Registry.LocalMachine.OpenSubKey(softwareKey);
+                using (RegistryKey keyinstallpath = Registry.LocalMachine.OpenSubKey(softwareKey))
                 // If the root key cannot be opened, keyinstallpath is null and this throws, so the
                 // catch returns false. Every check below reopens the chain from the root.
                 foreach (string subkey_name in keyinstallpath.GetSubKeyNames())
 
-                    if (Registry.LocalMachine.OpenSubKey(softwareKey)?.OpenSubKey(subkey_name)
-                        != null)
-                        if (Registry.LocalMachine.OpenSubKey(softwareKey)?.OpenSubKey(subkey_name)?.OpenSubKey(@"InstallProperties")
-                            != null)
-                            if (Registry.LocalMachine.OpenSubKey(softwareKey)?.OpenSubKey(subkey_name)?.OpenSubKey(@"InstallProperties")?.GetValue("DisplayName")
+                    if (InstallKeyExists(subkey_name, null))
+                        if (InstallKeyExists(subkey_name, @"InstallProperties"))
+                            if (ReadInstallValue(subkey_name, "DisplayName")
                                 != null)
-                                if (Registry.LocalMachine.OpenSubKey(softwareKey)?.OpenSubKey(subkey_name)?.OpenSubKey(@"InstallProperties")?.GetValue("DisplayName").ToString() == programName)
+                                if (ReadInstallValue(subkey_name, "DisplayName").ToString() == programName)
                                 {
                                     // If DisplayVersion is absent, ToString throws and the catch
                                     // returns false with an empty string.
-                                    version = Registry.LocalMachine.OpenSubKey(softwareKey)?.OpenSubKey(subkey_name)?.OpenSubKey(@"InstallProperties")?.GetValue("DisplayVersion").ToString();
+                                    version = ReadInstallValue(subkey_name, "DisplayVersion").ToString();
                                     return true;
                                 }
             }
@@ -54,20 +72,18 @@ namespace PumpControl_UI
             try
             {
 
-                RegistryKey keyinstallpath = Registry.LocalMachine.OpenSubKey(softwareKey);
+                using (RegistryKey keyinstallpath = Registry.LocalMachine.OpenSubKey(softwareKey))
                 foreach (string subkey_name in keyinstallpath.GetSubKeyNames())
 
-                    if (Registry.LocalMachine.OpenSubKey(softwareKey)?.OpenSubKey(subkey_name)
-                        != null)
-                        if (Registry.LocalMachine.OpenSubKey(softwareKey)?.OpenSubKey(subkey_name)?.OpenSubKey(@"InstallProperties")
-                            != null)
-                            if (Registry.LocalMachine.OpenSubKey(softwareKey)?.OpenSubKey(subkey_name)?.OpenSubKey(@"InstallProperties")?.GetValue("DisplayName")
+                    if (InstallKeyExists(subkey_name, null))
+                        if (InstallKeyExists(subkey_name, @"InstallProperties"))
+                            if (ReadInstallValue(subkey_name, "DisplayName")
                                 != null)
-                                if (Registry.LocalMachine.OpenSubKey(softwareKey)?.OpenSubKey(subkey_name)?.OpenSubKey(@"InstallProperties")?.GetValue("DisplayName").ToString() == programName)
+                                if (ReadInstallValue(subkey_name, "DisplayName").ToString() == programName)
                                 {
                                     // Version is cast straight to int, so a missing or non-integer
                                     // value throws here and the catch returns false with 0.
-                                    version = (int)Registry.LocalMachine.OpenSubKey(softwareKey)?.OpenSubKey(subkey_name)?.OpenSubKey(@"InstallProperties")?.GetValue("Version");
+                                    version = (int)ReadInstallValue(subkey_name, "Version");
                                     return true;
                                 }
             }
