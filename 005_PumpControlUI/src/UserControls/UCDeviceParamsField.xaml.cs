@@ -141,11 +141,11 @@ namespace PumpControl_UI.UserControls
                 if (mpc.telnoRel == null)
                 {
                     mpc.telnoRel = new telnorel.TelnoRel(ApplicationSettings.DataFolder);
+                    mpc.telnoRel.NewPumpAdded += TelnoRel_NewPumpAdded;
                     _ = System.Threading.Tasks.Task.Run(async () =>
                     {
                         _ = await mpc.telnoRel.StartAsync();
                     });
-                    mpc.telnoRel.NewPumpAdded += TelnoRel_NewPumpAdded;
                 }
                 else
                 {
@@ -220,12 +220,12 @@ namespace PumpControl_UI.UserControls
             {
                 if (mpc.telnoRel != null)
                 {
-                    string id = ((DeviceSettings)this.DataContext).UnitId;
+                    string id = TbUnitId.Text;
 
                     if (String.IsNullOrEmpty(id))
                         return;
 
-                    var melvaria = mpc.telnoRel.GetPumpByName(TbUnitId.Text);
+                    var melvaria = mpc.telnoRel.GetPumpByName(id);
 
                     if (melvaria != null)
                     {
