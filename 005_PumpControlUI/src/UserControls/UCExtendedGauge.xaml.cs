@@ -155,7 +155,7 @@ namespace PumpControl_UI.UserControls
                 return;
             }
             TheControl.SetRange();
-            TheControl.SetGaugeValue(0);
+            TheControl.SetGaugeValue(TheControl.Value1);
         }
 
         #endregion
