@@ -135,7 +135,7 @@ namespace PumpControl_UI.UserControls
                 return;
             }
             TheControl.SetRange();
-            TheControl.SetGaugeValue(0);
+            TheControl.SetGaugeValue(TheControl.Value);
         }
 
         #endregion
