@@ -196,7 +196,8 @@ namespace PumpControl_UI.UserControls
                 return;
             }
             TheControl.SetRange();
-            TheControl.SetGaugeValue(0);
+            TheControl.SetGaugeValue(TheControl.Value);
+            TheControl.SetSetpoint(TheControl.Setpoint);
         }
 
         #endregion
