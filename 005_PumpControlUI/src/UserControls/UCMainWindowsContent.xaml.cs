@@ -171,7 +171,10 @@ namespace PumpControl_UI.UserControls
                             if (device.DeviceData.DeviceSettingsLoaded)
                                 UcDeviceDetails.ChangeDevice(device);
                             else
+                            {
+                                device.DeviceSettingsLoaded -= Device_DeviceSettingsLoaded;
                                 device.DeviceSettingsLoaded += Device_DeviceSettingsLoaded;
+                            }
                             showInDetailBox = false;
                         }
 
@@ -196,6 +199,7 @@ namespace PumpControl_UI.UserControls
 
         private void Device_DeviceSettingsLoaded(object sender)
         {
+            ((Device)sender).DeviceSettingsLoaded -= Device_DeviceSettingsLoaded;
             syncContext.Post(
                         new SendOrPostCallback(
                             (state) =>
