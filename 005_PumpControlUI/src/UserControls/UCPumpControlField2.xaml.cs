@@ -118,6 +118,7 @@ public partial class UCPumpControlField2 : UserControl
             SetDataContext(mpc.Devices[DeviceIndex]);
 
             RefreshView(ViewMode);
+            CbDevice.SelectionChanged -= CbDevice_SelectionChanged;
             CbDevice.SelectionChanged += CbDevice_SelectionChanged;
         }
     }
@@ -715,9 +716,9 @@ public partial class UCPumpControlField2 : UserControl
                 device?.DeviceCommands.SendCommand(command);
             }
         }
-        catch
+        catch (Exception ex)
         {
-
+            MessageBox.Show(ex.Message, Helper.TryFindTranslation("Error"), MessageBoxButton.OK, MessageBoxImage.Error);
         }
     }
 
