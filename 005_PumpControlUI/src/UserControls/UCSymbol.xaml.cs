@@ -229,7 +229,7 @@ namespace PumpControl_UI.UserControls
             set
             {
                 _image = value;
-                SetPicture(Colors.Inactive);
+                SetPicture(Color);
             }
         }
 
@@ -294,7 +294,7 @@ namespace PumpControl_UI.UserControls
 
         public event PropertyChangedEventHandler PropertyChanged;
 
-        string imagePath = @"UCSymbolImages/TransmissionInactive36x36.png";
+        string imagePath = ENGINE_INACTIVE;
         public string ImagePath
         {
             get { return imagePath; }
