@@ -35,7 +35,7 @@ namespace PumpControl_UI.Views
                     if (mpcProcessCount >= 2)
                     {
                         System.Windows.MessageBox.Show(Helper.TryFindTranslation("CannotStartMoreMPCInstances").ToString(), Helper.TryFindTranslation("Error").ToString());
-                        Close();
+                        System.Environment.Exit(0);
                         return;
                     }
                 }
@@ -124,6 +124,7 @@ namespace PumpControl_UI.Views
                 }
             }
 
+            forceClose = true;
             if (System.IO.Path.GetFileNameWithoutExtension(MultiPumpControl.GetSettingsFilepath()) == System.IO.Path.GetFileNameWithoutExtension("default.json"))
                 Helper.SaveSettings(MultiPumpControl);
             MultiPumpControl.Stop();
@@ -195,7 +196,7 @@ namespace PumpControl_UI.Views
 
         private void Mw2_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
-            if (reloadingView) return;
+            if (reloadingView || forceClose) return;
 
             if (!restartApp)
             {
