@@ -28,6 +28,7 @@ namespace PumpControl_UI.Views
           
             InitializeComponent();
             Loaded += MelvariaSettings_Loaded;
+            Closed += (s, args) => timer.Stop();
         }
 
         private async void MelvariaSettings_Loaded(object sender, RoutedEventArgs e)
@@ -192,6 +193,10 @@ namespace PumpControl_UI.Views
 
         private void BtnSetSensorZero_Click(object sender, RoutedEventArgs e)
         {
+            if (!(CBSensorConfig.SelectedItem is SensorConfigExtended))
+                if (!Helper.CheckUIPassword(Window.GetWindow(this)))
+                    return;
+
             if (CBSensorConfig.SelectedItem == null)
                 return;
             var config = CBSensorConfig.SelectedItem as SensorConfig;
