@@ -62,15 +62,24 @@ namespace PumpControl_UI.Views
                 // Create shortcut
                 Type t = Type.GetTypeFromCLSID(Guid.Parse("72C24DD5-D70A-438B-8A42-98424B88AFB8")); //Windows Script Host Shell Object
                 dynamic shell = Activator.CreateInstance(t);
+                dynamic shortcut = null;
+                try
+                {
+                    shortcut = shell.CreateShortcut(shortcutPath);
+                    var currentFolder = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
+                    shortcut.IconLocation = Path.Combine(currentFolder, "Images", "prime_icon.ico");
+                    shortcut.Arguments = arguments;
+                    shortcut.TargetPath = Path.Combine(currentFolder, "MultiPumpControl.exe");
+                    shortcut.WorkingDirectory = currentFolder;
 
-                var shortcut = shell.CreateShortcut(shortcutPath);
-                var currentFolder = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
-                shortcut.IconLocation = Path.Combine(currentFolder, "Images", "prime_icon.ico");
-                shortcut.Arguments = arguments;
-                shortcut.TargetPath = Path.Combine(currentFolder, "MultiPumpControl.exe");
-                shortcut.WorkingDirectory = currentFolder;
-
-                shortcut.Save();
+                    shortcut.Save();
+                }
+                finally
+                {
+                    if (shortcut != null)
+                        Marshal.FinalReleaseComObject((object)shortcut);
+                    Marshal.FinalReleaseComObject((object)shell);
+                }
                 return true;
             }
             catch (Exception e)
