@@ -82,7 +82,7 @@ namespace PumpControl_UI.Views
             {
                 if (!string.IsNullOrEmpty(unitID))
                 {
-                    if (!LvConnected.Items.Contains(unitID))
+                    if (!LvConnected.Items.Contains(unitID) && !LvUnits.Items.Contains(unitID))
                     LvUnits.Items.Add(unitID ?? "");
                 }
             }, null);
