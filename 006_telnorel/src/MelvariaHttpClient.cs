@@ -75,7 +75,7 @@ public class MelvariaHttpClient
     {
         command.MessageId = ++MessageId;
         var result = await PutAsync<CommandResponse>("control/command", command);
-        if (command.ExpectingResponse)
+        if (result.Item1 && command.ExpectingResponse)
         {
             //wait until we have answer
             var mId = command.MessageId;
@@ -92,6 +92,8 @@ public class MelvariaHttpClient
                         {
                             return result;
                         }
+                        result = (false, result.Item2);
+                        break;
                     }
                 }
                 await Task.Delay(100);

@@ -161,7 +161,7 @@ namespace PumpControl.Tests.Telnorel
             var pump = await RegisteredPump();
 
             var (ok, response) = await pump.HttpClient.PutControlCommand(new MelvariaCommand<NoSuchCommand>(new NoSuchCommand(), true));
-            Assert.True(ok);
+            Assert.False(ok);
             Assert.Equal("REJECTED", response.CommandExecutionStatus.Value);
 
             var gone = new MelvariaPump("PUMP_C", "127.0.0.1", new telnorel.TelnoRel(folder) { PumpPort = 1 });
