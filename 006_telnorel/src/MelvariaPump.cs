@@ -41,7 +41,14 @@ namespace telnorel
             Settings = new PumpSettings(this);
             HttpClient = new MelvariaHttpClient(ip, telnoRel.PumpPort);
             this.telnoRel = telnoRel;
-            telnoRel.PumpUpdated += TelnoRel_PumpUpdated;
+            var weakSelf = new WeakReference<MelvariaPump>(this);
+            EventHandler<HttpDataReceivedEventArgs>? handler = null;
+            handler = (s, e) =>
+            {
+                if (weakSelf.TryGetTarget(out var pump)) pump.TelnoRel_PumpUpdated(s, e);
+                else telnoRel.PumpUpdated -= handler;
+            };
+            telnoRel.PumpUpdated += handler;
             if (string.IsNullOrEmpty(settingsFolder) || !Directory.Exists(settingsFolder))
                 this.settingsFolder = Environment.CurrentDirectory;
             else
