@@ -112,7 +112,7 @@ public class AlarmConstraint
             // 50. A limit that was never set comes back as 0.
             if (value)
             {
-                MinReading = previousMinReading.HasValue ? previousMinReading : 0;
+                MinReading ??= previousMinReading.HasValue ? previousMinReading : 0;
             }
             else
             {
@@ -129,7 +129,7 @@ public class AlarmConstraint
         {
             if (value)
             {
-                MaxReading = previousMaxReading.HasValue ? previousMaxReading : 0;
+                MaxReading ??= previousMaxReading.HasValue ? previousMaxReading : 0;
             }
             else
             {
