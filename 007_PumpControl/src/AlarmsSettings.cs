@@ -196,6 +196,7 @@ namespace PumpControl
             {
                 MinAlarmActive = false;
                 MaxAlarmActive = false;
+                return;
             }
 
             // The hysteresis is a fraction of the span between the limits. For example, Min 10,
