@@ -83,7 +83,7 @@ public class ApiService
             
             apiHost = app;
 
-            logger.Info("Running api webserver at port:{port}");
+            logger.Info("Running api webserver at port:{port}", port);
             await app.StartAsync();
             
             logger.Info("Top reached Api start at port:{port}", port);
@@ -137,7 +137,7 @@ public class ApiService
                 logger.Info("Method: {name}", m.Name);
 
                 foreach (var param in m.GetParameters())
-                    logger.Info("   Param: {pname} Type={ptype} HasDefault={hasdef}",
+                    logger.Info("   Method: {mname} Param: {pname} Type={ptype} HasDefault={hasdef}",
                         m.Name,
                         param.Name ?? "<null>",
                         param.ParameterType.FullName,
