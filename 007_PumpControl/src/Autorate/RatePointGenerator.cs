@@ -120,7 +120,7 @@ namespace PumpControl.Autorate
             {
                 if (selectedPoints.Count < numberOfPointsToGenerate)
                 {
-                    if ((point.Zone == 2) && allowGrayPoints || allowAllZones)
+                    if (((point.Zone == 2) && allowGrayPoints || allowAllZones) && !selectedPoints.Contains(point))
                         selectedPoints.Add(point);
                 }
                 else

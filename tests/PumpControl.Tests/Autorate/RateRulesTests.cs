@@ -68,6 +68,9 @@ namespace PumpControl.Tests.Autorate
             Assert.All(grayToo, p => Assert.InRange(p.Rate, 2.5 - 0.318, 2.5 + 0.318));
             Assert.Equal(12, grayToo.Count);
             Assert.Contains(grayToo, p => p.Zone == 2);
+
+            var allZones = RatePointGenerator.GetRatePoints(pump, 2.3, 12, true, true, ComparisonMode.GreaterOrEqual, false);
+            Assert.Equal(allZones.Count, allZones.Distinct().Count());
         }
 
         [Fact]
