@@ -234,9 +234,10 @@ namespace PumpControl.Comm.Lime
         private async Task RemovePumpAsync()
         {
             await protocolController?.RemoveDeviceFromServerAsync(PumpId);
-            // Detaching the data handler and clearing the field lets a later HandlePumpIsAdded
-            // pass its null check and attach to a fresh controller.
+            // Detaching the data and config handlers and clearing the field lets a later
+            // HandlePumpIsAdded pass its null check and attach to a fresh controller.
             if (singlePumpController != null) singlePumpController.DataIsUpdated -= this.HandleDataIsUpdated;
+            if (singlePumpController != null) singlePumpController.LogicDataUpdated -= HandleConfigIsUpdated;
             singlePumpController = null;
         }
         /// <summary>
