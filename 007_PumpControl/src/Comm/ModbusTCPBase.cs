@@ -29,6 +29,7 @@ namespace PumpControl.Comm
         private bool initChannelsSettings = true;
         protected ushort[] channelsUnitIndexes = null!;
         protected Task? task;
+        private readonly object startLock = new();
 
         protected readonly MessageSources _messageSource;
         protected readonly ExtensionDeviceDataBase _extensionDeviceData;
@@ -49,13 +50,17 @@ namespace PumpControl.Comm
         public void Start()
         {
 #pragma warning disable CS4014
-            Task.Run(async () =>
+            lock (startLock)
             {
-                while (task != null && !task.IsCompleted)
-                    await Task.Delay(100);
-                cancellationTokenSource = new CancellationTokenSource();
-                task = Task.Run(() => StartAsync(cancellationTokenSource));
-            });
+                Task? previousTask = task;
+                task = Task.Run(async () =>
+                {
+                    while (previousTask != null && !previousTask.IsCompleted)
+                        await Task.Delay(100);
+                    cancellationTokenSource = new CancellationTokenSource();
+                    await StartAsync(cancellationTokenSource);
+                });
+            }
         }
 #pragma warning restore CS4014
 
@@ -223,6 +228,8 @@ namespace PumpControl.Comm
                     logger.Info(logPrefix + $"Write register: {dataType} task timeout!");
                     throw new TimeoutException($"Write register: {dataType} task timeout!");
                 }
+
+                await writeTask;
             }
             catch (TaskCanceledException)
             {
