@@ -102,7 +102,7 @@ public class GoesMessUnits
                     continue;
                 }
 
-                if (values.Length > 0)
+                if (values.Length > 1)
                 {
                     var translations = new string[values.Length - 2];
                     Array.Copy(values, 2, translations, 0, translations.Length);
