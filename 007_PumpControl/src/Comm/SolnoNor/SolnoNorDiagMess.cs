@@ -106,7 +106,7 @@ public class SolnoNorDiagMess
         // The first text column is the default, used when the language is not in the header or the
         // row is too short; for example, header languages [en-US, de-DE] with a request for fr-FR
         // return the en-US column.
-        string message = MessageList[messageIdx].Translations[0];
+        string message = MessageList[messageIdx].Translations.FirstOrDefault();
         if (langIndex != -1)
         {
             if (langIndex < MessageList[messageIdx].Translations.Length)
