@@ -176,7 +176,7 @@ public partial class SolnoNorTCP : DeviceComm
     protected async override Task SendCmndGearSpeed(CommandModel cmndMsg)
     {
         // If Gear Speed is less than 0, Likely due to some error, dont flip autorate to 0 by trying gear-, this would cause the autorate to go back to default engine speed.
-        if (cmndMsg.Command == Commands.GearUp && Device.DeviceData.GearControl < 0)
+        if (cmndMsg.Command == Commands.GearDown && Device.DeviceData.GearControl < 0)
             return;
 
         short gear;
