@@ -66,7 +66,7 @@ public class TcpConnector : DataConnector
         _connectorTask = Task.Run(() => Thread(_cts));
     }
 
-    private async void Thread(CancellationTokenSource token)
+    private async Task Thread(CancellationTokenSource token)
     {
         while (!token.IsCancellationRequested)
         {
@@ -78,7 +78,7 @@ public class TcpConnector : DataConnector
                 if (connectionStatus)
                 {
                     int numberOfBytesReceived = 0;
-                    // Only -1, which TryReceive returns after an exception, leaves this loop to
+                    // Only -1, which TryReceive returns after an exception or a closed stream, leaves this loop to
                     // reconnect. A zero count pauses one second and reads again. For example, 12
                     // received bytes raise DataReceived with the first 12 bytes of Buffer.
                     while (numberOfBytesReceived != -1 && !token.IsCancellationRequested)
@@ -147,10 +147,11 @@ public class TcpConnector : DataConnector
             var stream = client.GetStream();
             // Seconds become milliseconds, so the default 3 gives 3000; zero or a negative value
             // leaves the timeout unchanged.
-            if(_receiveTimeoutSec > 0) stream.ReadTimeout = _receiveTimeoutSec * 1000;
-            var result = await stream.ReadAsync(Buffer, ct);
+            using var readCts = CancellationTokenSource.CreateLinkedTokenSource(ct);
+            if(_receiveTimeoutSec > 0) readCts.CancelAfter(_receiveTimeoutSec * 1000);
+            var result = await stream.ReadAsync(Buffer, readCts.Token);
 
-            return result;
+            return result == 0 ? -1 : result;
         }
         catch (Exception ex)
         {
@@ -169,7 +170,10 @@ public class TcpConnector : DataConnector
         _cts?.Cancel();
 
         if (_connectorTask != null)
-            await _connectorTask;
+        {
+            try { await _connectorTask; }
+            catch (OperationCanceledException) { }
+        }
 
         // IsStarted is cleared only after cancellation, so a Start made before this point does
         // nothing.
