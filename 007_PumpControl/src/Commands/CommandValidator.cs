@@ -259,7 +259,7 @@ namespace PumpControl.Commands
                 {
                     if (command.Mode != default(CommandModes))
                     {
-                        this.multiPumpControl?.ShowPopupMessage(validation.Device.LogPrefix + "Открытие невозможно\r\nнасос не подключен");
+                        this.multiPumpControl?.ShowPopupMessage(validation.Device?.LogPrefix + "Открытие невозможно\r\nнасос не подключен");
                     }
                     return false;
                 }

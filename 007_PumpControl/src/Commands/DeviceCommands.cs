@@ -206,7 +206,7 @@ namespace PumpControl.Commands
                     NewCommand?.Invoke();
                 }
             }
-            catch { }
+            catch (Exception ex) { logger.Error(ex, $"command={newCommand?.Command} mode={newCommand?.Mode} was not queued"); }
         }
         public void InsertTakeControlCommand()
         {
@@ -323,7 +323,7 @@ namespace PumpControl.Commands
         #region props
         public Device Device
         {           
-            get => deviceValue == null ? throw new NullReferenceException("Device") : deviceValue; init => deviceValue = value;
+            get => deviceValue; init => deviceValue = value;
         } Device deviceValue = null;
        
         public bool IsAutorateMode => Device?.DeviceData.WorkMode == PumpControl.Models.DeviceData.WorkModes.Autorate;

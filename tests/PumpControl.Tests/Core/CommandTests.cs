@@ -205,6 +205,10 @@ namespace PumpControl.Tests.Core
             pump.DeviceData.Connected = false;
             Assert.False(validator.CanOpenValve(new CommandModel(Commands.OpenValve, (object)0)));
             Assert.Equal(3, popups.Count);
+
+            // A valve with no pump attached closes, and is not opened.
+            Assert.True(validator.CanCloseValve(new CommandModel(Commands.CloseValve, (object)5)));
+            Assert.False(validator.CanOpenValve(new CommandModel(Commands.OpenValve, (object)5)));
         }
 
         [Fact]
