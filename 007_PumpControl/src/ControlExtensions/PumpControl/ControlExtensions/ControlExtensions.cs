@@ -43,7 +43,7 @@ public static class ControlExtensions
             Observable.FromEventPattern<TextChangedEventHandler, TextChangedEventArgs>(
                     handler => innerBox!.TextChanged += handler,
                     handler => innerBox!.TextChanged -= handler)
-                .Subscribe(_ => { slider.Value = box.ContentText != string.Empty ? double.Parse(box.ContentText) : slider.Minimum; })
+                .Subscribe(_ => { if (box.ContentText == string.Empty) slider.Value = slider.Minimum; else if (double.TryParse(box.ContentText, out var parsed)) slider.Value = parsed; })
                 .DisposeWith(disposer);
 
             slider.Value = (double)box.Value;
