@@ -134,10 +134,12 @@ namespace PumpControl {
             timer?.Dispose();
 
             // Stop (single) TCP client
-            foreach(var client in connectedTcpClients) {
-                client.Close();
+            lock(connectedTcpClients) {
+                foreach(var client in connectedTcpClients) {
+                    client.Close();
+                }
+                connectedTcpClients.Clear();
             }
-            connectedTcpClients.Clear();
 
             // Stop all TCP listeners and clients (only for units mode)
             if(listOfTcpListeners != null) {
@@ -210,7 +212,6 @@ namespace PumpControl {
                 if(DataStreamMode == DataStreamModes.Job) _multiPumpControl.DiagnosticMessages.SetOrUpdateDiagnosticMessage(StaticStrings.SerialPortOpeningIssueID, MessageSources.DataStream_Jobs, MessageType.Error, true, StaticStrings.SerialPortOpenErrorSource + Settings.SerialPort);
                 else _multiPumpControl.DiagnosticMessages.SetOrUpdateDiagnosticMessage(StaticStrings.SerialPortOpeningIssueID, MessageSources.DataStream_Units, MessageType.Error, true, StaticStrings.SerialPortOpenErrorSource + Settings.SerialPort);
                 serialPort.Dispose();
-                serialPort = null;
             }
             return opened;
         }
@@ -310,10 +311,10 @@ namespace PumpControl {
                 tcpListener = new TcpListener(ipAddress, Settings.Port);
                 tcpListener.Start();
                 _logger.Info($"{ID}{StaticStrings.TcpListenerStarted}{Settings.Port}{StaticStrings.MaxNoOfConnections10}");
-                _multiPumpControl.DiagnosticMessages.SetOrUpdateDiagnosticMessage(StaticStrings.DataStreamChangedID, MessageSources.DataStream_Units, MessageType.Info, false, $"{Settings.Port}");
+                _multiPumpControl.DiagnosticMessages.SetOrUpdateDiagnosticMessage(StaticStrings.DataStreamChangedID, DataStreamMode == DataStreamModes.Job ? MessageSources.DataStream_Jobs : MessageSources.DataStream_Units, MessageType.Info, false, $"{Settings.Port}");
             } catch(Exception ex) {
                 _logger.Error(ex, $"{ID}{StaticStrings.TcpListenerStarted}{Settings.Port}{StaticStrings.CouldntStart}");
-                _multiPumpControl.DiagnosticMessages.SetOrUpdateDiagnosticMessage(StaticStrings.DataStreamChangedID, MessageSources.DataStream_Units, MessageType.Info, true, $"{Settings.Port}");
+                _multiPumpControl.DiagnosticMessages.SetOrUpdateDiagnosticMessage(StaticStrings.DataStreamChangedID, DataStreamMode == DataStreamModes.Job ? MessageSources.DataStream_Jobs : MessageSources.DataStream_Units, MessageType.Info, true, $"{Settings.Port}");
                 return false;
             }
 
@@ -357,7 +358,9 @@ namespace PumpControl {
 
                         if(connectedTcpClients.Count < 10) {
 
-                            connectedTcpClients.Add(newClient);
+                            lock(connectedTcpClients) {
+                                connectedTcpClients.Add(newClient);
+                            }
                             _logger.Info($"{ID}{StaticStrings.TcpClientConnection}{remoteIpEndPoint.Address}{StaticStrings.Port}{remoteIpEndPoint.Port}{StaticStrings.HasBeenAccepted}");                        
 
                         } else {
@@ -451,12 +454,14 @@ namespace PumpControl {
 
                     if(Settings.TcpMode == TcpModes.server) {
                         // send data to all connected tcp clients (TCP/IP Server)
-                        if(connectedTcpClients.Count > 0) {
-                            for(int i = connectedTcpClients.Count - 1; i >= 0; i--) {
-                                SendToTcpClient(connectedTcpClients[i], Data.DataStreamArray, out bool remove);
-                                if(remove) {
-                                    connectedTcpClients[i].Close();
-                                    connectedTcpClients.Remove(connectedTcpClients[i]);
+                        lock(connectedTcpClients) {
+                            if(connectedTcpClients.Count > 0) {
+                                for(int i = connectedTcpClients.Count - 1; i >= 0; i--) {
+                                    SendToTcpClient(connectedTcpClients[i], Data.DataStreamArray, out bool remove);
+                                    if(remove) {
+                                        connectedTcpClients[i].Close();
+                                        connectedTcpClients.Remove(connectedTcpClients[i]);
+                                    }
                                 }
                             }
                         }
@@ -751,7 +756,7 @@ namespace PumpControl {
         }
 
         float[] GetDasChannelsData(Device d) {
-            if(d?.DeviceSettings?.CommType == DeviceSettings.CommTypes.None) return new float[42];
+            if(d?.DeviceSettings?.CommType == DeviceSettings.CommTypes.None) return new float[28];
 
             DeviceData data = d.DeviceData;
             float[] dasChannelsData = new float[]{ data.EngineSpeed.Value, data.EngineOilPressure.Value, data.EngineFuelPressure.Value, data.EngineOilTemperature.Value,

@@ -126,6 +126,9 @@ namespace PumpControl.Tests.Services
             Assert.Contains(",UID-7,Pump 1,", line);
             Assert.Contains(",UID-7,Pump 1,", ReadLine(all));
             Assert.Contains("UnitUID", mpc.DataStream2.GetUnitsChannelList(UnitChannelLists[0]));
+
+            mpc.Devices[1].DeviceSettings.CommType = DeviceSettings.CommTypes.None;
+            Assert.Equal(mpc.DataStream2.GetDataStringInteliV0(0).Split(',').Length, mpc.DataStream2.GetDataStringInteliV0(1).Split(',').Length);
         }
 
         [Fact]
