@@ -163,7 +163,7 @@ namespace PumpControl
         /// </summary>
         void deviceSettings_PropertyChanged(object? sender, PropertyChangedEventArgs e)
         {
-            if(e.PropertyName == "ValveIndex")
+            if(e.PropertyName == "ValveIndex" && DeviceSettings.ValveIndex >= 0 && DeviceSettings.ValveIndex < PumpControl.Models.MultiPumpSettings.NUMBER_OF_VALVES_TOTAL)
             {
                 DeviceData.ValveData = this.MultiPumpControl.MultiMissileValveControl.Valves[DeviceSettings.ValveIndex];
                 DeviceData.ValveData.DeviceAttached = this;
@@ -377,12 +377,12 @@ namespace PumpControl
         /// </summary>
         public float[] GetDasChannelsData()
         {
-            // With no link type, or while disconnected, the result is an all-zero array of 46
-            // entries, the same count as the standard pump list. If DeviceSettings is null, the
+            // With no link type, or while disconnected, the result is an all-zero array with one
+            // entry per channel in DasChannels. If DeviceSettings is null, the
             // null-conditional comparison is false and only the connection state decides.
             if (DeviceSettings?.CommType == PumpControl.Models.DeviceSettings.CommTypes.None || DeviceData.Connected == false)
             {
-                return new float[46];
+                return new float[DasChannels.Count];
             }
 
             var result = DasChannels.Select(channel => channel.Value).ToArray();
