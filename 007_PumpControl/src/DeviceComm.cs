@@ -722,7 +722,8 @@ namespace PumpControl
                     Debug.WriteLine(logPrefix + "Reading proccess exited. ");
 
                     await Task.Delay(3000);
-                    Start(); // Award restart
+                    if (!isCancelledByUser)
+                        Start(); // Award restart
                 }
                 else
                 {
