@@ -89,7 +89,7 @@ namespace PumpControl
         private string GetText(int messageIndex, string language)
         {
             var indexOfLang = languages.FindIndex(x => x == language);
-            string resvStr = messageList[messageIndex].Translations[0];
+            string resvStr = messageList[messageIndex].Translations.Length > 0 ? messageList[messageIndex].Translations[0] : "";
 
             if (indexOfLang != -1)
             {
