@@ -27,7 +27,7 @@ namespace ModbusMasterOlderVersion.Models
             return key switch
             {
                 "Date" => date,
-                "Time.seconds" => "HH:mm:ss",
+                "Time.seconds" or "Time.seconds.short" => "HH:mm:ss",
                 "Date.milliseconds" or "Date.milliseconds.short" => date + " HH:mm:ss.fff",
                 "Rel.Time.seconds" or "Rel.Time.seconds.short" => "HH:mm:ss",
                 "Rel.Time.milliseconds" or "Rel.Time.milliseconds.short" => "HH:mm:ss.fff",

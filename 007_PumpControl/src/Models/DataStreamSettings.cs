@@ -189,7 +189,7 @@ namespace PumpControl.Models
         [DebuggerBrowsable(DebuggerBrowsableState.Never)]
         private static readonly string[] dateTimeFormats = {UiTranslator.GetString("Date",Language.English)+" "+ UiTranslator.GetString("Time.seconds",Language.English),
                                                             UiTranslator.GetString("Date", Language.Czech) + " " + UiTranslator.GetString("Time.seconds", Language.Czech),
-                                                            UiTranslator.GetString("Date",Language.English)+" "+ UiTranslator.GetString("Time.seconds",Language.English),
+                                                            UiTranslator.GetString("Date", Language.Serbian) + " " + UiTranslator.GetString("Time.seconds.short", Language.Serbian),
                                                             UiTranslator.GetString("Date.milliseconds",Language.English),
                                                             UiTranslator.GetString("Date.milliseconds",Language.Czech),
                                                             UiTranslator.GetString("Date.milliseconds.short", Language.Serbian),
@@ -211,7 +211,7 @@ namespace PumpControl.Models
         /// <summary>
         /// 38400, the instance default below, is one of these entries.
         /// </summary>
-        private static readonly int[] serialPortBaudrates = { 9600, 14400, 19200, 38400, 56000, 57200, 115200, 128000, 256000 };
+        private static readonly int[] serialPortBaudrates = { 9600, 14400, 19200, 38400, 56000, 57600, 115200, 128000, 256000 };
         
         private bool tcpIpIsEnabled = false;
         /// <summary>
