@@ -98,6 +98,8 @@ namespace PumpControl.Models
                 {
                     cloudAvailable = value;
                     OnPropertyChanged(nameof(CloudAvailable));
+                    OnPropertyChanged(nameof(CloudAllowStart));
+                    OnPropertyChanged(nameof(CloudAllowStop));
                 }
             }
         }
