@@ -33,6 +33,8 @@ namespace PumpControl.Models
                     OnPropertyChanged(nameof(IsClosed));
                     OnPropertyChanged(nameof(IsUnknown));
                     OnPropertyChanged(nameof(IsInactive));
+                    OnPropertyChanged(nameof(SetpointGreen));
+                    OnPropertyChanged(nameof(SetpointRed));
                     _Position.Value = Position;
                     PositionsChanged?.Invoke(this);
                 }
@@ -55,8 +57,8 @@ namespace PumpControl.Models
                     OnPropertyChanged(nameof(SetpointOpen));
                     OnPropertyChanged(nameof(Setpoint));
                     OnPropertyChanged(nameof(SetpointClose));
-                    OnPropertyChanged(nameof(IsUnknown));
-                    OnPropertyChanged(nameof(IsInactive));
+                    OnPropertyChanged(nameof(SetpointGreen));
+                    OnPropertyChanged(nameof(SetpointRed));
                 }
             }
         }
