@@ -50,7 +50,8 @@ namespace PumpControl
                         .Select(data => (int) data.Data)
                         .Scan((InitialValue: 0, CurrentValue: 0, Count: 0),
                             (state, newValue) =>
-                                (state.Count == 0 ? newValue : state.InitialValue, newValue - state.InitialValue,
+                                (state.Count == 0 ? newValue : state.InitialValue,
+                                    newValue - (state.Count == 0 ? newValue : state.InitialValue),
                                     state.Count + 1))
                         .Select(state => state.CurrentValue).Zip(
                             _interface.SerialData.Where(data => data.Property == "C1")
