@@ -192,9 +192,9 @@ namespace PumpControl
 					.Merge(ViewModelBase.MoveGradientCommand.SelectMany(b => b.Item2))
 					.StartWith(0.0)
 					.CombineLatest(
-						ViewModelBase.CalibrateCommand,
+						ViewModelBase.CalibrateCommand.StartWith(0.0),
 						this.ViewModel.WhenAnyValue(x => x.Status))
-					.Select(state => state.Item3 == PumpStatus.Ready ? state.Item2 : state.Item1)
+					.Select(state => state.Item3 == PumpStatus.Calibrating ? state.Item2 : state.Item1)
 					.ObserveOn(RxApp.MainThreadScheduler)
 					.Subscribe(progress =>
 					{
