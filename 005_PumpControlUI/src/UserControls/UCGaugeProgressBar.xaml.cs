@@ -139,7 +139,7 @@ namespace PumpControl_UI.UserControls
             {
                 me.SetFactor();
                 me.SetScale();
-                me.SetValue(0);
+                me.SetValue(me.Value);
             }
         }
     }
