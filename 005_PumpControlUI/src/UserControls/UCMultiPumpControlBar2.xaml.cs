@@ -178,8 +178,13 @@ namespace PumpControl_UI.UserControls
             RefreshView();
             foreach (var item in mpc.MultiMissileValveControl.Valves)
             {
-                if (item != null) item.PropertyChanged += ValveData_PropertyChanged;
+                if (item != null)
+                {
+                    item.PropertyChanged -= ValveData_PropertyChanged;
+                    item.PropertyChanged += ValveData_PropertyChanged;
+                }
             }
+            this.CBGroup.SelectionChanged -= CBGroup_SelectionChanged;
             // Bar 1 and bar 2 each restore their own saved group from the settings of the window
             // that holds them.
             if (this.ControlBarID == 1)
