@@ -1,5 +1,5 @@
 /*
- * Register decoders of the Impact Lite parsers (SolnoNorTCP.2.cs) as extension methods on a block of
+ * Register decoders of the Impact Lite parsers (SolnoNorTCP.Parsers.cs) as extension methods on a block of
  * registers read from register `offset` on. Two-register values pass bigEndianWords on to Helper
  * (true: high word first). Lite texts hold two ASCII characters a register, high byte first.
  */

@@ -2,7 +2,7 @@
  * The part of SolnoNorTCP that its other files call but none held: the one set of fields, the
  * constructor, Start/Stop and the connection, the read plan switch (Impact Pro: FetchDataAsync,
  * Impact Lite: CheckAll), the Impact Lite live-data parsers (ImpactLite map, low word first), and
- * the command writers that the work loop (SolnoNorTCP.4.cs) dispatches to. A unit whose protocol
+ * the command writers that the work loop (SolnoNorTCP.WorkLoop.cs) dispatches to. A unit whose protocol
  * number (register 0) is 1000 or more is an Impact Lite (ControlReg's second register set).
  */
 using System.Net;
