@@ -4,7 +4,6 @@
  * A few values keep the DAS channels and events that follow them up to date: the gear feedback,
  * lockup and dual-fuel flags feed their channels, the engine start is time-stamped for the alarm
  * on-delay, and a change of the maximum gear or of a message count raises its event.
- * The member list was generated from the survey of every member the program reads or writes.
  */
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
