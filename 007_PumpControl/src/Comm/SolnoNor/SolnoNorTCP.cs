@@ -11,134 +11,134 @@ namespace PumpControl.Comm.SolnoNor
         {
 
 
-            cam = new UnitConverter();
+            unitConverter = new UnitConverter();
 
 
             /* Engine setters */
-            bzy.DeviceData.EngineSpeedControl.SetUnit(A(new string[] { na.tf.Ho(), na.tf.f(), na.tf.f(), na.tf.f() }));
-            bzy.DeviceData.CPumpSpeedControl.SetUnit(A(new string[] { na.tf.Ho(), na.tf.f(), na.tf.f(), na.tf.f() }));
-            bzy.DeviceData.OverpressureSetPoint.SetUnit(A(new string[] { na.tf.Ch(), na.tf.Ch(), na.tf.CH(), na.tf.LZ() }));
-            bzy.DeviceData.ITRBatteryVoltageSystem.SetUnit(A(new string[] { na.tf.KF(), na.tf.f(), na.tf.f(), na.tf.f() }));
-            bzy.DeviceData.ITRBatteryVoltageStarter.SetUnit(A(new string[] { na.tf.KF(), na.tf.f(), na.tf.f(), na.tf.f() }));
-            bzy.DeviceData.ExternalSensor1.SetUnit(na.tf.U(), na.tf.U());
-            bzy.DeviceData.ExternalSensor2.SetUnit(na.tf.U(), na.tf.U());
-            bzy.DeviceData.ExternalSensor3.SetUnit(na.tf.U(), na.tf.U());
-            bzy.DeviceData.ExternalSensor4.SetUnit(na.tf.U(), na.tf.U());
+            Device.DeviceData.EngineSpeedControl.SetUnit(UnitForUnitSystem(new string[] { na.tf.Ho(), na.tf.f(), na.tf.f(), na.tf.f() }));
+            Device.DeviceData.CPumpSpeedControl.SetUnit(UnitForUnitSystem(new string[] { na.tf.Ho(), na.tf.f(), na.tf.f(), na.tf.f() }));
+            Device.DeviceData.OverpressureSetPoint.SetUnit(UnitForUnitSystem(new string[] { na.tf.Ch(), na.tf.Ch(), na.tf.CH(), na.tf.LZ() }));
+            Device.DeviceData.ITRBatteryVoltageSystem.SetUnit(UnitForUnitSystem(new string[] { na.tf.KF(), na.tf.f(), na.tf.f(), na.tf.f() }));
+            Device.DeviceData.ITRBatteryVoltageStarter.SetUnit(UnitForUnitSystem(new string[] { na.tf.KF(), na.tf.f(), na.tf.f(), na.tf.f() }));
+            Device.DeviceData.ExternalSensor1.SetUnit(na.tf.U(), na.tf.U());
+            Device.DeviceData.ExternalSensor2.SetUnit(na.tf.U(), na.tf.U());
+            Device.DeviceData.ExternalSensor3.SetUnit(na.tf.U(), na.tf.U());
+            Device.DeviceData.ExternalSensor4.SetUnit(na.tf.U(), na.tf.U());
 
 
             /* ECU setters */
-            bzy.DeviceData.WorkhoursIgnition.SetUnit(A(new string[] { na.tf.Kf(), na.tf.f(), na.tf.f(), na.tf.f() }));
-            bzy.DeviceData.WorkhoursEngineRunning.SetUnit(A(new string[] { na.tf.Kf(), na.tf.f(), na.tf.f(), na.tf.f() }));
-            bzy.DeviceData.WorkhoursEngineIdle.SetUnit(A(new string[] { na.tf.Kf(), na.tf.f(), na.tf.f(), na.tf.f() }));
-            bzy.DeviceData.WorkhoursEngineITR.SetUnit(A(new string[] { na.tf.Kf(), na.tf.f(), na.tf.f(), na.tf.f() }));
-            bzy.DeviceData.WorkhoursTransmissionRunning.SetUnit(A(new string[] { na.tf.Kf(), na.tf.f(), na.tf.f(), na.tf.f() }));
-            bzy.DeviceData.WorkhoursTransmissionInGear.SetUnit(A(new string[] { na.tf.Kf(), na.tf.f(), na.tf.f(), na.tf.f() }));
-            bzy.DeviceData.WorkhoursPumpRunning.SetUnit(A(new string[] { na.tf.Kf(), na.tf.f(), na.tf.f(), na.tf.f() }));
-            bzy.DeviceData.WorkhoursPumpPERunning.SetUnit(A(new string[] { na.tf.Kf(), na.tf.f(), na.tf.f(), na.tf.f() }));
-            bzy.DeviceData.WorkhoursPumpFERunning.SetUnit(A(new string[] { na.tf.Kf(), na.tf.f(), na.tf.f(), na.tf.f() }));
-            bzy.DeviceData.WorkhoursReserve.SetUnit(A(new string[] { na.tf.Kf(), na.tf.f(), na.tf.f(), na.tf.f() }));
+            Device.DeviceData.WorkhoursIgnition.SetUnit(UnitForUnitSystem(new string[] { na.tf.Kf(), na.tf.f(), na.tf.f(), na.tf.f() }));
+            Device.DeviceData.WorkhoursEngineRunning.SetUnit(UnitForUnitSystem(new string[] { na.tf.Kf(), na.tf.f(), na.tf.f(), na.tf.f() }));
+            Device.DeviceData.WorkhoursEngineIdle.SetUnit(UnitForUnitSystem(new string[] { na.tf.Kf(), na.tf.f(), na.tf.f(), na.tf.f() }));
+            Device.DeviceData.WorkhoursEngineITR.SetUnit(UnitForUnitSystem(new string[] { na.tf.Kf(), na.tf.f(), na.tf.f(), na.tf.f() }));
+            Device.DeviceData.WorkhoursTransmissionRunning.SetUnit(UnitForUnitSystem(new string[] { na.tf.Kf(), na.tf.f(), na.tf.f(), na.tf.f() }));
+            Device.DeviceData.WorkhoursTransmissionInGear.SetUnit(UnitForUnitSystem(new string[] { na.tf.Kf(), na.tf.f(), na.tf.f(), na.tf.f() }));
+            Device.DeviceData.WorkhoursPumpRunning.SetUnit(UnitForUnitSystem(new string[] { na.tf.Kf(), na.tf.f(), na.tf.f(), na.tf.f() }));
+            Device.DeviceData.WorkhoursPumpPERunning.SetUnit(UnitForUnitSystem(new string[] { na.tf.Kf(), na.tf.f(), na.tf.f(), na.tf.f() }));
+            Device.DeviceData.WorkhoursPumpFERunning.SetUnit(UnitForUnitSystem(new string[] { na.tf.Kf(), na.tf.f(), na.tf.f(), na.tf.f() }));
+            Device.DeviceData.WorkhoursReserve.SetUnit(UnitForUnitSystem(new string[] { na.tf.Kf(), na.tf.f(), na.tf.f(), na.tf.f() }));
 
             /* Engine - Control */
-            bzy.DeviceData.EngineData.LILL.SetUnit(A(new string[] { na.tf.HO(), na.tf.f(), na.tf.f(), na.tf.f() }));
-            bzy.DeviceData.EngineData.LILL_Power.SetUnit(A(new string[] { na.tf.Lz(), na.tf.f(), na.tf.f(), na.tf.f() }));
-            bzy.DeviceData.EngineData.LIUL.SetUnit(A(new string[] { na.tf.HO(), na.tf.f(), na.tf.f(), na.tf.f() }));
-            bzy.DeviceData.EngineData.LIUL_Power.SetUnit(A(new string[] { na.tf.Lz(), na.tf.f(), na.tf.f(), na.tf.f() }));
-            bzy.DeviceData.EngineData.HILL.SetUnit(A(new string[] { na.tf.HO(), na.tf.f(), na.tf.f(), na.tf.f() }));
-            bzy.DeviceData.EngineData.HILL_Power.SetUnit(A(new string[] { na.tf.Lz(), na.tf.f(), na.tf.f(), na.tf.f() }));
-            bzy.DeviceData.EngineData.RSUL.SetUnit(A(new string[] { na.tf.HO(), na.tf.f(), na.tf.f(), na.tf.f() }));
-            bzy.DeviceData.EngineData.RSUL_Power.SetUnit(A(new string[] { na.tf.Lz(), na.tf.f(), na.tf.f(), na.tf.f() }));
-            bzy.DeviceData.EngineData.TotalAuxPower.SetUnit(A(new string[] { na.tf.Lz(), na.tf.f(), na.tf.f(), na.tf.f() }));
-            bzy.DeviceData.EngineSpeed.SetUnit(A(new string[] { na.tf.HO(), na.tf.f(), na.tf.f(), na.tf.f() }));
-            bzy.DeviceData.EngineSpeedSetpoint.SetUnit(A(new string[] { na.tf.Ho(), na.tf.f(), na.tf.f(), na.tf.f() }));
-            bzy.DeviceData.EngineSpeedSetpointRpm.SetUnit(A(new string[] { na.tf.HO(), na.tf.f(), na.tf.f(), na.tf.f() }));
-            bzy.DeviceData.EngineTorque.SetUnit(A(new string[] { na.tf.Ho(), na.tf.f(), na.tf.f(), na.tf.f() }));
-            bzy.DeviceData.EngineLoad.SetUnit(A(new string[] { na.tf.Ho(), na.tf.f(), na.tf.f(), na.tf.f() }));
-            bzy.DeviceData.EngineOilPressure.SetUnit(A(new string[] { na.tf.Ch(), na.tf.Ch(), na.tf.CH(), na.tf.HP(), na.tf.Ch() }));
-            bzy.DeviceData.EngineOilTemperature.SetUnit(A(new string[] { na.tf.Hp(), na.tf.Hp(), na.tf.HQ(), na.tf.Hp(), na.tf.Hp() }));
-            bzy.DeviceData.EngineOilQuality.SetUnit(A(new string[] { na.tf.Ho(), na.tf.f(), na.tf.f(), na.tf.f() }));
-            bzy.DeviceData.EngineCrankasePressure.SetUnit(A(new string[] { na.tf.Ch(), na.tf.Ch(), na.tf.CH(), na.tf.HP(), na.tf.Ch() }));
-            bzy.DeviceData.EngineCoolantPressure.SetUnit(A(new string[] { na.tf.Ch(), na.tf.Ch(), na.tf.CH(), na.tf.HP(), na.tf.Ch() }));
-            bzy.DeviceData.EngineCoolantTemperature.SetUnit(A(new string[] { na.tf.Hp(), na.tf.Hp(), na.tf.HQ(), na.tf.Hp(), na.tf.Hp() }));
-            bzy.DeviceData.EngineIntercoolerPressure.SetUnit(A(new string[] { na.tf.Ch(), na.tf.Ch(), na.tf.CH(), na.tf.HP(), na.tf.Ch() }));
-            bzy.DeviceData.EngineIntercoolerTemperature.SetUnit(A(new string[] { na.tf.Hp(), na.tf.Hp(), na.tf.HQ(), na.tf.Hp(), na.tf.Hp() }));
-            bzy.DeviceData.EngineChargeAirPressure.SetUnit(A(new string[] { na.tf.Ch(), na.tf.Ch(), na.tf.CH(), na.tf.HP(), na.tf.Ch() }));
-            bzy.DeviceData.EngineChargeAirTemperature.SetUnit(A(new string[] { na.tf.Hp(), na.tf.Hp(), na.tf.HQ(), na.tf.Hp(), na.tf.Hp() }));
-            bzy.DeviceData.EngineFuelPressure.SetUnit(A(new string[] { na.tf.Ch(), na.tf.Ch(), na.tf.CH(), na.tf.HP(), na.tf.Ch() }));
-            bzy.DeviceData.EngineFuelTemperature.SetUnit(A(new string[] { na.tf.Hp(), na.tf.Hp(), na.tf.HQ(), na.tf.Hp(), na.tf.Hp() }));
-            bzy.DeviceData.EngineFuelLevel.SetUnit(A(new string[] { na.tf.Ho(), na.tf.f(), na.tf.f(), na.tf.f() }));
-            bzy.DeviceData.EngineFuelRate.SetUnit(A(new string[] { na.tf.lA(), na.tf.lA(), na.tf.LY(), na.tf.lA(), na.tf.lA() }));
-            bzy.DeviceData.EngineTotalFuelUsed.SetUnit(A(new string[] { na.tf.la(), na.tf.la(), na.tf.lB(), na.tf.la(), na.tf.la() }));
-            bzy.DeviceData.EngineBatteryVoltage.SetUnit(A(new string[] { na.tf.KF(), na.tf.f(), na.tf.f(), na.tf.f() }));
-            bzy.DeviceData.EngineTotalHoursOfOperation.SetUnit(A(new string[] { na.tf.Kf(), na.tf.f(), na.tf.f(), na.tf.f() }));
-            bzy.DeviceData.EngineDefLevel.SetUnit(A(new string[] { na.tf.Ho(), na.tf.f(), na.tf.f(), na.tf.f() }));
+            Device.DeviceData.EngineData.LILL.SetUnit(UnitForUnitSystem(new string[] { na.tf.HO(), na.tf.f(), na.tf.f(), na.tf.f() }));
+            Device.DeviceData.EngineData.LILL_Power.SetUnit(UnitForUnitSystem(new string[] { na.tf.Lz(), na.tf.f(), na.tf.f(), na.tf.f() }));
+            Device.DeviceData.EngineData.LIUL.SetUnit(UnitForUnitSystem(new string[] { na.tf.HO(), na.tf.f(), na.tf.f(), na.tf.f() }));
+            Device.DeviceData.EngineData.LIUL_Power.SetUnit(UnitForUnitSystem(new string[] { na.tf.Lz(), na.tf.f(), na.tf.f(), na.tf.f() }));
+            Device.DeviceData.EngineData.HILL.SetUnit(UnitForUnitSystem(new string[] { na.tf.HO(), na.tf.f(), na.tf.f(), na.tf.f() }));
+            Device.DeviceData.EngineData.HILL_Power.SetUnit(UnitForUnitSystem(new string[] { na.tf.Lz(), na.tf.f(), na.tf.f(), na.tf.f() }));
+            Device.DeviceData.EngineData.RSUL.SetUnit(UnitForUnitSystem(new string[] { na.tf.HO(), na.tf.f(), na.tf.f(), na.tf.f() }));
+            Device.DeviceData.EngineData.RSUL_Power.SetUnit(UnitForUnitSystem(new string[] { na.tf.Lz(), na.tf.f(), na.tf.f(), na.tf.f() }));
+            Device.DeviceData.EngineData.TotalAuxPower.SetUnit(UnitForUnitSystem(new string[] { na.tf.Lz(), na.tf.f(), na.tf.f(), na.tf.f() }));
+            Device.DeviceData.EngineSpeed.SetUnit(UnitForUnitSystem(new string[] { na.tf.HO(), na.tf.f(), na.tf.f(), na.tf.f() }));
+            Device.DeviceData.EngineSpeedSetpoint.SetUnit(UnitForUnitSystem(new string[] { na.tf.Ho(), na.tf.f(), na.tf.f(), na.tf.f() }));
+            Device.DeviceData.EngineSpeedSetpointRpm.SetUnit(UnitForUnitSystem(new string[] { na.tf.HO(), na.tf.f(), na.tf.f(), na.tf.f() }));
+            Device.DeviceData.EngineTorque.SetUnit(UnitForUnitSystem(new string[] { na.tf.Ho(), na.tf.f(), na.tf.f(), na.tf.f() }));
+            Device.DeviceData.EngineLoad.SetUnit(UnitForUnitSystem(new string[] { na.tf.Ho(), na.tf.f(), na.tf.f(), na.tf.f() }));
+            Device.DeviceData.EngineOilPressure.SetUnit(UnitForUnitSystem(new string[] { na.tf.Ch(), na.tf.Ch(), na.tf.CH(), na.tf.HP(), na.tf.Ch() }));
+            Device.DeviceData.EngineOilTemperature.SetUnit(UnitForUnitSystem(new string[] { na.tf.Hp(), na.tf.Hp(), na.tf.HQ(), na.tf.Hp(), na.tf.Hp() }));
+            Device.DeviceData.EngineOilQuality.SetUnit(UnitForUnitSystem(new string[] { na.tf.Ho(), na.tf.f(), na.tf.f(), na.tf.f() }));
+            Device.DeviceData.EngineCrankasePressure.SetUnit(UnitForUnitSystem(new string[] { na.tf.Ch(), na.tf.Ch(), na.tf.CH(), na.tf.HP(), na.tf.Ch() }));
+            Device.DeviceData.EngineCoolantPressure.SetUnit(UnitForUnitSystem(new string[] { na.tf.Ch(), na.tf.Ch(), na.tf.CH(), na.tf.HP(), na.tf.Ch() }));
+            Device.DeviceData.EngineCoolantTemperature.SetUnit(UnitForUnitSystem(new string[] { na.tf.Hp(), na.tf.Hp(), na.tf.HQ(), na.tf.Hp(), na.tf.Hp() }));
+            Device.DeviceData.EngineIntercoolerPressure.SetUnit(UnitForUnitSystem(new string[] { na.tf.Ch(), na.tf.Ch(), na.tf.CH(), na.tf.HP(), na.tf.Ch() }));
+            Device.DeviceData.EngineIntercoolerTemperature.SetUnit(UnitForUnitSystem(new string[] { na.tf.Hp(), na.tf.Hp(), na.tf.HQ(), na.tf.Hp(), na.tf.Hp() }));
+            Device.DeviceData.EngineChargeAirPressure.SetUnit(UnitForUnitSystem(new string[] { na.tf.Ch(), na.tf.Ch(), na.tf.CH(), na.tf.HP(), na.tf.Ch() }));
+            Device.DeviceData.EngineChargeAirTemperature.SetUnit(UnitForUnitSystem(new string[] { na.tf.Hp(), na.tf.Hp(), na.tf.HQ(), na.tf.Hp(), na.tf.Hp() }));
+            Device.DeviceData.EngineFuelPressure.SetUnit(UnitForUnitSystem(new string[] { na.tf.Ch(), na.tf.Ch(), na.tf.CH(), na.tf.HP(), na.tf.Ch() }));
+            Device.DeviceData.EngineFuelTemperature.SetUnit(UnitForUnitSystem(new string[] { na.tf.Hp(), na.tf.Hp(), na.tf.HQ(), na.tf.Hp(), na.tf.Hp() }));
+            Device.DeviceData.EngineFuelLevel.SetUnit(UnitForUnitSystem(new string[] { na.tf.Ho(), na.tf.f(), na.tf.f(), na.tf.f() }));
+            Device.DeviceData.EngineFuelRate.SetUnit(UnitForUnitSystem(new string[] { na.tf.lA(), na.tf.lA(), na.tf.LY(), na.tf.lA(), na.tf.lA() }));
+            Device.DeviceData.EngineTotalFuelUsed.SetUnit(UnitForUnitSystem(new string[] { na.tf.la(), na.tf.la(), na.tf.lB(), na.tf.la(), na.tf.la() }));
+            Device.DeviceData.EngineBatteryVoltage.SetUnit(UnitForUnitSystem(new string[] { na.tf.KF(), na.tf.f(), na.tf.f(), na.tf.f() }));
+            Device.DeviceData.EngineTotalHoursOfOperation.SetUnit(UnitForUnitSystem(new string[] { na.tf.Kf(), na.tf.f(), na.tf.f(), na.tf.f() }));
+            Device.DeviceData.EngineDefLevel.SetUnit(UnitForUnitSystem(new string[] { na.tf.Ho(), na.tf.f(), na.tf.f(), na.tf.f() }));
 
             /* Turbine */
-            bzy.DeviceData.TurbineIntakeTemperature1.SetUnit(A(new string[] { na.tf.Hp(), na.tf.Hp(), na.tf.HQ(), na.tf.Hp(), na.tf.Hp() }));
-            bzy.DeviceData.TurbineIntakeTemperature2.SetUnit(A(new string[] { na.tf.Hp(), na.tf.Hp(), na.tf.HQ(), na.tf.Hp(), na.tf.Hp() }));
-            bzy.DeviceData.TurbineIntakeTemperature3.SetUnit(A(new string[] { na.tf.Hp(), na.tf.Hp(), na.tf.HQ(), na.tf.Hp(), na.tf.Hp() }));
-            bzy.DeviceData.TurbineIntakeTemperature4.SetUnit(A(new string[] { na.tf.Hp(), na.tf.Hp(), na.tf.HQ(), na.tf.Hp(), na.tf.Hp() }));
+            Device.DeviceData.TurbineIntakeTemperature1.SetUnit(UnitForUnitSystem(new string[] { na.tf.Hp(), na.tf.Hp(), na.tf.HQ(), na.tf.Hp(), na.tf.Hp() }));
+            Device.DeviceData.TurbineIntakeTemperature2.SetUnit(UnitForUnitSystem(new string[] { na.tf.Hp(), na.tf.Hp(), na.tf.HQ(), na.tf.Hp(), na.tf.Hp() }));
+            Device.DeviceData.TurbineIntakeTemperature3.SetUnit(UnitForUnitSystem(new string[] { na.tf.Hp(), na.tf.Hp(), na.tf.HQ(), na.tf.Hp(), na.tf.Hp() }));
+            Device.DeviceData.TurbineIntakeTemperature4.SetUnit(UnitForUnitSystem(new string[] { na.tf.Hp(), na.tf.Hp(), na.tf.HQ(), na.tf.Hp(), na.tf.Hp() }));
 
             /* Gearbox */
-            for (int IdxGear = 0; IdxGear < bzy.DeviceData.TransmissionData.GearsData.Length; IdxGear++)
+            for (int IdxGear = 0; IdxGear < Device.DeviceData.TransmissionData.GearsData.Length; IdxGear++)
             {
-                bzy.DeviceData.TransmissionData.GearsData[IdxGear].Ratio.SetUnit(A(128));
-                bzy.DeviceData.TransmissionData.GearsData[IdxGear].LockupEngage.SetUnit(A(new string[] { na.tf.HO(), na.tf.f(), na.tf.f(), na.tf.f(), na.tf.f() }));
-                bzy.DeviceData.TransmissionData.GearsData[IdxGear].LockupDisengage.SetUnit(A(new string[] { na.tf.HO(), na.tf.f(), na.tf.f(), na.tf.f(), na.tf.f() }));
+                Device.DeviceData.TransmissionData.GearsData[IdxGear].Ratio.SetUnit(A(128));
+                Device.DeviceData.TransmissionData.GearsData[IdxGear].LockupEngage.SetUnit(UnitForUnitSystem(new string[] { na.tf.HO(), na.tf.f(), na.tf.f(), na.tf.f(), na.tf.f() }));
+                Device.DeviceData.TransmissionData.GearsData[IdxGear].LockupDisengage.SetUnit(UnitForUnitSystem(new string[] { na.tf.HO(), na.tf.f(), na.tf.f(), na.tf.f(), na.tf.f() }));
             }
-            bzy.DeviceData.TransmissionData.Efficiency.SetUnit(A(new string[] { na.tf.Ho(), na.tf.f(), na.tf.f(), na.tf.f(), na.tf.f() }));
-            bzy.DeviceData.TransmissionOilPressure.SetUnit(A(new string[] { na.tf.Ch(), na.tf.Ch(), na.tf.CH(), na.tf.HP(), na.tf.Ch() }));
-            bzy.DeviceData.TransmissionOilTemperature.SetUnit(A(new string[] { na.tf.Hp(), na.tf.Hp(), na.tf.HQ(), na.tf.Hp(), na.tf.Hp() }));
-            bzy.DeviceData.TransmissionOilTemperatureTorqueConverter.SetUnit(A(new string[] { na.tf.Hp(), na.tf.Hp(), na.tf.HQ(), na.tf.Hp(), na.tf.Hp() }));
-            bzy.DeviceData.TransmissionOilQuality.SetUnit(A(new string[] { na.tf.Ho(), na.tf.f(), na.tf.f(), na.tf.f(), na.tf.f() }));
-            bzy.DeviceData.TransmissionInputSpeed.SetUnit(A(new string[] { na.tf.HO(), na.tf.f(), na.tf.f(), na.tf.f(), na.tf.f() }));
-            bzy.DeviceData.TransmissionOutputSpeed.SetUnit(A(new string[] { na.tf.HO(), na.tf.f(), na.tf.f(), na.tf.f(), na.tf.f() }));
-            bzy.DeviceData.TransmissionRatio.SetUnit(A(128));
-            bzy.DeviceData.TransmissionTotalHoursOfOperation.SetUnit(A(new string[] { na.tf.Kf(), na.tf.f(), na.tf.f(), na.tf.f() }));
+            Device.DeviceData.TransmissionData.Efficiency.SetUnit(UnitForUnitSystem(new string[] { na.tf.Ho(), na.tf.f(), na.tf.f(), na.tf.f(), na.tf.f() }));
+            Device.DeviceData.TransmissionOilPressure.SetUnit(UnitForUnitSystem(new string[] { na.tf.Ch(), na.tf.Ch(), na.tf.CH(), na.tf.HP(), na.tf.Ch() }));
+            Device.DeviceData.TransmissionOilTemperature.SetUnit(UnitForUnitSystem(new string[] { na.tf.Hp(), na.tf.Hp(), na.tf.HQ(), na.tf.Hp(), na.tf.Hp() }));
+            Device.DeviceData.TransmissionOilTemperatureTorqueConverter.SetUnit(UnitForUnitSystem(new string[] { na.tf.Hp(), na.tf.Hp(), na.tf.HQ(), na.tf.Hp(), na.tf.Hp() }));
+            Device.DeviceData.TransmissionOilQuality.SetUnit(UnitForUnitSystem(new string[] { na.tf.Ho(), na.tf.f(), na.tf.f(), na.tf.f(), na.tf.f() }));
+            Device.DeviceData.TransmissionInputSpeed.SetUnit(UnitForUnitSystem(new string[] { na.tf.HO(), na.tf.f(), na.tf.f(), na.tf.f(), na.tf.f() }));
+            Device.DeviceData.TransmissionOutputSpeed.SetUnit(UnitForUnitSystem(new string[] { na.tf.HO(), na.tf.f(), na.tf.f(), na.tf.f(), na.tf.f() }));
+            Device.DeviceData.TransmissionRatio.SetUnit(A(128));
+            Device.DeviceData.TransmissionTotalHoursOfOperation.SetUnit(UnitForUnitSystem(new string[] { na.tf.Kf(), na.tf.f(), na.tf.f(), na.tf.f() }));
 
             /* Pump - Control */
-            bzy.DeviceData.PumpData.NumberOfPlungers.SetUnit(na.tf.U(), na.tf.U());
-            bzy.DeviceData.PumpData.PlungerDiameter.SetUnit(A(new string[] { na.tf.lb(), na.tf.f(), na.tf.f(), na.tf.f(), na.tf.f() }));
-            bzy.DeviceData.PumpData.PlungerStroke.SetUnit(A(new string[] { na.tf.lb(), na.tf.f(), na.tf.f(), na.tf.f(), na.tf.f() }));
-            bzy.DeviceData.PumpData.Ratio.SetUnit(A(128));
-            bzy.DeviceData.PumpData.MaxPressure.SetUnit(A(new string[] { na.tf.Ch(), na.tf.Ch(), na.tf.CH(), na.tf.gq(), na.tf.Ch() }));
-            bzy.DeviceData.PumpData.VolEfficiency.SetUnit(A(new string[] { na.tf.Ho(), na.tf.f(), na.tf.f(), na.tf.f(), na.tf.f() }));
-            bzy.DeviceData.PumpData.MechEfficiency.SetUnit(A(new string[] { na.tf.Ho(), na.tf.f(), na.tf.f(), na.tf.f(), na.tf.f() }));
-            bzy.DeviceData.PumpData.BrakeHorsePower.SetUnit(A(new string[] { na.tf.Lz(), na.tf.f(), na.tf.f(), na.tf.f(), na.tf.f() }));
-            bzy.DeviceData.PumpData.MaxRodload.SetUnit(A(new string[] { na.tf.lC(), na.tf.lC(), na.tf.lc(), na.tf.lC(), na.tf.lC() }));
-            bzy.DeviceData.PumpPELubeOilPressure.SetUnit(A(new string[] { na.tf.Ch(), na.tf.Ch(), na.tf.CH(), na.tf.HP(), na.tf.Ch() }));
-            bzy.DeviceData.PumpPELubeOilTemperature.SetUnit(A(new string[] { na.tf.Hp(), na.tf.Hp(), na.tf.HQ(), na.tf.Hp(), na.tf.Hp() }));
-            bzy.DeviceData.PumpPELubeOilQuality.SetUnit(A(new string[] { na.tf.Ho(), na.tf.f(), na.tf.f(), na.tf.f(), na.tf.f() }));
-            bzy.DeviceData.PumpFEOilPressure.SetUnit(A(new string[] { na.tf.Ch(), na.tf.Ch(), na.tf.CH(), na.tf.HP(), na.tf.Ch() }));
-            bzy.DeviceData.PumpFEOilTemperature.SetUnit(A(new string[] { na.tf.Hp(), na.tf.Hp(), na.tf.HQ(), na.tf.Hp(), na.tf.Hp() }));
-            bzy.DeviceData.PumpSuctionPressure.SetUnit(A(new string[] { na.tf.Ch(), na.tf.Ch(), na.tf.CH(), na.tf.HP(), na.tf.Ch() }));
-            bzy.DeviceData.PumpSpeed.SetUnit(A(new string[] { na.tf.HO(), na.tf.f(), na.tf.f(), na.tf.f(), na.tf.f() }));
-            bzy.DeviceData.PumpRate.SetUnit(A(new string[] { na.tf.CG(), na.tf.CG(), na.tf.Cg(), na.tf.CG(), na.tf.CG() }));
-            bzy.DeviceData.PumpTotal.SetUnit(A(new string[] { na.tf.KH(), na.tf.KH(), na.tf.KG(), na.tf.KH(), na.tf.KH() }));
-            bzy.DeviceData.PumpDischargePressure.SetUnit(A(new string[] { na.tf.Ch(), na.tf.Ch(), na.tf.CH(), na.tf.gq(), na.tf.Ch() }));
-            bzy.DeviceData.PumpDischargePressurePrimary.SetUnit(A(new string[] { na.tf.Ch(), na.tf.Ch(), na.tf.CH(), na.tf.gq(), na.tf.Ch() }));
-            bzy.DeviceData.PumpDischargePressureBackup.SetUnit(A(new string[] { na.tf.Ch(), na.tf.Ch(), na.tf.CH(), na.tf.gq(), na.tf.Ch() }));
-            bzy.DeviceData.PumpOverpressureSetpoint.SetUnit(A(new string[] { na.tf.Ch(), na.tf.Ch(), na.tf.CH(), na.tf.gq(), na.tf.Ch() }));
-            bzy.DeviceData.PumpHydraulicHorsePower.SetUnit(A(new string[] { na.tf.Kg(), na.tf.f(), na.tf.f(), na.tf.f() }));
-            bzy.DeviceData.PumpTotalHoursOfOperation.SetUnit(A(new string[] { na.tf.Kf(), na.tf.f(), na.tf.f(), na.tf.f() }));
-            bzy.DeviceData.PumpRodLoad.SetUnit(A(new string[] { na.tf.lC(), na.tf.lC(), na.tf.lc(), na.tf.lC(), na.tf.lC() }));
-            bzy.DeviceData.PumpRodLoadPercent.SetUnit(A(new string[] { na.tf.Ho(), na.tf.f(), na.tf.f(), na.tf.f(), na.tf.f() }));
-            bzy.DeviceData.PumpPEGearboxPressure.SetUnit(A(new string[] { na.tf.Ch(), na.tf.Ch(), na.tf.CH(), na.tf.HP(), na.tf.Ch() }));
-            bzy.DeviceData.PumpFluidTemperature.SetUnit(A(new string[] { na.tf.Hp(), na.tf.Hp(), na.tf.HQ(), na.tf.Hp(), na.tf.Hp() }));
+            Device.DeviceData.PumpData.NumberOfPlungers.SetUnit(na.tf.U(), na.tf.U());
+            Device.DeviceData.PumpData.PlungerDiameter.SetUnit(UnitForUnitSystem(new string[] { na.tf.lb(), na.tf.f(), na.tf.f(), na.tf.f(), na.tf.f() }));
+            Device.DeviceData.PumpData.PlungerStroke.SetUnit(UnitForUnitSystem(new string[] { na.tf.lb(), na.tf.f(), na.tf.f(), na.tf.f(), na.tf.f() }));
+            Device.DeviceData.PumpData.Ratio.SetUnit(A(128));
+            Device.DeviceData.PumpData.MaxPressure.SetUnit(UnitForUnitSystem(new string[] { na.tf.Ch(), na.tf.Ch(), na.tf.CH(), na.tf.gq(), na.tf.Ch() }));
+            Device.DeviceData.PumpData.VolEfficiency.SetUnit(UnitForUnitSystem(new string[] { na.tf.Ho(), na.tf.f(), na.tf.f(), na.tf.f(), na.tf.f() }));
+            Device.DeviceData.PumpData.MechEfficiency.SetUnit(UnitForUnitSystem(new string[] { na.tf.Ho(), na.tf.f(), na.tf.f(), na.tf.f(), na.tf.f() }));
+            Device.DeviceData.PumpData.BrakeHorsePower.SetUnit(UnitForUnitSystem(new string[] { na.tf.Lz(), na.tf.f(), na.tf.f(), na.tf.f(), na.tf.f() }));
+            Device.DeviceData.PumpData.MaxRodload.SetUnit(UnitForUnitSystem(new string[] { na.tf.lC(), na.tf.lC(), na.tf.lc(), na.tf.lC(), na.tf.lC() }));
+            Device.DeviceData.PumpPELubeOilPressure.SetUnit(UnitForUnitSystem(new string[] { na.tf.Ch(), na.tf.Ch(), na.tf.CH(), na.tf.HP(), na.tf.Ch() }));
+            Device.DeviceData.PumpPELubeOilTemperature.SetUnit(UnitForUnitSystem(new string[] { na.tf.Hp(), na.tf.Hp(), na.tf.HQ(), na.tf.Hp(), na.tf.Hp() }));
+            Device.DeviceData.PumpPELubeOilQuality.SetUnit(UnitForUnitSystem(new string[] { na.tf.Ho(), na.tf.f(), na.tf.f(), na.tf.f(), na.tf.f() }));
+            Device.DeviceData.PumpFEOilPressure.SetUnit(UnitForUnitSystem(new string[] { na.tf.Ch(), na.tf.Ch(), na.tf.CH(), na.tf.HP(), na.tf.Ch() }));
+            Device.DeviceData.PumpFEOilTemperature.SetUnit(UnitForUnitSystem(new string[] { na.tf.Hp(), na.tf.Hp(), na.tf.HQ(), na.tf.Hp(), na.tf.Hp() }));
+            Device.DeviceData.PumpSuctionPressure.SetUnit(UnitForUnitSystem(new string[] { na.tf.Ch(), na.tf.Ch(), na.tf.CH(), na.tf.HP(), na.tf.Ch() }));
+            Device.DeviceData.PumpSpeed.SetUnit(UnitForUnitSystem(new string[] { na.tf.HO(), na.tf.f(), na.tf.f(), na.tf.f(), na.tf.f() }));
+            Device.DeviceData.PumpRate.SetUnit(UnitForUnitSystem(new string[] { na.tf.CG(), na.tf.CG(), na.tf.Cg(), na.tf.CG(), na.tf.CG() }));
+            Device.DeviceData.PumpTotal.SetUnit(UnitForUnitSystem(new string[] { na.tf.KH(), na.tf.KH(), na.tf.KG(), na.tf.KH(), na.tf.KH() }));
+            Device.DeviceData.PumpDischargePressure.SetUnit(UnitForUnitSystem(new string[] { na.tf.Ch(), na.tf.Ch(), na.tf.CH(), na.tf.gq(), na.tf.Ch() }));
+            Device.DeviceData.PumpDischargePressurePrimary.SetUnit(UnitForUnitSystem(new string[] { na.tf.Ch(), na.tf.Ch(), na.tf.CH(), na.tf.gq(), na.tf.Ch() }));
+            Device.DeviceData.PumpDischargePressureBackup.SetUnit(UnitForUnitSystem(new string[] { na.tf.Ch(), na.tf.Ch(), na.tf.CH(), na.tf.gq(), na.tf.Ch() }));
+            Device.DeviceData.PumpOverpressureSetpoint.SetUnit(UnitForUnitSystem(new string[] { na.tf.Ch(), na.tf.Ch(), na.tf.CH(), na.tf.gq(), na.tf.Ch() }));
+            Device.DeviceData.PumpHydraulicHorsePower.SetUnit(UnitForUnitSystem(new string[] { na.tf.Kg(), na.tf.f(), na.tf.f(), na.tf.f() }));
+            Device.DeviceData.PumpTotalHoursOfOperation.SetUnit(UnitForUnitSystem(new string[] { na.tf.Kf(), na.tf.f(), na.tf.f(), na.tf.f() }));
+            Device.DeviceData.PumpRodLoad.SetUnit(UnitForUnitSystem(new string[] { na.tf.lC(), na.tf.lC(), na.tf.lc(), na.tf.lC(), na.tf.lC() }));
+            Device.DeviceData.PumpRodLoadPercent.SetUnit(UnitForUnitSystem(new string[] { na.tf.Ho(), na.tf.f(), na.tf.f(), na.tf.f(), na.tf.f() }));
+            Device.DeviceData.PumpPEGearboxPressure.SetUnit(UnitForUnitSystem(new string[] { na.tf.Ch(), na.tf.Ch(), na.tf.CH(), na.tf.HP(), na.tf.Ch() }));
+            Device.DeviceData.PumpFluidTemperature.SetUnit(UnitForUnitSystem(new string[] { na.tf.Hp(), na.tf.Hp(), na.tf.HQ(), na.tf.Hp(), na.tf.Hp() }));
 
             /* Hydraulics */
-            bzy.DeviceData.HydraulicFANSpeed.SetUnit(A(new string[] { na.tf.Ho(), na.tf.f(), na.tf.f(), na.tf.f(), na.tf.f() }));
-            bzy.DeviceData.HydraulicFANChargePressure.SetUnit(A(new string[] { na.tf.Ch(), na.tf.Ch(), na.tf.CH(), na.tf.HP(), na.tf.Ch() }));
-            bzy.DeviceData.HydraulicFANWorkPressure.SetUnit(A(new string[] { na.tf.Ch(), na.tf.Ch(), na.tf.CH(), na.tf.HP(), na.tf.Ch() }));
-            bzy.DeviceData.HydraulicFANSpeedSetpoint.SetUnit(A(new string[] { na.tf.Ho(), na.tf.f(), na.tf.f(), na.tf.f(), na.tf.f() }));
-            bzy.DeviceData.HydraulicCPumpSpeed.SetUnit(A(new string[] { na.tf.HO(), na.tf.f(), na.tf.f(), na.tf.f(), na.tf.f() }));
-            bzy.DeviceData.HydraulicCPumpChargePressure.SetUnit(A(new string[] { na.tf.Ch(), na.tf.Ch(), na.tf.CH(), na.tf.HP(), na.tf.Ch() }));
-            bzy.DeviceData.HydraulicCPumpWorkPressure.SetUnit(A(new string[] { na.tf.Ch(), na.tf.Ch(), na.tf.CH(), na.tf.HP(), na.tf.Ch() }));
-            bzy.DeviceData.HydraulicCPumpSpeedSetpoint.SetUnit(A(new string[] { na.tf.Ho(), na.tf.f(), na.tf.f(), na.tf.f(), na.tf.f() }));
-            bzy.DeviceData.HydraulicCPumpSpeedSetpointOutput.SetUnit(A(new string[] { na.tf.Ho(), na.tf.f(), na.tf.f(), na.tf.f(), na.tf.f() }));
-            bzy.DeviceData.HydraulicValveBlockWorkPressure.SetUnit(A(new string[] { na.tf.Ch(), na.tf.Ch(), na.tf.CH(), na.tf.HP(), na.tf.Ch() }));
-            bzy.DeviceData.HydraulicOilTemperature.SetUnit(A(new string[] { na.tf.Hp(), na.tf.Hp(), na.tf.HQ(), na.tf.Hp(), na.tf.Hp() }));
-            bzy.DeviceData.HydraulicOilQuality.SetUnit(A(new string[] { na.tf.Ho(), na.tf.f(), na.tf.f(), na.tf.f(), na.tf.f() }));
-            bzy.DeviceData.HydraulicTotalHoursOfOperation.SetUnit(A(new string[] { na.tf.Kf(), na.tf.f(), na.tf.f(), na.tf.f() }));
+            Device.DeviceData.HydraulicFANSpeed.SetUnit(UnitForUnitSystem(new string[] { na.tf.Ho(), na.tf.f(), na.tf.f(), na.tf.f(), na.tf.f() }));
+            Device.DeviceData.HydraulicFANChargePressure.SetUnit(UnitForUnitSystem(new string[] { na.tf.Ch(), na.tf.Ch(), na.tf.CH(), na.tf.HP(), na.tf.Ch() }));
+            Device.DeviceData.HydraulicFANWorkPressure.SetUnit(UnitForUnitSystem(new string[] { na.tf.Ch(), na.tf.Ch(), na.tf.CH(), na.tf.HP(), na.tf.Ch() }));
+            Device.DeviceData.HydraulicFANSpeedSetpoint.SetUnit(UnitForUnitSystem(new string[] { na.tf.Ho(), na.tf.f(), na.tf.f(), na.tf.f(), na.tf.f() }));
+            Device.DeviceData.HydraulicCPumpSpeed.SetUnit(UnitForUnitSystem(new string[] { na.tf.HO(), na.tf.f(), na.tf.f(), na.tf.f(), na.tf.f() }));
+            Device.DeviceData.HydraulicCPumpChargePressure.SetUnit(UnitForUnitSystem(new string[] { na.tf.Ch(), na.tf.Ch(), na.tf.CH(), na.tf.HP(), na.tf.Ch() }));
+            Device.DeviceData.HydraulicCPumpWorkPressure.SetUnit(UnitForUnitSystem(new string[] { na.tf.Ch(), na.tf.Ch(), na.tf.CH(), na.tf.HP(), na.tf.Ch() }));
+            Device.DeviceData.HydraulicCPumpSpeedSetpoint.SetUnit(UnitForUnitSystem(new string[] { na.tf.Ho(), na.tf.f(), na.tf.f(), na.tf.f(), na.tf.f() }));
+            Device.DeviceData.HydraulicCPumpSpeedSetpointOutput.SetUnit(UnitForUnitSystem(new string[] { na.tf.Ho(), na.tf.f(), na.tf.f(), na.tf.f(), na.tf.f() }));
+            Device.DeviceData.HydraulicValveBlockWorkPressure.SetUnit(UnitForUnitSystem(new string[] { na.tf.Ch(), na.tf.Ch(), na.tf.CH(), na.tf.HP(), na.tf.Ch() }));
+            Device.DeviceData.HydraulicOilTemperature.SetUnit(UnitForUnitSystem(new string[] { na.tf.Hp(), na.tf.Hp(), na.tf.HQ(), na.tf.Hp(), na.tf.Hp() }));
+            Device.DeviceData.HydraulicOilQuality.SetUnit(UnitForUnitSystem(new string[] { na.tf.Ho(), na.tf.f(), na.tf.f(), na.tf.f(), na.tf.f() }));
+            Device.DeviceData.HydraulicTotalHoursOfOperation.SetUnit(UnitForUnitSystem(new string[] { na.tf.Kf(), na.tf.f(), na.tf.f(), na.tf.f() }));
 
         }
         #endregion
