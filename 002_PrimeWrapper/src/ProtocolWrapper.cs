@@ -478,8 +478,8 @@ namespace PrimeWrapper
         }
 
         /// <summary>
-        /// Copies the names under the lock, then starts one removal per name outside it and returns
-        /// true without waiting for them, so their results and exceptions are not seen here.
+        /// Copies the names under the lock, then runs one removal per name outside it and returns
+        /// true once all have ended; their results and exceptions are not seen here.
         /// </summary>
         public bool RemoveAllDevices()
         {
@@ -491,10 +491,7 @@ namespace PrimeWrapper
                     deviceNames = pumpers.Select(p => p._name).ToList();
                 }
 
-                foreach (var deviceName in deviceNames)
-                {
-                    RemoveDeviceFromServerAsync(deviceName);
-                }
+                Task.Run(() => Task.WhenAll(deviceNames.Select(RemoveDeviceFromServerAsync))).Wait();
                 return true;
             }
             catch (Exception ex)
@@ -559,7 +556,7 @@ namespace PrimeWrapper
                     // The removals are waited for before the server stop, which is started without
                     // being awaited; the loop below disposes and clears whatever controllers are
                     // still listed at that moment.
-                    Task.Run(() => Task.WhenAll(GetConnectedPumpList().Select(p => RemoveDeviceFromServerAsync(p.Key)))).Wait();
+                    RemoveAllDevices();
                     StopServerAsync();
 
                     lock (_pumpersLock)
