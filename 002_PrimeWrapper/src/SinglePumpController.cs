@@ -1942,11 +1942,9 @@ public class SinglePumpController : IDisposable
                 try
                 {
                     StopConfigurationPolling();
-                    // Disconnect MQTT
+                    // Disconnect MQTT. If no client was ever created, Disconnect throws a
+                    // NullReferenceException, and the catch below logs it.
                     Disconnect();
-                    // If no client was ever created, Disconnect throws a NullReferenceException
-                    // before this line, and the catch below logs it.
-                    _client?.Dispose();
                 }
                 catch (Exception ex)
                 {
