@@ -307,7 +307,7 @@ namespace PumpControl
 		/// cancellation, when autostart is switched off, when DBState leaves Idle, or when the
 		/// counter reaches zero and StartMainJob is called. Example: with a countdown time of 5,
 		/// the counter goes 4, 3, 2, 1, 0 over about five seconds, and the job starts on the fifth
-		/// pass.
+		/// pass; with a countdown time of 0 it starts on the first.
 		/// </summary>
 		public async Task StartCountdown()
 		{
@@ -323,7 +323,7 @@ namespace PumpControl
 					if ((Data.StartCountdownCounter > 0) || (Settings.DBAutostartCountdownTime == 0))
 					{
 						Data.StartCountdownCounter--;
-						if (Data.StartCountdownCounter == 0)
+						if (Data.StartCountdownCounter <= 0)
 						{
 							StartMainJob(Readings.EmptyString);
 							break;

@@ -62,12 +62,14 @@ namespace PumpControl.Tests.Services
             Assert.Equal(2.5f, setup.Scalar<float>("SELECT r.channel_values[3] FROM dbl_records r JOIN dbl_units u ON u.id = r.unit_id WHERE u.job_id = @id ORDER BY r.record_time DESC LIMIT 1", ("id", job.Id)));
         }
 
-        [Fact]
-        public async Task Autostart_CountdownStartsTheMainJob()
+        [Theory]
+        [InlineData(1)]
+        [InlineData(0)]
+        public async Task Autostart_CountdownStartsTheMainJob(int countdownTime)
         {
-            var logger = await Logger(s => { s.DBLoggerAndCloudSettings.DbAutostart = true; s.DBLoggerAndCloudSettings.DBAutostartCountdownTime = 1; });
+            var logger = await Logger(s => { s.DBLoggerAndCloudSettings.DbAutostart = true; s.DBLoggerAndCloudSettings.DBAutostartCountdownTime = countdownTime; });
 
-            await logger.StartCountdown();
+            await logger.StartCountdown().WaitAsync(TimeSpan.FromSeconds(10));
 
             await CoreSetup.Until(() => logger.Data.DBState == DBStates.WritingToDB);
             Assert.Equal(0, logger.Data.StartCountdownCounter);
