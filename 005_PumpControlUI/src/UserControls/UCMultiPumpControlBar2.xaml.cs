@@ -140,11 +140,11 @@ namespace PumpControl_UI.UserControls
                 }                
             }
 
-            // workMode is assigned before the Hold is sent. The Hold is therefore routed by
-            // SendToAllSelected using the newly chosen mode.
-            workMode = (PumpControl.Models.DeviceData.WorkModes)CBWorkMode.SelectedValue;
-
+            // The Hold is sent before workMode is assigned, so SendToAllSelected routes it by the
+            // mode the pumps are still in.
             SendToAllSelected(new CommandModel(Commands.HoldAutorate, true));
+
+            workMode = (PumpControl.Models.DeviceData.WorkModes)CBWorkMode.SelectedValue;
 
             // SendToAllSelected sends WorkMode to all active pumps, not only those already in a
             // given mode.
