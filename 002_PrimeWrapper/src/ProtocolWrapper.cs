@@ -169,8 +169,9 @@ namespace PrimeWrapper
                 // Stops the client first, so OnClientDisconnected is raised before
                 // OnServerStopped.
                 await StopClientAsync();
+                // Wait up to 1 second for server to stop; a server still running stays started.
+                if (_serverThread?.Join(1000) == false) return false;
                 _serverStarted = false;
-                _serverThread?.Join(1000); // Wait up to 1 second for server to stop
                 OnServerStopped?.Invoke(this, "Server Stopped");
                 return true;
             }

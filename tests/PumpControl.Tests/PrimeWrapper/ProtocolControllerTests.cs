@@ -67,6 +67,22 @@ namespace PumpControl.Tests.Prime
         }
 
         [Fact]
+        public async Task ServerStop_ReportedOnlyWhenTheServerEnds()
+        {
+            int port = PumpControl.Tests.Core.CoreSetup.FreePort();
+            using var other = new ProtocolController("127.0.0.1", port, $"{{\"Address\":\"127.0.0.1\",\"Port\":{port}}}");
+            Assert.True(await other.StartServerAsync());
+
+            // With no client connected the unit server keeps running.
+            Assert.False(await other.StopServerAsync());
+            Assert.True(other.IsServerStarted);
+
+            Assert.True(await other.StartClientAsync());
+            Assert.True(await other.StopServerAsync());
+            Assert.False(other.IsServerStarted);
+        }
+
+        [Fact]
         public async Task LiveDataReachesEquipmentData()
         {
             var anyData = new TaskCompletionSource<EquipmentData>();
