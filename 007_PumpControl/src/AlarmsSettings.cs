@@ -185,9 +185,9 @@ namespace PumpControl
         #region Methods
 
         /// <summary>
-        /// Recomputes both flags from scratch on every call, from the value, the settings, the
-        /// engine state and the on-delay window. The setters then decide whether anything is
-        /// reported.
+        /// Recomputes both flags on every call, from the value, the settings, the engine state and
+        /// the on-delay window; inside the hysteresis band a flag keeps its state. The setters then
+        /// decide whether anything is reported.
         /// </summary>
         public void UpdateValueAndAlarmState(float currentValue)
         {
@@ -236,8 +236,8 @@ namespace PumpControl
             }
             else
             {
-                // With Min 10 and a band of 5: a value of 8 sets the alarm; a value of 12 also
-                // sets it, because it is below 15; only 15 or above clears it.
+                // With Min 10 and a band of 5: a value of 8 sets the alarm; a value of 12 keeps
+                // its state, because it is below 15; only 15 or above clears it.
                 if (CurrentValue < AlarmSettings.MinAlarmSetpoint)
                 {
                     MinAlarmActive = true;
@@ -246,8 +246,6 @@ namespace PumpControl
                 {
                     if (CurrentValue >= AlarmSettings.MinAlarmSetpoint + hysteresisValue)
                         MinAlarmActive = false;
-                    else
-                        MinAlarmActive = true;
                 }
             }
 
@@ -261,8 +259,8 @@ namespace PumpControl
             }
             else
             {
-                // With Max 110 and a band of 5: a value of 112 sets the alarm; 107 keeps it set,
-                // because it is above 105; only 105 or below clears it.
+                // With Max 110 and a band of 5: a value of 112 sets the alarm; 107 keeps its
+                // state, because it is above 105; only 105 or below clears it.
                 if (CurrentValue > AlarmSettings.MaxAlarmSetpoint)
                 {
                     MaxAlarmActive = true;
@@ -271,8 +269,6 @@ namespace PumpControl
                 {
                     if (CurrentValue <= AlarmSettings.MaxAlarmSetpoint - hysteresisValue)
                         MaxAlarmActive = false;
-                    else
-                        MaxAlarmActive = true;
                 }
             }
         }

@@ -57,6 +57,8 @@ namespace PumpControl.Tests.Core
             var channel = pump.DeviceData.EngineCoolantTemperature;
             string code = mpc.Settings.AlarmsSettings.EngineCoolantTemperature.MaxAlarmErrorCode;
 
+            channel.Value = 99.5f; // rises into the band: stays off
+            Assert.False(channel.MaxAlarmActive);
             channel.Value = 101;
             Assert.True(channel.MaxAlarmActive);
             Assert.Contains(pump.DeviceData.MPCDiagMessages, m => m.ID == code);
