@@ -99,12 +99,8 @@ public class SinglePumpController : IDisposable
         DischPress,
         SuctionPress,
         TorqConvPress,
-        /// <summary>
-        /// The explicit values at TransOilTemp, PumpOilTemp and CoolantTempRTD restart the count,
-        /// so numbers around here do not follow declaration order.
-        /// </summary>
-        TransOilTemp = 16,
-        PumpOilTemp = 62,         
+        TransOilTemp = 17,
+        PumpOilTemp = 18,
         CoolantTempRTD = 19,
         OvertripAlrm,
         CheckPump,
