@@ -243,12 +243,12 @@ public class DragonModbusTCP : DeviceComm
 	}
 
 	/// <summary>
-	/// Writes outside the command loop on a pool thread with the current session token. It does not
-	/// wait for the write and does not refresh the read-back registers.
+	/// Queued for the command loop, which writes it between polls on the one Modbus client and then
+	/// refreshes the read-back registers.
 	/// </summary>
 	public override void SetOverpressureSetpoint(CommandModel commandModel)
 	{
-		Task.Run(() => SetOverpressureSetpointAsync(commandModel), _CTS.Token);
+		_device.DeviceCommands.AddCommandToQueue(commandModel);
 	}
 
 	/// <summary>
