@@ -21,6 +21,13 @@ namespace PumpControl_UI.UserControls
 
             PumpControlField ctrlField;
 
+            // Case 1 narrows the layout; every reload starts again from the full, automatic one.
+            ucSetpointFields.Visibility = Visibility.Visible;
+            ucSetpointFields.Width = double.NaN;
+            gridDevicesControlFields.Width = double.NaN;
+            gridDevicesControlFields.HorizontalAlignment = HorizontalAlignment.Stretch;
+            ucDevicesControlFields.SPBAControlLoop.Width = double.NaN;
+
             switch (multiPumpControl.NumberOfDevicesOpened)
             {
                 case 1:
