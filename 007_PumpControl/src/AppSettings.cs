@@ -28,6 +28,12 @@ public class AppSettings
     private int _apiServicePort = 38300;
 
     [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+    private string _apiUsername = "admin";
+
+    [DebuggerBrowsable(DebuggerBrowsableState.Never)]
+    private string _apiPassword = "";
+
+    [DebuggerBrowsable(DebuggerBrowsableState.Never)]
     private string _limeServerAddress = "127.0.0.1";
 
     [DebuggerBrowsable(DebuggerBrowsableState.Never)]
@@ -88,6 +94,21 @@ public class AppSettings
     {
         get => _apiServicePort;
         set => _apiServicePort = value;
+    }
+
+    /// <summary>
+    /// Login of the clients HttpClientFactoryWithAuth makes; the password has no default.
+    /// </summary>
+    public string ApiUsername
+    {
+        get => _apiUsername;
+        set => _apiUsername = value;
+    }
+
+    public string ApiPassword
+    {
+        get => _apiPassword;
+        set => _apiPassword = value;
     }
 
     /// <summary>
